@@ -1,0 +1,22 @@
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Functions.ServiceInterface;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
+{
+    /// <summary>
+    /// The operator judges the LCD by eye; Confirm records the result without asking the control
+    /// unit.
+    /// </summary>
+    public class MainFrameDiagnosisLcd : MainFrameDiagnosisItem, IMainFrameDiagnosisLcd
+    {
+        private static readonly Descriptor target = new Descriptor("LCD", "LCD function test.");
+
+        public void Confirm(bool functioning)
+        {
+            UpdateResult(functioning ? Pass : Fail);
+        }
+
+        protected override IDescriptor GetTarget() => target;
+    }
+
+}
