@@ -1,0 +1,20 @@
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
+{
+    /// <summary>
+    /// An on/off command parameter, sent as 1 or 0.
+    /// </summary>
+    public class Switch
+    {
+        public static readonly Switch On = new Switch(1);
+        public static readonly Switch Off = new Switch(0);
+
+        private int code;
+
+        private Switch(int code)
+        {
+            this.code = code;
+        }
+
+        public override string ToString() => code.ToString();
+    }
+}

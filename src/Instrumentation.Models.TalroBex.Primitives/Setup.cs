@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
+{
+    /// <summary>
+    /// Base of everything that sets the instrument up through a context.
+    /// </summary>
+    public abstract class Setup
+    {
+        public delegate void ExecFunc();
+
+        private static ISetupContext globalContext;
+
+        private ISetupContext context;
+
+        protected Setup()
+        {
+        }
+
+        protected Setup(ISetupContext context)
+        {
+            this.context = context;
+        }
+
+        /// <summary>
+        /// The context of the whole process; the host sets it once at start.
+        /// </summary>
+        public static ISetupContext GlobalContext
+        {
+            get { return globalContext; }
+            set { globalContext = value; }
+        }
+
+        protected ISetupContext Context => context;
+
+        /// <summary>
+        /// Sends the setup to the instrument.
+        /// </summary>
+        public abstract void SetUp();
+
+        /// <summary>
+        /// Replaces the context; runs before SetUp.
+        /// </summary>
+        public virtual void Preset(ISetupContext context)
+        {
+            this.context = context;
+        }
+
+        /// <summary>
+        /// Reads and clears the error queue and throws for the first error in it.
+        /// </summary>
+        public void ThrowOnError() => ThrowOnError(context, null);
+
+        /// <summary>
+        /// As ThrowOnError, but the codes in the mask, which may be null, are not thrown.
+        /// </summary>
+        public static void ThrowOnError(ISetupContext context, ErrorCode[] mask)
+        {
+            foreach (ErrQR error in ReadErrors(context.Cuio))
+            {
+                if (mask == null || Array.IndexOf(mask, new ErrorCode(error.Code)) < 0)
+                {
+                    throw new GenericSetupException(error.Code, error.Message);
+                }
+            }
+        }
+
+        protected void ExecWithCuioLockContext(ExecFunc f)
+        {
+            using (context.Cuio.LockContext())
+            {
+                f();
+            }
+        }
+
+        /// <summary>
+        /// The text of the errors in the queue, which is emptied; "" when there is none.
+        /// </summary>
+        protected string QueryErrorNotes()
+        {
+            StringBuilder notes = new StringBuilder();
+            foreach (ErrQR error in ReadErrors(context.Cuio))
+            {
+                if (notes.Length > 0) { notes.Append(Environment.NewLine); }
+                notes.Append(error.Code).Append(": ").Append(error.Message);
+            }
+            return notes.ToString();
+        }
+
+        /// <summary>
+        /// Waits until everything sent has been executed.
+        /// </summary>
+        protected void WaitForCompletion()
+        {
+            while (!context.Cuio.WaitForIssue(TimeSpan.FromMilliseconds(100)))
+            {
+            }
+        }
+
+        private static List<ErrQR> ReadErrors(IControlUnitIO cuio)
+        {
+            List<ErrQR> errors = new List<ErrQR>();
+            using (cuio.LockContext())
+            {
+                ErrQR error;
+                while ((error = ErrQR.Parse(cuio.QueryAsString(new ErrQ()))).Code != 0)
+                {
+                    errors.Add(error);
+                }
+            }
+            return errors;
+        }
+
+        /// <summary>
+        /// Holds the control unit in extended command mode until disposed.
+        /// </summary>
+        public class ExtendedCommandMode : IDisposable
+        {
+            private IControlUnitIO cuio;
+
+            public ExtendedCommandMode(IControlUnitIO cuio)
+            {
+                this.cuio = cuio;
+                cuio.EnterExtendedCommandMode();
+            }
+
+            public void Dispose()
+            {
+                cuio.ExitExtendedCommandMode();
+            }
+        }
+    }
+}
