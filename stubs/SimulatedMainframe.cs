@@ -27,7 +27,7 @@ namespace Stubs
         /// </summary>
         public static readonly string[] DefaultUnits =
         {
-            "HRSMU", "HRSMU", "MPSMU", "HPSMU", "HCSMU", "HCSMU", "HVSMU", "MFCMU", "SPGU", null,
+            "ASHRSMU", "HRSMU", "MPSMU", "HPSMU", "HCSMU", "HCSMU", "HVSMU", "MFCMU", "SPGU", null,
         };
 
         private delegate string Handler(string[] parameters);
@@ -59,6 +59,7 @@ namespace Stubs
             handlers["BC"] = p => { output.Clear(); return null; };
             handlers["EXT"] = p => { extended = ParseInt(p, 0, 0, 1) == 1; return null; };
             RegisterDiagnosis();
+            RegisterSmu();
         }
 
         /// <summary>

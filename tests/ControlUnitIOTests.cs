@@ -86,7 +86,7 @@ public class ControlUnitIOTests
         var configuration = new UnitConfiguration(new ControlUnitIO(new SimulatedMainframe("MF", "HRSMU", null, "MFCMU", "MPSMU")));
         var descriptors = configuration.MasklessMap.GetResourceDescriptors();
 
-        Assert.Equal(new[] { "SMU1", "CMU1", "SMU2" }, new[] { descriptors[0].Name, descriptors[1].Name, descriptors[2].Name });
+        Assert.Equal(new[] { "SMU1", "CMU3", "SMU4" }, new[] { descriptors[0].Name, descriptors[1].Name, descriptors[2].Name });
         Assert.Equal("MPSMU", configuration.Map[descriptors[2]].Model);
 
         configuration.Mask(new ModuleSlot(4));

@@ -36,4 +36,24 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface
         {
         }
     }
+
+    /// <summary>
+    /// A unit refused its setup.
+    /// </summary>
+    public class FailedUnitSetupException : SetupException
+    {
+        public FailedUnitSetupException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The dual SMU pairing cannot change while a selector input is assigned to its channels.
+    /// </summary>
+    public class DualSmuConfigurationChangeForAgN1258ASelectorInputException : SetupException
+    {
+        public DualSmuConfigurationChangeForAgN1258ASelectorInputException(string message) : base(message)
+        {
+        }
+    }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
@@ -30,6 +32,19 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             ResourceDescriptorSet set = new ResourceDescriptorSet();
             foreach (IResourceDescriptor descriptor in descriptors) { set.Add(descriptor); }
             return set;
+        }
+
+        public ISmuDescriptorSet SmuDescriptors
+        {
+            get
+            {
+                SmuDescriptorSet set = new SmuDescriptorSet();
+                foreach (IResourceDescriptor descriptor in descriptors)
+                {
+                    if (descriptor is ISmuDescriptor smu) { set.Add(smu); }
+                }
+                return set;
+            }
         }
 
         internal void Add(IResourceDescriptor descriptor, ChannelUnit unit)

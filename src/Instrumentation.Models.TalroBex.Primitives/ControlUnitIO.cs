@@ -44,6 +44,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             this.communicator = communicator;
         }
 
+        public double LineFrequency { get; set; } = 50;
+        public bool DualHcSmuSupported { get; set; } = true;
+
         public IDisposable LockContext() => LockContext(Timeout.InfiniteTimeSpan);
 
         public IDisposable LockContext(TimeSpan timeout)
@@ -228,6 +231,19 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 {
                     CheckStatus();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Throws TimeoutException when the outputs are not at 0 V within the default timeout.
+        /// </summary>
+        public void WaitForZero()
+        {
+            DateTime deadline = DateTime.UtcNow.AddMilliseconds(DefaultTimeout);
+            while (QueryAsString(new WzQ()).Trim() != "1")
+            {
+                if (DateTime.UtcNow > deadline) { throw new TimeoutException("The outputs did not reach 0 V."); }
+                Thread.Sleep(10);
             }
         }
 

@@ -18,6 +18,15 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         event EventHandler InterlockOpened;
 
         /// <summary>
+        /// The mains frequency in Hz.
+        /// </summary>
+        double LineFrequency { get; }
+        /// <summary>
+        /// True when the firmware can pair high-current SMUs.
+        /// </summary>
+        bool DualHcSmuSupported { get; }
+
+        /// <summary>
         /// Keeps other threads from the instrument until the token is disposed, on any thread.
         /// The same thread may take it again.
         /// </summary>
@@ -71,5 +80,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// True once everything sent has been executed; false when the time runs out first.
         /// </summary>
         bool WaitForIssue(TimeSpan timeout);
+        /// <summary>
+        /// Waits until every output is at 0 V.
+        /// </summary>
+        void WaitForZero();
     }
 }

@@ -7,5 +7,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     {
         IControlUnitIO Cuio { get; }
         UnitConfiguration Configuration { get; }
+        /// <summary>
+        /// The ports left biased by measurements, last retained last.
+        /// </summary>
+        ChannelUnitPortCollection Retention { get; }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+using ISmuDescriptor = Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface.ISmuDescriptor;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
@@ -68,6 +69,32 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 }
             }
         }
+
+        /// <summary>
+        /// Reads one error, leaving any others in the queue, and throws for it.
+        /// </summary>
+        protected void ThrowOnErrorNoClear()
+        {
+            ErrQR error = ErrQR.Parse(context.Cuio.QueryAsString(new ErrQ()));
+            if (error.Code != 0) { throw new GenericSetupException(error.Code, error.Message); }
+        }
+
+        /// <summary>
+        /// The SMU of the descriptor, masked or not; throws ArgumentOutOfRangeException when there
+        /// is no such unit.
+        /// </summary>
+        protected Smu SecureSmu(ISmuDescriptor descriptor)
+        {
+            Smu smu = context.Configuration.MasklessMap[descriptor] as Smu;
+            if (smu == null) { throw new ArgumentOutOfRangeException(nameof(descriptor), descriptor, "Not an SMU."); }
+            return smu;
+        }
+
+        /// <summary>
+        /// The SMU of the descriptor in the map without masked slots; throws
+        /// ArgumentOutOfRangeException when it is masked or missing.
+        /// </summary>
+        protected Smu MapInCtxt(ISmuDescriptor descriptor) => context.Configuration.Map[descriptor] as Smu;
 
         protected void ExecWithCuioLockContext(ExecFunc f)
         {

@@ -16,5 +16,6 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 
         public IControlUnitIO Cuio => cuio;
         public UnitConfiguration Configuration => configuration;
+        public ChannelUnitPortCollection Retention => configuration.Retention;
     }
 }

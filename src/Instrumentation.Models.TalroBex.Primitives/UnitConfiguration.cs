@@ -1,34 +1,39 @@
 using System.Collections.Generic;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// The mainframe and its units as the instrument reports them, with the slots masked after a
-    /// failed test left out of Map.
+    /// The mainframe and its units as the instrument reports them. Each unit is named by its kind
+    /// and slot (SMU1, CMU8, ...); a slot masked after a failed test is left out of Map, and a
+    /// pair of high-current SMUs shows as one dual SMU in the master's place.
     /// </summary>
     public class UnitConfiguration
     {
         private MainFrame mainFrame;
-        private ChannelUnitMap masklessMap = new ChannelUnitMap();
+        private List<ChannelUnit> installed = new List<ChannelUnit>();
+        private ChannelUnitMap masklessMap;
         private List<Slot> masked = new List<Slot>();
+        private Pch pairing = new Pch();
+        private ChannelUnitPortMap ports = new ChannelUnitPortMap();
+        private ChannelUnitPortCollection retention = new ChannelUnitPortCollection();
+        private Accessory accessory = new Accessory();
 
         public UnitConfiguration(IControlUnitIO cuio)
         {
             IdnQR idn = IdnQR.Parse(cuio.QueryAsString(new IdnQ()));
             mainFrame = new MainFrame(idn.Model, idn.Revision);
             UntQR unt = UntQR.Parse(cuio.QueryAsString(new UntQ()));
-            Dictionary<string, int> ordinals = new Dictionary<string, int>();
             for (int i = 0; i < unt.Models.Length; i++)
             {
-                string model = unt.Models[i];
-                if (model == null) { continue; }
-                string kind = KindOf(model);
-                ordinals[kind] = ordinals.TryGetValue(kind, out int n) ? n + 1 : 1;
-                ModuleSlot slot = new ModuleSlot(i + 1);
-                masklessMap.Add(new ResourceDescriptor(kind + ordinals[kind]), new ChannelUnit(Channel.Decode(i + 1), slot, model, unt.Revisions[i]));
+                if (unt.Models[i] == null) { continue; }
+                ChannelUnit unit = CreateUnit(unt.Models[i], Channel.Decode(i + 1), new ModuleSlot(i + 1), unt.Revisions[i]);
+                installed.Add(unit);
+                ports[unit.Channel] = new ChannelUnitPort(unit.Channel, retention);
             }
+            masklessMap = BuildMap();
         }
 
         public MainFrame MainFrame => mainFrame;
@@ -40,6 +45,16 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             get { lock (masked) { return masklessMap.Without(masked); } }
         }
+        public ChannelUnitPortMap Ports => ports;
+        public Accessory Accessory => accessory;
+        /// <summary>
+        /// The ports left biased by measurements, for the next idle to bring down.
+        /// </summary>
+        public ChannelUnitPortCollection Retention => retention;
+        /// <summary>
+        /// The installed high-current SMUs, paired or not.
+        /// </summary>
+        public List<HcSmu> HcSmus => installed.FindAll(unit => unit is HcSmu).ConvertAll(unit => (HcSmu)unit);
 
         public void Mask(Slot slot)
         {
@@ -52,13 +67,40 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         /// <summary>
-        /// Every SMU model is named SMU, every CMU model CMU; other units by their model.
+        /// Takes the pairing the instrument was set to; a dissolving Pch leaves no pair.
         /// </summary>
-        private static string KindOf(string model)
+        public void Configure(Pch pairing)
         {
-            if (model.EndsWith("SMU")) { return "SMU"; }
-            if (model.EndsWith("CMU")) { return "CMU"; }
-            return model;
+            this.pairing = pairing;
+            masklessMap = BuildMap();
+        }
+
+        private ChannelUnitMap BuildMap()
+        {
+            ChannelUnitMap map = new ChannelUnitMap();
+            foreach (ChannelUnit unit in installed)
+            {
+                if (!pairing.DissolvingAll && unit.Channel.Equals(pairing.Slave)) { continue; }
+                ChannelUnit mapped = !pairing.DissolvingAll && unit.Channel.Equals(pairing.Master) ? new DualHcSmu((HcSmu)unit) : unit;
+                string slot = ((Slot)unit.Slot).Code.ToString();
+                Smu smu = mapped as Smu;
+                map.Add(smu != null ? new SmuDescriptor("SMU" + slot, smu.Traits.Qualifier) : new ResourceDescriptor((mapped.Model.EndsWith("CMU") ? "CMU" : mapped.Model) + slot), mapped);
+            }
+            return map;
+        }
+
+        private static ChannelUnit CreateUnit(string model, Channel channel, ModuleSlot slot, string revision)
+        {
+            switch (model)
+            {
+                case "HRSMU": return new HrSmu(channel, slot, model, revision);
+                case "ASHRSMU": return new AsHrSmu(channel, slot, model, revision);
+                case "MPSMU": return new MpSmu(channel, slot, model, revision);
+                case "HPSMU": return new HpSmu(channel, slot, model, revision);
+                case "HCSMU": return new HcSmu(channel, slot, model, revision);
+                case "HVSMU": return new HvSmu(channel, slot, model, revision);
+                default: return new ChannelUnit(channel, slot, model, revision);
+            }
         }
     }
 }

@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
+{
+    /// <summary>
+    /// One datum in the 8-byte binary format: byte 0 the status (bit 0 overflow), byte 1 the signed
+    /// range code, bytes 2 to 5 the signed count of millionths of the range's full scale, big
+    /// endian, byte 6 unused and byte 7 the channel.
+    /// </summary>
+    public class DataFmt1XBin8B
+    {
+        /// <summary>
+        /// No datum; equal to no real record.
+        /// </summary>
+        public static readonly DataFmt1XBin8B Empty = new DataFmt1XBin8B(new byte[0]);
+
+        public const double CountsPerFullScale = 1e6;
+
+        private byte[] blob;
+
+        public DataFmt1XBin8B(byte[] blob)
+        {
+            this.blob = (byte[])blob.Clone();
+        }
+
+        public bool Overflow => (blob[0] & 1) != 0;
+        public int RangeCode => (sbyte)blob[1];
+        public int Count => (blob[2] << 24) | (blob[3] << 16) | (blob[4] << 8) | blob[5];
+        public int Channel => blob[7];
+
+        public override bool Equals(object obj) => obj is DataFmt1XBin8B other && other.blob.SequenceEqual(blob);
+        public override int GetHashCode() => blob.Length == 0 ? 0 : Count;
+    }
+}
