@@ -108,6 +108,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             {
                 Throw.ForNull(value);
                 vBiasIntrinsic = value;
+                value.Smu = smu;
+                SetMode(mode);
             }
         }
 
@@ -118,6 +120,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             {
                 Throw.ForNull(value);
                 iBiasIntrinsic = value;
+                value.Smu = smu;
+                SetMode(mode);
             }
         }
 

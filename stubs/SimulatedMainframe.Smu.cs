@@ -1,5 +1,5 @@
-// Stands in for the instrument: the SMU channels, their outputs and current measurement, the
-// output setting limits and the pairing of high-current SMUs.
+// Stands in for the instrument: the SMU channels, their outputs into a load resistor and current
+// measurement, the output setting limits and the pairing of high-current SMUs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,10 +12,14 @@ namespace Stubs
         /// The current every SMU channel leaks at 0 V unless a test sets another, in A.
         /// </summary>
         public const double DefaultLeakage = 5e-14;
+        /// <summary>
+        /// The resistor on every SMU channel's output unless a test sets another, in ohms.
+        /// </summary>
+        public const double DefaultLoad = 1e6;
 
         private HashSet<int> smuChannels = new HashSet<int>();
         private Dictionary<int, bool> connected = new Dictionary<int, bool>();
-        private Dictionary<int, double> voltages = new Dictionary<int, double>();
+        private Dictionary<int, Force> forces = new Dictionary<int, Force>();
         private int format = 1;
         private double[] limits = { 200, 1 };
         private List<int[]> pairs = new List<int[]>();
@@ -25,11 +29,25 @@ namespace Stubs
         /// </summary>
         public Dictionary<int, double> Leakages { get; } = new Dictionary<int, double>();
         /// <summary>
+        /// The load resistor on each SMU channel's output, in ohms.
+        /// </summary>
+        public Dictionary<int, double> Loads { get; } = new Dictionary<int, double>();
+        /// <summary>
         /// The digital I/O port mode ERMOD? answers.
         /// </summary>
         public int DigitalPortMode { get; set; }
 
         public bool IsConnected(int channel) => connected.TryGetValue(channel, out bool on) && on;
+
+        /// <summary>
+        /// The voltage at the channel's output, in V.
+        /// </summary>
+        public double OutputVoltage(int channel) => Output(channel, true);
+
+        /// <summary>
+        /// The current the channel drives into its load, in A.
+        /// </summary>
+        public double OutputCurrent(int channel) => Output(channel, false);
 
         private void RegisterSmu()
         {
@@ -39,14 +57,17 @@ namespace Stubs
                 {
                     smuChannels.Add(i + 1);
                     Leakages[i + 1] = DefaultLeakage;
+                    Loads[i + 1] = DefaultLoad;
                 }
             }
             handlers["CNX"] = p => { foreach (string c in p) { connected[SmuChannel(new[] { c }, 0)] = true; } return null; };
             // CL and DZ take the channel of any unit.
-            handlers["CL"] = p => ForChannels(p.Length == 0 ? AllChannels() : p, channel => { connected[channel] = false; voltages[channel] = 0; });
-            handlers["IN"] = p => ForChannels(p, channel => voltages[channel] = 0);
-            handlers["DZ"] = p => ForChannels(p, channel => voltages[channel] = 0);
-            handlers["WZ?"] = p => Array.TrueForAll(new List<double>(voltages.Values).ToArray(), v => v == 0) ? "1" : "0";
+            handlers["CL"] = p => ForChannels(p.Length == 0 ? AllChannels() : p, channel => { connected[channel] = false; forces.Remove(channel); });
+            handlers["IN"] = p => ForChannels(p, channel => forces.Remove(channel));
+            handlers["DZ"] = p => ForChannels(p, channel => forces.Remove(channel));
+            handlers["WZ?"] = p => new List<int>(forces.Keys).TrueForAll(channel => OutputVoltage(channel) == 0) ? "1" : "0";
+            handlers["DV"] = p => ForceOutput(p, false);
+            handlers["DI"] = p => ForceOutput(p, true);
             handlers["SSRX"] = p => { SmuChannel(p, 0); ParseInt(p, 1, 0, 1); return null; };
             handlers["AAD"] = p => { SmuChannel(p, 0); ParseInt(p, 1, 0, 1); return null; };
             handlers["AIT"] = p => { ParseInt(p, 0, 0, 1); ParseInt(p, 1, 0, 2); ParseInt(p, 2, 1, 1023); return null; };
@@ -61,8 +82,8 @@ namespace Stubs
         }
 
         /// <summary>
-        /// The current at the channel's output on the range given: the output voltage over no
-        /// load, plus the leakage. Sent as 8 binary bytes after FMT 13, else as text.
+        /// The current at the channel's output on the range given: the current into the load, plus
+        /// the leakage. Sent as 8 binary bytes after FMT 13, else as text.
         /// </summary>
         private string MeasureCurrent(string[] parameters)
         {
@@ -70,7 +91,7 @@ namespace Stubs
             int range = ParseInt(parameters, 1, -20, 20);
             if (Math.Abs(range) < 8) { throw new ArgumentException("Parameter 2 out of range."); }
             if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
-            double current = Leakages[channel];
+            double current = Leakages[channel] + OutputCurrent(channel);
             if (format != 13) { return current.ToString("R", CultureInfo.InvariantCulture); }
             double fullScale = Math.Pow(10, Math.Abs(range) - 20);
             bool overflow = Math.Abs(current) > fullScale;
@@ -78,6 +99,40 @@ namespace Stubs
             output.AddRange(new byte[] { (byte)(overflow ? 1 : 0), (byte)(sbyte)range, (byte)(count >> 24), (byte)(count >> 16), (byte)(count >> 8), (byte)count, 0, (byte)channel });
             System.Threading.Monitor.PulseAll(sync);
             return null;
+        }
+
+        /// <summary>
+        /// DV or DI: channel, range, output and the compliance, which may be left out. The channel
+        /// must be connected.
+        /// </summary>
+        private string ForceOutput(string[] parameters, bool current)
+        {
+            int channel = SmuChannel(parameters, 0);
+            ParseInt(parameters, 1, -2000, 2000);
+            double output = ParseDouble(parameters, 2);
+            double compliance = parameters.Length > 3 ? ParsePositive(parameters, 3) : double.PositiveInfinity;
+            if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
+            forces[channel] = new Force { Current = current, Source = output, Compliance = compliance };
+            return null;
+        }
+
+        /// <summary>
+        /// The forced quantity makes the other through the load resistor; when the other passes
+        /// the compliance, the compliance holds and the forced one follows from it.
+        /// </summary>
+        private double Output(int channel, bool voltage)
+        {
+            Force force;
+            if (!forces.TryGetValue(channel, out force)) { return 0; }
+            double ratio = force.Current ? Loads[channel] : 1 / Loads[channel];
+            double forced = force.Source;
+            double other = forced * ratio;
+            if (Math.Abs(other) > force.Compliance)
+            {
+                other = Math.Sign(other) * force.Compliance;
+                forced = other / ratio;
+            }
+            return voltage == force.Current ? other : forced;
         }
 
         private string Pair(string[] parameters)
@@ -129,12 +184,29 @@ namespace Stubs
 
         private static double ParsePositive(string[] parameters, int index)
         {
+            double value = ParseDouble(parameters, index);
+            if (!(value > 0)) { throw new ArgumentException("Parameter " + (index + 1) + " out of range."); }
+            return value;
+        }
+
+        private static double ParseDouble(string[] parameters, int index)
+        {
             double value;
-            if (index >= parameters.Length || !double.TryParse(parameters[index], NumberStyles.Float, CultureInfo.InvariantCulture, out value) || !(value > 0))
+            if (index >= parameters.Length || !double.TryParse(parameters[index], NumberStyles.Float, CultureInfo.InvariantCulture, out value) || !double.IsFinite(value))
             {
                 throw new ArgumentException("Parameter " + (index + 1) + " out of range.");
             }
             return value;
+        }
+
+        /// <summary>
+        /// What a channel forces: a voltage or a current, and the compliance of the other.
+        /// </summary>
+        private class Force
+        {
+            public bool Current;
+            public double Source;
+            public double Compliance;
         }
     }
 }

@@ -16,6 +16,11 @@ namespace Agilent.B1500.DataModels
         private string name;
         private string description;
 
+        // For XML.
+        private Descriptor()
+        {
+        }
+
         public Descriptor(string name) : this(name, name)
         {
         }
@@ -27,7 +32,15 @@ namespace Agilent.B1500.DataModels
             this.description = description;
         }
 
-        public string Name => name;
+        /// <summary>
+        /// Settable so that the descriptor round-trips through XML; the description follows a
+        /// name set first.
+        /// </summary>
+        public string Name
+        {
+            get { return name; }
+            set { name = value; description = description ?? value; }
+        }
         public string Description => description;
 
         public override bool Equals(object obj)

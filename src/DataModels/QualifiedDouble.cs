@@ -5,7 +5,7 @@ namespace Agilent.B1500.DataModels
     /// </summary>
     public interface IQualifiedDouble
     {
-        double Value { get; }
+        double Value { get; set; }
         int SignificantDigits { get; }
         double Resolution { get; }
         ValidityQualifier Validity { get; }
@@ -30,7 +30,11 @@ namespace Agilent.B1500.DataModels
             this.validity = validity;
         }
 
-        public double Value => value;
+        public double Value
+        {
+            get { return value; }
+            set { this.value = value; }
+        }
         public int SignificantDigits => significantDigits;
         public double Resolution => resolution;
         public ValidityQualifier Validity => validity;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 
@@ -9,23 +10,56 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterf
     /// </summary>
     public class SmuDescriptor : ResourceDescriptor, ISmuDescriptor
     {
-        private object qualifier;
+        private SmuQualifier qualifier;
 
-        public SmuDescriptor(string name, object qualifier) : base(name)
+        // For XML.
+        private SmuDescriptor() : base("")
+        {
+        }
+
+        public SmuDescriptor(string name, SmuQualifier qualifier) : base(name)
         {
             this.qualifier = qualifier;
         }
 
-        public object Qualifier => qualifier;
+        /// <summary>
+        /// Settable so that the descriptor round-trips through XML.
+        /// </summary>
+        public SmuQualifier Qualifier
+        {
+            get { return qualifier; }
+            set { qualifier = value; }
+        }
+
+        object ISmuDescriptor.Qualifier => qualifier;
+
+        /// <summary>
+        /// A descriptor that names no installed SMU.
+        /// </summary>
+        public static SmuDescriptor CreateVirtual() => new SmuDescriptor("Virtual", new VirtualSmuQualifier());
     }
 
-    public class SmuDescriptorSet : ISmuDescriptorSet
+    public class SmuDescriptorSet : ISmuDescriptorSet, IDescriptorSet
     {
-        private List<ISmuDescriptor> items = new List<ISmuDescriptor>();
+        private List<SmuDescriptor> items = new List<SmuDescriptor>();
+
+        public SmuDescriptorSet()
+        {
+        }
+
+        public SmuDescriptorSet(SmuDescriptor[] descriptors)
+        {
+            items.AddRange(descriptors);
+        }
 
         public int Count => items.Count;
-        public ISmuDescriptor this[int index] => items[index];
+        public SmuDescriptor this[int index] => items[index];
+        ISmuDescriptor ISmuDescriptorSet.this[int index] => items[index];
+        IDescriptor IDescriptorSet.this[int index] => items[index];
 
-        public void Add(ISmuDescriptor descriptor) => items.Add(descriptor);
+        public void Add(SmuDescriptor descriptor) => items.Add(descriptor);
+        public bool Contains(IDescriptor descriptor) => IndexOf(descriptor) >= 0;
+        public int IndexOf(IDescriptor descriptor) => items.FindIndex(item => item.Equals(descriptor));
+        public SmuDescriptor[] ToArray() => items.ToArray();
     }
 }

@@ -24,5 +24,17 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// The port as the selector drives it; a port behind no selector is driven directly.
         /// </summary>
         public ChannelUnitPort Wrap(ChannelUnitPort port) => port;
+
+        /// <summary>
+        /// True for a port driven through another port's selector; a port behind no selector is not.
+        /// </summary>
+        public bool IsSubordinate(ChannelUnitPort port) => false;
+    }
+
+    /// <summary>
+    /// A selector port switched through the AUX path.
+    /// </summary>
+    public class AuxBasedSelectorPort
+    {
     }
 }

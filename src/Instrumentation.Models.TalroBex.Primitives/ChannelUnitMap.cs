@@ -34,18 +34,19 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             return set;
         }
 
-        public ISmuDescriptorSet SmuDescriptors
+        public ISmuDescriptorSet SmuDescriptors => GetSmuDescriptors();
+
+        public SmuDescriptorSet GetSmuDescriptors()
         {
-            get
+            SmuDescriptorSet set = new SmuDescriptorSet();
+            foreach (IResourceDescriptor descriptor in descriptors)
             {
-                SmuDescriptorSet set = new SmuDescriptorSet();
-                foreach (IResourceDescriptor descriptor in descriptors)
-                {
-                    if (descriptor is ISmuDescriptor smu) { set.Add(smu); }
-                }
-                return set;
+                if (descriptor is SmuDescriptor smu) { set.Add(smu); }
             }
+            return set;
         }
+
+        internal ChannelUnit[] GetChannelUnits() => units.ToArray();
 
         internal void Add(IResourceDescriptor descriptor, ChannelUnit unit)
         {

@@ -18,7 +18,19 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             this.retention = retention;
         }
 
+        /// <summary>
+        /// A port of the same channel, retention and selector port, to replace the port given.
+        /// </summary>
+        protected ChannelUnitPort(ChannelUnitPort port) : this(port.channel, port.retention)
+        {
+            SelectorPort = port.SelectorPort;
+        }
+
         public Channel Channel => channel;
+        /// <summary>
+        /// The selector port the channel goes through; null when there is none.
+        /// </summary>
+        public object SelectorPort { get; set; }
         /// <summary>
         /// True while the port must keep its output, as a standby port does.
         /// </summary>
@@ -37,6 +49,14 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// Adds the port to the context's retention.
         /// </summary>
         public void Retain() => retention.Add(this);
+
+        /// <summary>
+        /// Connects the port.
+        /// </summary>
+        public virtual void Activate(IControlUnitIO cuio)
+        {
+            cuio.Write(new Cnx { Channels = new ChannelCollection(new Channel[] { channel }) });
+        }
 
         /// <summary>
         /// Brings the output down to 0 V.

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
 
@@ -35,28 +38,69 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     }
 
     /// <summary>
-    /// What an SMU kind has: its qualifier and its A/D converters.
+    /// What an SMU kind has: its qualifier, its A/D converters and its output envelope, the
+    /// largest voltage, current and power it forces.
     /// </summary>
     public class SmuTraits
     {
         private SmuQualifier qualifier;
         private AdcTypeSet adcTypes;
+        private double maxVoltage;
+        private double maxCurrent;
+        private double maxPower;
 
-        public SmuTraits(SmuQualifier qualifier, params AdcType[] adcTypes)
+        public SmuTraits(SmuQualifier qualifier, double maxVoltage, double maxCurrent, double maxPower, params AdcType[] adcTypes)
         {
             this.qualifier = qualifier;
             this.adcTypes = new AdcTypeSet(adcTypes);
+            this.maxVoltage = maxVoltage;
+            this.maxCurrent = maxCurrent;
+            this.maxPower = maxPower;
         }
 
         public SmuQualifier Qualifier => qualifier;
 
         public AdcTypeSet GetAdcTypes() => adcTypes;
+
+        /// <summary>
+        /// The largest voltage the unit forces or allows while the current is i.
+        /// </summary>
+        public double GetMaxVsFor(double i) => i == 0 ? maxVoltage : Math.Min(maxVoltage, maxPower / Math.Abs(i));
+
+        /// <summary>
+        /// The largest current the unit forces or allows while the voltage is v.
+        /// </summary>
+        public double GetMaxIsFor(double v) => v == 0 ? maxCurrent : Math.Min(maxCurrent, maxPower / Math.Abs(v));
+
+        // The typical values offered for choice: 0 for a source, then 1, 2 and 5 of each decade
+        // up to the largest value.
+        public IQualifiedDouble[] GetTypicalVSources() => Typical(true, 0, maxVoltage);
+        public IQualifiedDouble[] GetTypicalISources() => Typical(true, -9, maxCurrent);
+        public IQualifiedDouble[] GetTypicalVCompliances() => Typical(false, 0, maxVoltage);
+        public IQualifiedDouble[] GetTypicalICompliances() => Typical(false, -9, maxCurrent);
+
+        private static IQualifiedDouble[] Typical(bool zero, int decade, double max)
+        {
+            List<IQualifiedDouble> values = new List<IQualifiedDouble>();
+            if (zero) { values.Add(new QualifiedDouble(0)); }
+            for (double value = 0; value < max; decade++)
+            {
+                foreach (double step in new double[] { 1, 2, 5 })
+                {
+                    value = decade < 0 ? step / Math.Pow(10, -decade) : step * Math.Pow(10, decade);
+                    if (value >= max) { break; }
+                    values.Add(new QualifiedDouble(value));
+                }
+            }
+            values.Add(new QualifiedDouble(max));
+            return values.ToArray();
+        }
     }
 
     public class HrSmu : Smu, IHrSmu
     {
         public HrSmu(Channel channel, ModuleSlot slot, string model, string revision)
-            : base(channel, slot, model, revision, new SmuTraits(new HrSmuQualifier(), AdcType.HrAdc, AdcType.HsAdc)) { }
+            : base(channel, slot, model, revision, new SmuTraits(new HrSmuQualifier(), 100, 0.1, 2, AdcType.HrAdc, AdcType.HsAdc)) { }
     }
 
     /// <summary>
@@ -65,25 +109,25 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     public class AsHrSmu : Smu, IAsHrSmu
     {
         public AsHrSmu(Channel channel, ModuleSlot slot, string model, string revision)
-            : base(channel, slot, model, revision, new SmuTraits(new AsHrSmuQualifier(), AdcType.HrAdc, AdcType.HsAdc)) { }
+            : base(channel, slot, model, revision, new SmuTraits(new AsHrSmuQualifier(), 100, 0.1, 2, AdcType.HrAdc, AdcType.HsAdc)) { }
     }
 
     public class MpSmu : Smu, IMpSmu
     {
         public MpSmu(Channel channel, ModuleSlot slot, string model, string revision)
-            : base(channel, slot, model, revision, new SmuTraits(new MpSmuQualifier(), AdcType.HrAdc, AdcType.HsAdc)) { }
+            : base(channel, slot, model, revision, new SmuTraits(new MpSmuQualifier(), 100, 0.1, 2, AdcType.HrAdc, AdcType.HsAdc)) { }
     }
 
     public class HpSmu : Smu, IHpSmu
     {
         public HpSmu(Channel channel, ModuleSlot slot, string model, string revision)
-            : base(channel, slot, model, revision, new SmuTraits(new HpSmuQualifier(), AdcType.HrAdc, AdcType.HsAdc)) { }
+            : base(channel, slot, model, revision, new SmuTraits(new HpSmuQualifier(), 200, 1, 20, AdcType.HrAdc, AdcType.HsAdc)) { }
     }
 
     public class HcSmu : Smu, IHcSmu
     {
         public HcSmu(Channel channel, ModuleSlot slot, string model, string revision)
-            : base(channel, slot, model, revision, new SmuTraits(new HcSmuQualifier(), AdcType.HsAdc)) { }
+            : base(channel, slot, model, revision, new SmuTraits(new HcSmuQualifier(), 40, 1, 20, AdcType.HsAdc)) { }
     }
 
     /// <summary>
@@ -92,12 +136,21 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     public class DualHcSmu : Smu, IDualHcSmu
     {
         public DualHcSmu(HcSmu master)
-            : base(master.Channel, (ModuleSlot)master.Slot, master.Model, master.Revision, new SmuTraits(new DualHcSmuQualifier(), AdcType.HsAdc)) { }
+            : base(master.Channel, (ModuleSlot)master.Slot, master.Model, master.Revision, new SmuTraits(new DualHcSmuQualifier(), 40, 2, 40, AdcType.HsAdc)) { }
     }
 
     public class HvSmu : Smu, IHvSmu
     {
         public HvSmu(Channel channel, ModuleSlot slot, string model, string revision)
-            : base(channel, slot, model, revision, new SmuTraits(new HvSmuQualifier(), AdcType.HsAdc)) { }
+            : base(channel, slot, model, revision, new SmuTraits(new HvSmuQualifier(), 3000, 0.008, 12, AdcType.HsAdc)) { }
+    }
+
+    /// <summary>
+    /// Stands for an SMU that is not installed: it answers on no channel.
+    /// </summary>
+    public class VirtualSmu : Smu
+    {
+        public VirtualSmu()
+            : base(Channel.Null, null, "", "", new SmuTraits(new VirtualSmuQualifier(), 100, 0.1, 2)) { }
     }
 }

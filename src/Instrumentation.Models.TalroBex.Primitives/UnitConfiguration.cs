@@ -56,6 +56,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public List<HcSmu> HcSmus => installed.FindAll(unit => unit is HcSmu).ConvertAll(unit => (HcSmu)unit);
 
+        /// <summary>
+        /// The units, masked or not, in slot order; a dual SMU stands for its pair.
+        /// </summary>
+        public ChannelUnit[] GetChannelUnits() => masklessMap.GetChannelUnits();
+
         public void Mask(Slot slot)
         {
             lock (masked) { if (!masked.Contains(slot)) { masked.Add(slot); } }

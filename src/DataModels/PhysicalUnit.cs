@@ -1,0 +1,20 @@
+namespace Agilent.B1500.DataModels
+{
+    /// <summary>
+    /// The unit of a quantity; its text is the unit's symbol.
+    /// </summary>
+    public class PhysicalUnit
+    {
+        public static readonly PhysicalUnit Voltage = new PhysicalUnit("V");
+        public static readonly PhysicalUnit Current = new PhysicalUnit("A");
+
+        private string symbol;
+
+        private PhysicalUnit(string symbol)
+        {
+            this.symbol = symbol;
+        }
+
+        public override string ToString() => symbol;
+    }
+}
