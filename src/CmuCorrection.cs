@@ -562,6 +562,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 						// Sends an abort to the instrument after an abort request, so it stops
 						// measuring.
 						base.Context.Cuio.WriteAb();
+						base.Context.Cuio.ClearBuffer();
 						break;
 					}
 				}

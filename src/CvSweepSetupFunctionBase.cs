@@ -518,7 +518,4 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             return new QualifiedDoubleRange(new QualifiedDouble(0.0), max);
         }
     }
-
-    public class DataModule : Library.ServiceInterface.DataModule {
-    }
 }

@@ -35,12 +35,28 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
     }
 
     /// <summary>
+    /// Enables the channels given.
+    /// </summary>
+    public class Cn : ChannelListCommand
+    {
+        public Cn(params Channel[] channels) : base("CN")
+        {
+            Channels = new ChannelCollection(channels);
+        }
+    }
+
+    /// <summary>
     /// Sets the channels given to 0 V.
     /// </summary>
     public class In : ChannelListCommand
     {
         public In() : base("IN")
         {
+        }
+
+        public In(params Channel[] channels) : this()
+        {
+            Channels = new ChannelCollection(channels);
         }
     }
 

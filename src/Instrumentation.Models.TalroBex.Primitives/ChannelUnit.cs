@@ -25,5 +25,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public ISlot Slot => slot;
         public string Model => model;
         public string Revision => revision;
+
+        /// <summary>
+        /// For a unit read back from XML.
+        /// </summary>
+        protected void SetChannel(Channel channel) => this.channel = channel;
     }
 }

@@ -56,6 +56,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public List<HcSmu> HcSmus => installed.FindAll(unit => unit is HcSmu).ConvertAll(unit => (HcSmu)unit);
 
+        /// <summary>
+        /// The installed CMUs.
+        /// </summary>
+        public Cmu[] GetCmus() => installed.FindAll(unit => unit is Cmu).ConvertAll(unit => (Cmu)unit).ToArray();
+
         public void Mask(Slot slot)
         {
             lock (masked) { if (!masked.Contains(slot)) { masked.Add(slot); } }
@@ -84,7 +89,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 ChannelUnit mapped = !pairing.DissolvingAll && unit.Channel.Equals(pairing.Master) ? new DualHcSmu((HcSmu)unit) : unit;
                 string slot = ((Slot)unit.Slot).Code.ToString();
                 Smu smu = mapped as Smu;
-                map.Add(smu != null ? new SmuDescriptor("SMU" + slot, smu.Traits.Qualifier) : new ResourceDescriptor((mapped.Model.EndsWith("CMU") ? "CMU" : mapped.Model) + slot), mapped);
+                map.Add(smu != null ? new SmuDescriptor("SMU" + slot, smu.Traits.Qualifier) : mapped is Cmu ? new CmuDescriptor("CMU" + slot) : new ResourceDescriptor(mapped.Model + slot), mapped);
             }
             return map;
         }
@@ -99,6 +104,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 case "HPSMU": return new HpSmu(channel, slot, model, revision);
                 case "HCSMU": return new HcSmu(channel, slot, model, revision);
                 case "HVSMU": return new HvSmu(channel, slot, model, revision);
+                case "MFCMU": return new MfCmu(channel, slot, model, revision);
                 default: return new ChannelUnit(channel, slot, model, revision);
             }
         }
