@@ -27,11 +27,11 @@ namespace Stubs
             /// One point a frequency of the list: the frequency, then the open (G, B), short (R, X)
             /// and load (R, X) data.
             /// </summary>
-            public List<double[]> Points { get; set; } = new List<double[]>();
+            public List<double[]> Points { get; internal set; } = new List<double[]>();
             /// <summary>
             /// The points before the last correction run, for CLCORR to bring back.
             /// </summary>
-            public List<double[]> Held { get; set; } = new List<double[]>();
+            internal List<double[]> Held { get; set; } = new List<double[]>();
             /// <summary>
             /// Open, short and load standard: model code, primary, secondary.
             /// </summary>

@@ -154,7 +154,7 @@ public class CmuCalibrationTests
         Assert.Equal(0, Connect(new SimulatedMainframe("Mainframe", "HRSMU")).Count);
         CmuCalibrationManager.Reset();
         Setup.GlobalContext = new SetupContext(new ControlUnitIO(new SimulatedMainframe()));
-        Assert.False(CmuCalibrationManager.CmuCalibration[0].PhaseCompensation.Applicable);
+        Assert.Equal(1, CmuCalibrationManager.CmuCalibration[0].PathCode);
     }
 
     [Fact]
