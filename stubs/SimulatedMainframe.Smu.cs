@@ -24,10 +24,6 @@ namespace Stubs
         /// The leakage of each SMU channel, in A.
         /// </summary>
         public Dictionary<int, double> Leakages { get; } = new Dictionary<int, double>();
-        /// <summary>
-        /// The digital I/O port mode ERMOD? answers.
-        /// </summary>
-        public int DigitalPortMode { get; set; }
 
         public bool IsConnected(int channel) => connected.TryGetValue(channel, out bool on) && on;
 
@@ -56,8 +52,6 @@ namespace Stubs
             handlers["LIM?"] = p => limits[ParseInt(p, 0, 1, 2) - 1].ToString("R", CultureInfo.InvariantCulture);
             handlers["PCH"] = Pair;
             handlers["PCH?"] = p => pairs.Count == 0 ? "0" : string.Join(";", pairs.ConvertAll(pair => pair[0] + "," + pair[1]));
-            handlers["ERMOD?"] = p => DigitalPortMode.ToString(CultureInfo.InvariantCulture);
-            handlers["ERHPA"] = p => null;
         }
 
         /// <summary>

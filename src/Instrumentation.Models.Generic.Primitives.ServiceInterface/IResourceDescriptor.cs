@@ -15,4 +15,14 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
         {
         }
     }
+
+    /// <summary>
+    /// Names no unit; its name is empty.
+    /// </summary>
+    public class VoidResourceDescriptor : ResourceDescriptor
+    {
+        public VoidResourceDescriptor() : base("")
+        {
+        }
+    }
 }

@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
 {
     /// <summary>
@@ -7,6 +9,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
     {
         public static readonly Switch On = new Switch(1);
         public static readonly Switch Off = new Switch(0);
+        /// <summary>
+        /// Every setting, Off first.
+        /// </summary>
+        public static readonly ReadOnlyCollection<Switch> Set = new ReadOnlyCollection<Switch>(new Switch[] { Off, On });
 
         private int code;
 

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 
@@ -17,6 +19,20 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterf
         }
 
         public object Qualifier => qualifier;
+
+        /// <summary>
+        /// The descriptor an SMU name such as "SMU3" stands for, without a qualifier; throws
+        /// ArgumentException for any other text.
+        /// </summary>
+        public static SmuDescriptor Parse(string name)
+        {
+            int slot;
+            if (name == null || !name.StartsWith("SMU") || !int.TryParse(name.Substring(3), NumberStyles.None, CultureInfo.InvariantCulture, out slot) || slot < 1)
+            {
+                throw new ArgumentException("Not an SMU name: " + name, nameof(name));
+            }
+            return new SmuDescriptor(name, null);
+        }
     }
 
     public class SmuDescriptorSet : ISmuDescriptorSet

@@ -1,3 +1,5 @@
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
@@ -8,6 +10,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         private SelectorPortMapProvider selectorPortMapProvider = new SelectorPortMapProvider();
 
         public SelectorPortMapProvider SelectorPortMapProvider => selectorPortMapProvider;
+        /// <summary>
+        /// The setting of the N1258A status LED; null, as any value not in Switch.Set, lights it.
+        /// </summary>
+        public Switch LedSwitch { get; set; }
     }
 
     /// <summary>
@@ -15,14 +21,31 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     /// </summary>
     public class SelectorPortMapProvider
     {
-        public SelectorPortWrapperCollector Create() => new SelectorPortWrapperCollector();
+        /// <summary>
+        /// The N1258A selector set up now; null when there is none.
+        /// </summary>
+        public AgN1258ASelectorPortWrapperProvider AgN1258A { get; set; }
+
+        public SelectorPortWrapperCollector Create() => new SelectorPortWrapperCollector(AgN1258A);
     }
 
     public class SelectorPortWrapperCollector
     {
+        private AgN1258ASelectorPortWrapperProvider agN1258A;
+
+        public SelectorPortWrapperCollector(AgN1258ASelectorPortWrapperProvider agN1258A)
+        {
+            this.agN1258A = agN1258A;
+        }
+
         /// <summary>
         /// The port as the selector drives it; a port behind no selector is driven directly.
         /// </summary>
-        public ChannelUnitPort Wrap(ChannelUnitPort port) => port;
+        public ChannelUnitPort Wrap(ChannelUnitPort port) => agN1258A == null ? port : agN1258A.Wrap(port);
+
+        /// <summary>
+        /// True for a port that reaches the device only through another port's selector output.
+        /// </summary>
+        public bool IsSubordinate(ChannelUnitPort port) => agN1258A != null && agN1258A.IsSubordinate(port);
     }
 }

@@ -10,7 +10,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     public class ChannelUnitPort
     {
         private Channel channel;
-        private ChannelUnitPortCollection retention;
+        /// <summary>
+        /// Given by the port map a port is registered in.
+        /// </summary>
+        internal ChannelUnitPortCollection retention;
 
         public ChannelUnitPort(Channel channel, ChannelUnitPortCollection retention)
         {
@@ -87,9 +90,15 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     {
         private Dictionary<Channel, ChannelUnitPort> ports = new Dictionary<Channel, ChannelUnitPort>();
         private List<Channel> order = new List<Channel>();
+        private ChannelUnitPortCollection retention;
+
+        public ChannelUnitPortMap(ChannelUnitPortCollection retention)
+        {
+            this.retention = retention;
+        }
 
         /// <summary>
-        /// Null for a channel that has no port.
+        /// Null for a channel that has no port. A port set here retains into the map's retention.
         /// </summary>
         public ChannelUnitPort this[Channel channel]
         {
@@ -97,6 +106,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             set
             {
                 if (!ports.ContainsKey(channel)) { order.Add(channel); }
+                if (value != null) { value.retention = retention; }
                 ports[channel] = value;
             }
         }

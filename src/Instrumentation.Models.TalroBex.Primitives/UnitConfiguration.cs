@@ -17,12 +17,13 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         private ChannelUnitMap masklessMap;
         private List<Slot> masked = new List<Slot>();
         private Pch pairing = new Pch();
-        private ChannelUnitPortMap ports = new ChannelUnitPortMap();
         private ChannelUnitPortCollection retention = new ChannelUnitPortCollection();
+        private ChannelUnitPortMap ports;
         private Accessory accessory = new Accessory();
 
         public UnitConfiguration(IControlUnitIO cuio)
         {
+            ports = new ChannelUnitPortMap(retention);
             IdnQR idn = IdnQR.Parse(cuio.QueryAsString(new IdnQ()));
             mainFrame = new MainFrame(idn.Model, idn.Revision);
             UntQR unt = UntQR.Parse(cuio.QueryAsString(new UntQ()));
