@@ -61,6 +61,7 @@ namespace Stubs
             RegisterDiagnosis();
             RegisterSmu();
             RegisterCmu();
+            RegisterSelector();
         }
 
         /// <summary>
