@@ -273,7 +273,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		}
 		private void QueryLastResults()
 		{
-			TstQ tstq = new TstQ();
+			CalQ tstq = new CalQ();
 			tstq.Slot = Slot.All;
 			tstq.Execution = Switch.Off;
 			Context.Cuio.Write(tstq);

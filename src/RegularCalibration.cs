@@ -56,7 +56,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		public RegularCalibration( 
 			ISetupContext context, 
 			Callback callback, 
-			ICalibrationItem[] items ) : base( context )
+			Spa.Functions.ICalibrationItem[] items ) : base( context )
 		{
 			// A null callback is rejected, so every constructor needs a real callback. Fallback is
 			// the do-nothing callback that the one-argument constructor supplies.

@@ -47,6 +47,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             }
         }
 
+        /// <summary>
+        /// The SMUs not wired through an SCUU; no unit of this configuration reports one, so every
+        /// SMU.
+        /// </summary>
+        public List<SmuDescriptor> GetScuuIndependentSmuDescriptors() => descriptors.FindAll(d => d is SmuDescriptor).ConvertAll(d => (SmuDescriptor)d);
+
         internal void Add(IResourceDescriptor descriptor, ChannelUnit unit)
         {
             descriptors.Add(descriptor);
