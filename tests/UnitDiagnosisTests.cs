@@ -86,7 +86,7 @@ public class UnitDiagnosisTests
         SelfTestRuns.RunToEnd(diagnosis.Diagnose, () => diagnosis.Diagnosing, diagnosis.StateChanged);
         diagnosis.ThrowRuntimeException();
 
-        // The mainframe item comes first, then one a occupied slot.
+        // The mainframe item comes first, then one for each occupied slot.
         Assert.Equal(10, diagnosis.Count);
         Assert.Equal("GNDU+ADC", diagnosis[0].Target.Name);
         IUnitDiagnosisItem failed = Item(diagnosis, "SMU3");
