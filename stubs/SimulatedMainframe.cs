@@ -62,6 +62,7 @@ namespace Stubs
             RegisterSmu();
             RegisterCmu();
             RegisterSelector();
+            RegisterSelfTest();
         }
 
         /// <summary>
@@ -182,6 +183,7 @@ namespace Stubs
         {
             AbortDiagnosis();
             AbortCmu();
+            AbortSelfTest();
             return null;
         }
 
