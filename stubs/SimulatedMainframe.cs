@@ -27,7 +27,7 @@ namespace Stubs
         /// </summary>
         public static readonly string[] DefaultUnits =
         {
-            "ASHRSMU", "HRSMU", "MPSMU", "HPSMU", "HCSMU", "HCSMU", "HVSMU", "MFCMU", "SPGU", null,
+            "ASHRSMU", "HRSMU", "MPSMU", "HPSMU", "HCSMU", "HCSMU", "HVSMU", "MFCMU", "SPGU", "HVCU",
         };
 
         private delegate string Handler(string[] parameters);
@@ -62,6 +62,7 @@ namespace Stubs
             RegisterSmu();
             RegisterCmu();
             RegisterSelector();
+            RegisterExpander();
         }
 
         /// <summary>

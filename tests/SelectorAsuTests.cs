@@ -187,7 +187,7 @@ public class AsuTests
         var context = new SetupContext(new ControlUnitIO(mainframe));
         var mounting = new AsuMounting(context);
 
-        Assert.Equal(9, mounting.Count);
+        Assert.Equal(10, mounting.Count);
         Assert.Equal(1, mounting.UnmountedCount);
         AsuMountingItem hr = mounting[1];
         Assert.True(hr.AsuMountable);

@@ -6,7 +6,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
     /// <summary>
     /// Sets up an accessory on the digital I/O port; Active once it is set up.
     /// </summary>
-    public interface IExternalResourceControl
+    public interface IExternalResourceControl : ServiceInterface.IExternalResourceControl
     {
         bool Active { get; }
         event EventHandler ActiveChanged;

@@ -5,6 +5,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
     /// </summary>
     public class ErrorCode
     {
+        // The errors of the expanders on the digital I/O port.
+        public const int HvceNotFound = 3050;
+        public const int HvcuSelfTestFailed = 3051;
+        public const int UhveNotFound = 3060;
+
         private int code;
 
         public ErrorCode(int code)

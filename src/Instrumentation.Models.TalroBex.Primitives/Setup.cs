@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
 using ISmuDescriptor = Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface.ISmuDescriptor;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
@@ -65,7 +67,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             {
                 if (mask == null || Array.IndexOf(mask, new ErrorCode(error.Code)) < 0)
                 {
-                    throw new GenericSetupException(error.Code, error.Message);
+                    throw CreateException(error);
                 }
             }
         }
@@ -96,6 +98,23 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         protected Smu MapInCtxt(ISmuDescriptor descriptor) => context.Configuration.Map[descriptor] as Smu;
 
+        /// <summary>
+        /// The channel of the SMU in the map without masked slots; throws
+        /// InvalidResourceDescriptorException when it is masked, missing or not an SMU.
+        /// </summary>
+        protected Channel ChannelOf(SmuDescriptor descriptor)
+        {
+            try
+            {
+                Smu smu = MapInCtxt(descriptor);
+                if (smu != null) { return smu.Channel; }
+            }
+            catch (ArgumentException)
+            {
+            }
+            throw new InvalidResourceDescriptorException(descriptor);
+        }
+
         protected void ExecWithCuioLockContext(ExecFunc f)
         {
             using (context.Cuio.LockContext())
@@ -125,6 +144,21 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             while (!context.Cuio.WaitForIssue(TimeSpan.FromMilliseconds(100)))
             {
+            }
+        }
+
+        /// <summary>
+        /// The exception an instrument error stands for; the errors of the expanders on the
+        /// digital I/O port have their own.
+        /// </summary>
+        private static SetupException CreateException(ErrQR error)
+        {
+            switch (error.Code)
+            {
+                case ErrorCode.HvceNotFound: return new HvceNotFoundException(error.Message);
+                case ErrorCode.HvcuSelfTestFailed: return new HvceHvcuSelfTestFailedException(error.Message);
+                case ErrorCode.UhveNotFound: return new UhveNotFoundException(error.Message);
+                default: return new GenericSetupException(error.Code, error.Message);
             }
         }
 

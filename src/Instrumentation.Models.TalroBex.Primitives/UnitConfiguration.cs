@@ -56,6 +56,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// The installed high-current SMUs, paired or not.
         /// </summary>
         public List<HcSmu> HcSmus => installed.FindAll(unit => unit is HcSmu).ConvertAll(unit => (HcSmu)unit);
+        /// <summary>
+        /// The installed HVCUs, the units behind the high-voltage current expander.
+        /// </summary>
+        public List<ChannelUnit> Hvcus => installed.FindAll(unit => unit.Model == "HVCU");
 
         /// <summary>
         /// The units, masked or not, in slot order; a dual SMU stands for its pair.
