@@ -27,7 +27,7 @@ namespace Stubs
         /// </summary>
         public static readonly string[] DefaultUnits =
         {
-            "ASHRSMU", "HRSMU", "MPSMU", "HPSMU", "HCSMU", "HCSMU", "HVSMU", "MFCMU", "SPGU", null,
+            "ASHRSMU", "HRSMU", "MPSMU", "HPSMU", "HCSMU", "HCSMU", "HVSMU", "MFCMU", "SPGU", "HVCU",
         };
 
         private delegate string Handler(string[] parameters);
@@ -63,6 +63,7 @@ namespace Stubs
             RegisterCmu();
             RegisterSelector();
             RegisterSelfTest();
+            RegisterExpander();
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ public class UnitDiagnosisTests
         diagnosis.ThrowRuntimeException();
 
         // The mainframe item comes first, then one for each occupied slot.
-        Assert.Equal(10, diagnosis.Count);
+        Assert.Equal(11, diagnosis.Count);
         Assert.Equal("GNDU+ADC", diagnosis[0].Target.Name);
         IUnitDiagnosisItem failed = Item(diagnosis, "SMU3");
         Assert.Equal("FAIL", failed.Result.Name);
