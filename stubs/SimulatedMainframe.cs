@@ -60,6 +60,7 @@ namespace Stubs
             handlers["EXT"] = p => { extended = ParseInt(p, 0, 0, 1) == 1; return null; };
             RegisterDiagnosis();
             RegisterSmu();
+            RegisterSweep();
         }
 
         /// <summary>
@@ -179,6 +180,7 @@ namespace Stubs
         private string Abort()
         {
             AbortDiagnosis();
+            AbortSweep();
             return null;
         }
 

@@ -4,9 +4,22 @@ using System.Linq;
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
 {
     /// <summary>
-    /// One datum in the 8-byte binary format: byte 0 the status (bit 0 overflow), byte 1 the signed
-    /// range code, bytes 2 to 5 the signed count of millionths of the range's full scale, big
-    /// endian, byte 6 unused and byte 7 the channel.
+    /// What a datum is: a measured current or voltage, a time stamp, or the value a sweep source
+    /// forced.
+    /// </summary>
+    public enum DatumType
+    {
+        Current = 0,
+        Voltage = 1,
+        Time = 2,
+        Source = 3,
+    }
+
+    /// <summary>
+    /// One datum in the 8-byte binary format: byte 0 the status (bit 0 overflow, bit 1 compliance,
+    /// bit 6 last datum of a step, bit 7 end of the data), byte 1 the signed range code, bytes 2 to
+    /// 5 the signed count of millionths of the range's full scale, big endian, byte 6 the datum
+    /// type and byte 7 the channel.
     /// </summary>
     public class DataFmt1XBin8B
     {
@@ -25,6 +38,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         }
 
         public bool Overflow => (blob[0] & 1) != 0;
+        public bool Compliance => (blob[0] & 2) != 0;
+        public bool StepEnd => (blob[0] & 0x40) != 0;
+        public bool DataEnd => (blob[0] & 0x80) != 0;
+        public DatumType Type => (DatumType)blob[6];
         public int RangeCode => (sbyte)blob[1];
         public int Count => (blob[2] << 24) | (blob[3] << 16) | (blob[4] << 8) | blob[5];
         public int Channel => blob[7];

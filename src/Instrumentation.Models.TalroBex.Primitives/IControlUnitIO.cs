@@ -25,6 +25,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// True when the firmware can pair high-current SMUs.
         /// </summary>
         bool DualHcSmuSupported { get; }
+        /// <summary>
+        /// The output voltage above which an open interlock stops the outputs, in V.
+        /// </summary>
+        double InterlockVth { get; }
 
         /// <summary>
         /// Keeps other threads from the instrument until the token is disposed, on any thread.

@@ -44,6 +44,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public abstract void SetUp();
 
         /// <summary>
+        /// A copy of the setup; a setup holding other setups or lists copies them too.
+        /// </summary>
+        public virtual object Clone() => MemberwiseClone();
+
+        /// <summary>
         /// Replaces the context; runs before SetUp.
         /// </summary>
         public virtual void Preset(ISetupContext context)

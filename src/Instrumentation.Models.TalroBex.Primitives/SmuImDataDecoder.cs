@@ -5,7 +5,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
     /// Turns a binary current datum into amperes. The datum carries its own range, so the value
-    /// does not depend on the A/D converter; an overflow is NaN marked "Overflow".
+    /// does not depend on the A/D converter; an overflow is NaN marked "Overflow", a value at the
+    /// compliance is marked "Compliance".
     /// </summary>
     public class SmuImDataDecoder
     {
@@ -24,7 +25,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             {
                 return new QualifiedDouble(double.NaN, digits, resolution, new ValidityQualifier(false, "Overflow"));
             }
-            return new QualifiedDouble(data.Count * resolution, digits, resolution, new ValidValidityQualifier());
+            return new QualifiedDouble(data.Count * resolution, digits, resolution, data.Compliance ? new ValidityQualifier(true, "Compliance") : new ValidValidityQualifier());
         }
     }
 

@@ -15,6 +15,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 
         public double SourceValue { get; set; }
         public double ComplianceValue { get; set; }
+        /// <summary>
+        /// A step bias is a constant output, never a pulse.
+        /// </summary>
+        public bool Pulsed => false;
 
         [XmlIgnore]
         public IQualifiedDouble Source

@@ -14,6 +14,8 @@ namespace Agilent.B1500.Library
     {
         public const string ProfileVariable = "TALROBEX_PROFILE";
 
+        private ModuleProperties properties;
+
         protected FunctionModule()
         {
         }
@@ -60,6 +62,14 @@ namespace Agilent.B1500.Library
         /// </summary>
         protected virtual void OnSave()
         {
+        }
+
+        /// <summary>
+        /// Adds to the properties the library keeps for the module.
+        /// </summary>
+        protected void SetProperty(ModuleProperties property)
+        {
+            properties |= property;
         }
 
         public void Dispose()

@@ -1,0 +1,29 @@
+using Agilent.B1500.DataModels;
+
+namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
+{
+    /// <summary>
+    /// Reads the columns of one setup out of the data the instrument sends after a trigger, one
+    /// row a call.
+    /// </summary>
+    public interface IChannelDataReader
+    {
+        /// <summary>
+        /// The reader's columns, in the order it fills them.
+        /// </summary>
+        DatumDescriptorSet DatumDscrs { get; }
+        /// <summary>
+        /// True once the reader has seen the end of a trigger's data; ClearDataEnded resets it.
+        /// </summary>
+        bool DataEnded { get; }
+
+        DatumDescriptorSet CloneDatumDscrs();
+        /// <summary>
+        /// Fills row[offset..] with the next row's columns: 0 or more when it read a row, less
+        /// than 0 at the end of the trigger's data. Throws Bus.ServiceInterface.TimeoutException
+        /// when nothing comes in time.
+        /// </summary>
+        int Read(int timeout, IQualifiedDouble[] row, int offset);
+        void ClearDataEnded();
+    }
+}

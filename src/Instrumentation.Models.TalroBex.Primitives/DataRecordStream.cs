@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
+{
+    /// <summary>
+    /// The data the instrument sends after each trigger, taken a step's record at a time and
+    /// shared by the readers of one control unit. The data come as 8-byte datums; a step's record
+    /// ends with a datum marked as the step's last, a trigger's data with a datum marked as the
+    /// end. The readers of a measurement read a row in turn: the first to ask takes the next
+    /// record from the instrument, the others take the same one.
+    /// </summary>
+    public class DataRecordStream
+    {
+        private const int DatumSize = 8;
+
+        private static ConditionalWeakTable<IControlUnitIO, DataRecordStream> streams = new ConditionalWeakTable<IControlUnitIO, DataRecordStream>();
+
+        private IControlUnitIO cuio;
+        private List<DataFmt1XBin8B> pending = new List<DataFmt1XBin8B>();
+        private DataRecord current;
+        private int taken;
+        private int triggers;
+        private int takenAtTrigger;
+
+        private DataRecordStream(IControlUnitIO cuio)
+        {
+            this.cuio = cuio;
+        }
+
+        /// <summary>
+        /// The count of records and ends taken so far.
+        /// </summary>
+        public int Taken => taken;
+        /// <summary>
+        /// The count of triggers sent so far.
+        /// </summary>
+        public int Triggers => triggers;
+        /// <summary>
+        /// Taken as it was at the last trigger: what was taken before is no data of that trigger.
+        /// </summary>
+        public int TakenAtTrigger => takenAtTrigger;
+        /// <summary>
+        /// The record taken last; null when that was the end of a trigger's data.
+        /// </summary>
+        public DataRecord Current => current;
+
+        public static DataRecordStream Of(IControlUnitIO cuio) => streams.GetValue(cuio, key => new DataRecordStream(key));
+
+        /// <summary>
+        /// Notes that a trigger goes out; the data that come next are its.
+        /// </summary>
+        public void Triggered()
+        {
+            triggers++;
+            takenAtTrigger = taken;
+        }
+
+        /// <summary>
+        /// Takes the next record or end. Throws Bus.ServiceInterface.TimeoutException when none
+        /// comes in time; the datums read by then are kept for the next call.
+        /// </summary>
+        public void TakeNext(int timeout)
+        {
+            for (;;)
+            {
+                DataFmt1XBin8B datum = new DataFmt1XBin8B(cuio.ReadAsByteArray(DatumSize, timeout));
+                if (datum.DataEnd)
+                {
+                    current = null;
+                    break;
+                }
+                pending.Add(datum);
+                if (datum.StepEnd)
+                {
+                    current = new DataRecord(pending.ToArray());
+                    break;
+                }
+            }
+            pending.Clear();
+            taken++;
+        }
+    }
+}

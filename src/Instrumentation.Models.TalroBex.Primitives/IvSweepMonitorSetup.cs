@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
+{
+    /// <summary>
+    /// What the instrument measures at each step of a sweep: the channels of the measured data
+    /// selected, and the time stamp, named TimeStampName, when it is selected. A selection names
+    /// its measured data by the descriptors the setups collect, which carry their channels.
+    /// </summary>
+    public class IvSweepMonitorSetup : Setup, IIvSweepMonitorSetup
+    {
+        public enum Modes
+        {
+            Simple,
+            Pulsed,
+            MultiStep,
+        }
+
+        private Channel[] channels = new Channel[0];
+        private bool timeStamped;
+
+        public Modes Mode { get; set; }
+        public string TimeStampName { get; set; } = "Time";
+
+        private MeasuredDatumDescriptor TimeStamp => new MeasuredDatumDescriptor(TimeStampName, Channel.Null, DatumType.Time);
+
+        public void CollectTimeStampData(DatumDescriptorSet set) => set.Add(TimeStamp);
+
+        /// <summary>
+        /// Takes the time stamp if it is selected; every channel with a measured datum selected
+        /// measures.
+        /// </summary>
+        public IChannelDataReader SelectData(DatumDescriptorSet selection)
+        {
+            List<Channel> measuring = new List<Channel>();
+            for (int i = 0; i < selection.Count; i++)
+            {
+                MeasuredDatumDescriptor datum = selection[i] as MeasuredDatumDescriptor;
+                if (datum != null && datum.Type != DatumType.Time && !measuring.Contains(datum.Channel)) { measuring.Add(datum.Channel); }
+            }
+            channels = measuring.ToArray();
+            DataRecordReader reader = new DataRecordReader(Context);
+            MeasuredDatumDescriptor timeStamp = TimeStamp;
+            timeStamped = selection.IndexOf(timeStamp) >= 0;
+            if (timeStamped) { reader.Add(timeStamp, timeStamp.Read); }
+            return reader;
+        }
+
+        /// <summary>
+        /// Sets the binary data format, the time stamp and the measurement mode with its channels.
+        /// </summary>
+        public override void SetUp()
+        {
+            Context.Cuio.Write(new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off });
+            Context.Cuio.Write(new Tsc { Mode = timeStamped ? Switch.On : Switch.Off });
+            Mm.Modes mode = Mode == Modes.Pulsed ? Mm.Modes.PulsedSweep : Mm.Modes.Staircase;
+            Context.Cuio.Write(new Mm { Mode = mode, Channels = channels.Length == 0 ? null : new ChannelCollection(channels) });
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
+{
+    /// <summary>
+    /// The constant outputs held on other channels while a measurement runs.
+    /// </summary>
+    public class MultiChannelBiasSetup : Setup, IMultiChannelBiasSetup
+    {
+        public BiasSetupSequence Sequence { get; set; } = new BiasSetupSequence();
+
+        public override void SetUp()
+        {
+            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.SetUp(); }
+        }
+
+        public void Inspect()
+        {
+            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.Inspect(); }
+        }
+
+        public void CollectData(DatumDescriptorSet set)
+        {
+            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.CollectData(set); }
+        }
+
+        public IChannelDataReader SelectData(DatumDescriptorSet selection)
+        {
+            DataRecordReader reader = new DataRecordReader(Context);
+            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.SelectData(selection, reader); }
+            return reader;
+        }
+
+        /// <summary>
+        /// The biases run on the auto range, which every output fits: nothing to confine.
+        /// </summary>
+        public void ConfineSourceRange()
+        {
+        }
+
+        public override object Clone()
+        {
+            MultiChannelBiasSetup copy = (MultiChannelBiasSetup)base.Clone();
+            copy.Sequence = new BiasSetupSequence();
+            foreach (SmuIvBiasSetup bias in Sequence) { copy.Sequence.Add((SmuIvBiasSetup)bias.Clone()); }
+            return copy;
+        }
+
+        /// <summary>
+        /// Gives every bias this setup's context, as the host adds them after the preset.
+        /// </summary>
+        private BiasSetupSequence PresetSequence()
+        {
+            foreach (SmuIvBiasSetup bias in Sequence) { bias.Preset(Context); }
+            return Sequence;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Xml.Serialization;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+
+namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
+{
+    /// <summary>
+    /// An SMU forcing a constant Value through the measurement.
+    /// </summary>
+    public class SmuIvBiasSetup : SmuSourceSetup
+    {
+        public double Value { get; set; }
+
+        [XmlIgnore]
+        public SmuStepBiasIntrinsic Bias => CreateBias(Value);
+
+        public override void SetUp() => Context.Cuio.Write(Bias.CreateCommand(Channel));
+
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException when the SMU cannot force the value with the
+        /// compliance.
+        /// </summary>
+        public void Inspect() => Inspect(Value);
+
+        protected override Func<DataRecord, IQualifiedDouble> CreateForcedColumn(Channel channel) => record => new QualifiedDouble(Value);
+    }
+}

@@ -1,0 +1,176 @@
+// Stands in for the instrument: the staircase sweep. On the trigger it steps the sweep source
+// into its load and sends one record per step, with each measuring channel's reading, the time
+// stamp and the forced value, then an end mark, all as 8-byte binary datums.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Stubs
+{
+    public partial class SimulatedMainframe
+    {
+        private const int StatusCompliance = 0x02;
+        private const int StatusStepEnd = 0x40;
+        private const int StatusDataEnd = 0x80;
+        private const byte TypeCurrent = 0;
+        private const byte TypeVoltage = 1;
+        private const byte TypeTime = 2;
+        private const byte TypeSource = 3;
+        private const int StaircaseMode = 2;
+
+        private SweepSource sweepSource;
+        private int measurementMode;
+        private List<int> measuring = new List<int>();
+        private bool timeStamp;
+        private double hold;
+        private double delay;
+        private byte[] heldData;
+        private Timer release;
+
+        /// <summary>
+        /// How long after the trigger a sweep's data come; an abort before then drops them.
+        /// </summary>
+        public TimeSpan SweepTime { get; set; }
+
+        /// <summary>
+        /// True while a sweep's data wait for the sweep time.
+        /// </summary>
+        public bool Sweeping
+        {
+            get { lock (sync) { return heldData != null; } }
+        }
+
+        private void RegisterSweep()
+        {
+            handlers["WV"] = p => SetSweep(p, false);
+            handlers["WI"] = p => SetSweep(p, true);
+            handlers["WT"] = p => { hold = ParseBetween(p, 0, 0, 655.35); delay = ParseBetween(p, 1, 0, 65.535); return null; };
+            handlers["WAT"] = p => { ParseInt(p, 0, 1, 2); ParseBetween(p, 1, 0, 10); return null; };
+            handlers["MM"] = SetMeasurement;
+            handlers["TSC"] = p => { timeStamp = ParseInt(p, 0, 0, 1) == 1; return null; };
+            handlers["XE"] = p => Execute();
+            handlers["ERRMSK"] = p => { ParseInt(p, 0, 0, 999); ParseInt(p, 1, 0, 1); return null; };
+            handlers["XXPARAM3"] = p =>
+            {
+                if (!extended) { throw new ArgumentException("XXPARAM3 needs the extended command mode."); }
+                ParseInt(p, 0, 0, 1);
+                return null;
+            };
+        }
+
+        /// <summary>
+        /// WV or WI: channel, mode (1, linear), range, start, stop, steps and compliance. The
+        /// channel must be connected.
+        /// </summary>
+        private string SetSweep(string[] parameters, bool current)
+        {
+            int channel = SmuChannel(parameters, 0);
+            ParseInt(parameters, 1, 1, 1);
+            ParseInt(parameters, 2, -2000, 2000);
+            SweepSource source = new SweepSource { Channel = channel, Current = current, Start = ParseDouble(parameters, 3), Stop = ParseDouble(parameters, 4) };
+            source.Steps = ParseInt(parameters, 5, 1, 10001);
+            source.Compliance = ParsePositive(parameters, 6);
+            if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
+            sweepSource = source;
+            return null;
+        }
+
+        private string SetMeasurement(string[] parameters)
+        {
+            int mode = ParseInt(parameters, 0, 1, 16);
+            List<int> channels = new List<int>();
+            for (int i = 1; i < parameters.Length; i++) { channels.Add(SmuChannel(parameters, i)); }
+            measurementMode = mode;
+            measuring = channels;
+            return null;
+        }
+
+        /// <summary>
+        /// Steps the sweep source; each step's readings come from the load model, a current held
+        /// at its compliance marked so.
+        /// </summary>
+        private string Execute()
+        {
+            SweepSource source = sweepSource;
+            if (source == null || measurementMode != StaircaseMode) { throw new ArgumentException("No staircase sweep is set up."); }
+            if (format != 13) { throw new ArgumentException("Sweep data are sent in format 13 only."); }
+            if (!IsConnected(source.Channel)) { throw new ArgumentException("Channel " + source.Channel + " is not connected."); }
+            List<byte> data = new List<byte>();
+            for (int i = 0; i < source.Steps; i++)
+            {
+                double value = source.Steps < 2 ? source.Start : source.Start + (source.Stop - source.Start) * i / (source.Steps - 1);
+                forces[source.Channel] = new Force { Current = source.Current, Source = value, Compliance = source.Compliance };
+                foreach (int channel in measuring)
+                {
+                    Force force;
+                    bool currentForced = forces.TryGetValue(channel, out force) && force.Current;
+                    bool atCompliance = force != null && Math.Abs(force.Source * (force.Current ? Loads[channel] : 1 / Loads[channel])) > force.Compliance;
+                    double reading = currentForced ? OutputVoltage(channel) : OutputCurrent(channel) + Leakages[channel];
+                    AddDatum(data, atCompliance ? StatusCompliance : 0, reading, currentForced ? TypeVoltage : TypeCurrent, channel);
+                }
+                if (timeStamp) { AddDatum(data, 0, hold + i * delay, TypeTime, 0); }
+                AddDatum(data, StatusStepEnd, value, TypeSource, source.Channel);
+            }
+            AddDatum(data, StatusDataEnd, 0, 0, 0);
+            if (SweepTime > TimeSpan.Zero)
+            {
+                heldData = data.ToArray();
+                release = new Timer(state => ReleaseSweep(), null, SweepTime, Timeout.InfiniteTimeSpan);
+            }
+            else
+            {
+                output.AddRange(data);
+                Monitor.PulseAll(sync);
+            }
+            return null;
+        }
+
+        private void ReleaseSweep()
+        {
+            lock (sync)
+            {
+                if (heldData == null) { return; }
+                output.AddRange(heldData);
+                heldData = null;
+                Monitor.PulseAll(sync);
+            }
+        }
+
+        private void AbortSweep()
+        {
+            heldData = null;
+            release?.Dispose();
+        }
+
+        /// <summary>
+        /// One datum on the smallest range whose full scale, 10^(code - 20) of its unit, holds the
+        /// value.
+        /// </summary>
+        private static void AddDatum(List<byte> data, int status, double value, byte type, int channel)
+        {
+            int code = value == 0 ? 1 : Math.Clamp((int)Math.Ceiling(Math.Log10(Math.Abs(value))) + 20, 1, 40);
+            int count = (int)Math.Round(value / Math.Pow(10, code - 20) * 1e6);
+            data.AddRange(new byte[] { (byte)status, (byte)code, (byte)(count >> 24), (byte)(count >> 16), (byte)(count >> 8), (byte)count, type, (byte)channel });
+        }
+
+        private static double ParseBetween(string[] parameters, int index, double min, double max)
+        {
+            double value = ParseDouble(parameters, index);
+            if (value < min || value > max) { throw new ArgumentException("Parameter " + (index + 1) + " out of range."); }
+            return value;
+        }
+
+        /// <summary>
+        /// The staircase a sweep channel forces.
+        /// </summary>
+        private class SweepSource
+        {
+            public int Channel;
+            public bool Current;
+            public double Start;
+            public double Stop;
+            public int Steps;
+            public double Compliance;
+        }
+    }
+}
