@@ -64,6 +64,7 @@ namespace Stubs
             RegisterSelector();
             RegisterSelfTest();
             RegisterExpander();
+            RegisterSweep();
         }
 
         /// <summary>
@@ -185,6 +186,7 @@ namespace Stubs
             AbortDiagnosis();
             AbortCmu();
             AbortSelfTest();
+            AbortSweep();
             return null;
         }
 
