@@ -112,10 +112,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             Context.Cuio.Write(new Intrinsics.Cl());
             Context.Cuio.Write(new Intrinsics.Cnx(
                 new[] { GetMfCmuChannel() }));
-            cond = CreateStartCondition(RouteMapping.Routes);
             // Loads the existing calibration file so paths not recalibrated keep their previous
             // correction data.
             Reset();
+            cond = CreateStartCondition(RouteMapping.Routes);
         }
 
         private void Finishing()

@@ -50,6 +50,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             activeChanged = (sender, args) => { };
             commandIssuing = (sender, args) => { };
             commandIssued = (sender, args) => { };
+            PortControl.Idled += SetDefaultPath;
         }
 
         event EventHandler SFn.IExternalResourceControl.ActiveChanged

@@ -81,6 +81,13 @@ namespace Stubs
         /// </summary>
         public bool CmuHold { get; set; }
         /// <summary>
+        /// A held correction or phase compensation run waits for AB.
+        /// </summary>
+        public bool CmuRunHeld
+        {
+            get { lock (sync) { return cmuRunHeld; } }
+        }
+        /// <summary>
         /// The last averaging set: mode and coefficient.
         /// </summary>
         public int[] CmuAveraging { get; private set; }
@@ -115,6 +122,8 @@ namespace Stubs
         /// </summary>
         private Complex MeasureImpedance(double frequency)
         {
+            Complex? throughCma = MeasureThroughCma(frequency);
+            if (throughCma.HasValue) { return throughCma.Value; }
             double omega = 2 * Math.PI * frequency;
             Complex admittance = new Complex(CmuConductance, omega * (CmuCapacitance + FixtureCapacitance));
             return new Complex(FixtureResistance, omega * FixtureInductance) + 1 / admittance;

@@ -62,6 +62,7 @@ namespace Stubs
             RegisterSmu();
             RegisterCmu();
             RegisterSelector();
+            RegisterCma();
         }
 
         /// <summary>

@@ -32,6 +32,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         public Cnx() : base("CNX")
         {
         }
+
+        public Cnx(params Channel[] channels) : this()
+        {
+            Channels = new ChannelCollection(channels);
+        }
     }
 
     /// <summary>

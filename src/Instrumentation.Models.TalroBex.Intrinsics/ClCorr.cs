@@ -12,6 +12,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
             /// </summary>
             SpecificFrequencyPoint = 1,
             /// <summary>
+            /// Clears the list and its data but keeps the standards and the corrections' settings.
+            /// </summary>
+            CorrectionInformationOnly = SpecificFrequencyPoint,
+            /// <summary>
             /// Sets the instrument's default list.
             /// </summary>
             AllFrequencyPoints = 2,

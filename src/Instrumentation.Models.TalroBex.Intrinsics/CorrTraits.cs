@@ -10,6 +10,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         /// </summary>
         public enum Models
         {
+            /// <summary>
+            /// No model: the data stand as they are, as a series resistance and reactance.
+            /// </summary>
+            DataOnlySeriesRS = 0,
             ResistanceAndReactance = 1,
             ConductanceAndSusceptance = 2,
             CapacitanceAndConductanceInParallel = 100,

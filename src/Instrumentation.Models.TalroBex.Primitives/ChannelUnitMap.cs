@@ -46,6 +46,24 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             return set;
         }
 
+        /// <summary>
+        /// The SMUs of one kind.
+        /// </summary>
+        public SmuDescriptorSet GetSmuDescriptors<TQualifier>() where TQualifier : SmuQualifier
+        {
+            return new SmuDescriptorSet(Array.FindAll(GetSmuDescriptors().ToArray(), smu => smu.Qualifier is TQualifier));
+        }
+
+        public CmuDescriptorSet GetCmuDescriptors()
+        {
+            CmuDescriptorSet set = new CmuDescriptorSet();
+            foreach (IResourceDescriptor descriptor in descriptors)
+            {
+                if (descriptor is CmuDescriptor cmu) { set.Add(cmu); }
+            }
+            return set;
+        }
+
         internal ChannelUnit[] GetChannelUnits() => units.ToArray();
 
         internal void Add(IResourceDescriptor descriptor, ChannelUnit unit)

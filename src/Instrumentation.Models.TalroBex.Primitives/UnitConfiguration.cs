@@ -67,6 +67,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public Cmu[] GetCmus() => installed.FindAll(unit => unit is Cmu).ConvertAll(unit => (Cmu)unit).ToArray();
 
+        /// <summary>
+        /// True for a B1506A built without a CMU, whose device capacitance selector has no CMU to
+        /// assign.
+        /// </summary>
+        public bool IsAgB1506A_Hx0() => mainFrame.Model == "B1506A" && GetCmus().Length == 0;
+
         public void Mask(Slot slot)
         {
             lock (masked) { if (!masked.Contains(slot)) { masked.Add(slot); } }
