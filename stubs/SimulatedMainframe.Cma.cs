@@ -1,6 +1,6 @@
 // Stands in for the instrument: the device capacitance selector on the digital I/O port (its CMA
-// control mode bit, the units on its inputs, its path and guard, its self-test) and the CMU
-// measuring through the path that is set.
+// control mode bit, the units on its inputs, its path and guard, its self-test), the CMU
+// measuring through the path that is set, and the CMU's DC bias.
 using System;
 using System.Globalization;
 using System.Numerics;

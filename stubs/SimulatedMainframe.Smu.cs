@@ -56,8 +56,8 @@ namespace Stubs
                     Loads[i + 1] = DefaultLoad;
                 }
             }
+            // CNX, CL and DZ take the channel of any unit.
             handlers["CNX"] = p => { foreach (string c in p) { connected[UnitChannel(new[] { c }, 0)] = true; } return null; };
-            // CL and DZ take the channel of any unit.
             handlers["CL"] = p => ForChannels(p.Length == 0 ? AllChannels() : p, channel => { connected[channel] = false; forces.Remove(channel); });
             handlers["IN"] = p => ForChannels(p, channel => forces.Remove(channel));
             handlers["DZ"] = p => ForChannels(p, channel => forces.Remove(channel));
