@@ -24,6 +24,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             this.configurator = new GateChargeAdapterConfigurator(context);
             // Calibration receives this configurator so both see the same adapter selection.
             this.calibration = new GateChargeAdapterCalibration(context, this.configurator);
+            PortControl.Idled += this.SetDefaultPath;
         }
 
         IGateChargeAdapterConfigurator IGateChargeAdapterControl.Configurator

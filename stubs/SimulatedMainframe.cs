@@ -64,6 +64,7 @@ namespace Stubs
             RegisterSelector();
             RegisterSelfTest();
             RegisterExpander();
+            RegisterFixture();
         }
 
         /// <summary>

@@ -9,6 +9,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         public const int HvceNotFound = 3050;
         public const int HvcuSelfTestFailed = 3051;
         public const int UhveNotFound = 3060;
+        // The errors of the power fixture on the digital I/O port.
+        public const int PowerFixtureNotFound = 3070;
+        public const int UhcuSelfTestFailed = 3071;
+        public const int PowerFixtureEepromCrcError = 3072;
 
         private int code;
 

@@ -9,6 +9,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterf
     [XmlType(Namespace = XmlNamespace)]
     [XmlInclude(typeof(HrSmuQualifier)), XmlInclude(typeof(AsHrSmuQualifier)), XmlInclude(typeof(MpSmuQualifier)), XmlInclude(typeof(HpSmuQualifier))]
     [XmlInclude(typeof(HcSmuQualifier)), XmlInclude(typeof(DualHcSmuQualifier)), XmlInclude(typeof(HvSmuQualifier)), XmlInclude(typeof(VirtualSmuQualifier))]
+    [XmlInclude(typeof(PfSmuQualifier)), XmlInclude(typeof(UhcuQualifier)), XmlInclude(typeof(Uhcu500AQualifier))]
     public abstract class SmuQualifier
     {
         // The XML namespace of every kind, so that a descriptor in any document names its kind.
@@ -47,6 +48,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterf
     public class DualHcSmuQualifier : SmuQualifier { public DualHcSmuQualifier() : base("DHCSMU") { } }
     [XmlType(Namespace = SmuQualifier.XmlNamespace)]
     public class HvSmuQualifier : SmuQualifier { public HvSmuQualifier() : base("HVSMU") { } }
+    [XmlType(Namespace = SmuQualifier.XmlNamespace)]
+    public class PfSmuQualifier : SmuQualifier { public PfSmuQualifier() : base("PFSMU") { } }
+    [XmlType(Namespace = SmuQualifier.XmlNamespace)]
+    public class UhcuQualifier : SmuQualifier { public UhcuQualifier() : base("UHCU") { } }
+    [XmlType(Namespace = SmuQualifier.XmlNamespace)]
+    public class Uhcu500AQualifier : SmuQualifier { public Uhcu500AQualifier() : base("UHCU500A") { } }
 
     /// <summary>
     /// The kind of an SMU that is not installed; it offers the DC modes only.

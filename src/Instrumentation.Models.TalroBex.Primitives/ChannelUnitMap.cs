@@ -46,6 +46,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             return set;
         }
 
+        /// <summary>
+        /// The SMUs whose kind has the qualifier given, in slot order.
+        /// </summary>
+        public SmuDescriptorSet GetSmuDescriptors<TQualifier>() => new SmuDescriptorSet(Array.FindAll(GetSmuDescriptors().ToArray(), smu => smu.Qualifier is TQualifier));
+
         internal ChannelUnit[] GetChannelUnits() => units.ToArray();
 
         /// <summary>

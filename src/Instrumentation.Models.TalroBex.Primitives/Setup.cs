@@ -148,8 +148,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         /// <summary>
-        /// The exception an instrument error stands for; the errors of the expanders on the
-        /// digital I/O port have their own.
+        /// The exception an instrument error stands for; the errors of the expanders and the power
+        /// fixture on the digital I/O port have their own.
         /// </summary>
         private static SetupException CreateException(ErrQR error)
         {
@@ -158,6 +158,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 case ErrorCode.HvceNotFound: return new HvceNotFoundException(error.Message);
                 case ErrorCode.HvcuSelfTestFailed: return new HvceHvcuSelfTestFailedException(error.Message);
                 case ErrorCode.UhveNotFound: return new UhveNotFoundException(error.Message);
+                case ErrorCode.PowerFixtureNotFound: return new PowerFixtureNotFoundException(error.Message);
+                case ErrorCode.UhcuSelfTestFailed: return new PowerFixtureUhcuSelfTestFailedException(error.Message);
+                case ErrorCode.PowerFixtureEepromCrcError: return new AgN1265AEepromCrcException(error.Message);
                 default: return new GenericSetupException(error.Code, error.Message);
             }
         }

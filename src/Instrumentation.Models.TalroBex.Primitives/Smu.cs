@@ -146,6 +146,27 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     }
 
     /// <summary>
+    /// An SMU of the power fixture mainframe that drives the fixture's gate, current load or UHCU
+    /// monitors.
+    /// </summary>
+    public class PfSmu : Smu
+    {
+        public PfSmu(Channel channel, ModuleSlot slot, string model, string revision)
+            : base(channel, slot, model, revision, new SmuTraits(new PfSmuQualifier(), 100, 0.1, 2, AdcType.HrAdc, AdcType.HsAdc)) { }
+    }
+
+    /// <summary>
+    /// An ultra-high-current unit behind the power fixture; the UHCU500A is its lower-current kind.
+    /// </summary>
+    public class Uhcu : Smu
+    {
+        public Uhcu(Channel channel, ModuleSlot slot, string model, string revision)
+            : base(channel, slot, model, revision, model == "UHCU500A"
+                ? new SmuTraits(new Uhcu500AQualifier(), 120, 500, 60000, AdcType.HsAdc)
+                : new SmuTraits(new UhcuQualifier(), 60, 1500, 90000, AdcType.HsAdc)) { }
+    }
+
+    /// <summary>
     /// Stands for an SMU that is not installed: it answers on no channel.
     /// </summary>
     public class VirtualSmu : Smu

@@ -60,6 +60,21 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// The installed HVCUs, the units behind the high-voltage current expander.
         /// </summary>
         public List<ChannelUnit> Hvcus => installed.FindAll(unit => unit.Model == "HVCU");
+        /// <summary>
+        /// The installed UHCUs, the units behind the power fixture.
+        /// </summary>
+        public List<ChannelUnit> Uhcus => installed.FindAll(unit => unit is Uhcu);
+
+        /// <summary>
+        /// A power fixture mainframe whose high current comes from an HCSMU: it has no UHCU.
+        /// </summary>
+        public bool IsAgB1506A_HC() => IsAgB1506A() && Uhcus.Count == 0;
+
+        /// <summary>
+        /// A power fixture mainframe without the aux V/I measurement unit: it has fewer than four
+        /// fixture SMUs.
+        /// </summary>
+        public bool IsAgB1506A_Hx0() => IsAgB1506A() && masklessMap.GetSmuDescriptors<PfSmuQualifier>().Count < 4;
 
         /// <summary>
         /// The units, masked or not, in slot order; a dual SMU stands for its pair.
@@ -90,6 +105,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             masklessMap = BuildMap();
         }
 
+        private bool IsAgB1506A() => mainFrame.Model == "B1506A" || mainFrame.Model == "B1506X";
+
         private ChannelUnitMap BuildMap()
         {
             ChannelUnitMap map = new ChannelUnitMap();
@@ -115,6 +132,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 case "HCSMU": return new HcSmu(channel, slot, model, revision);
                 case "HVSMU": return new HvSmu(channel, slot, model, revision);
                 case "MFCMU": return new MfCmu(channel, slot, model, revision);
+                case "PFSMU": return new PfSmu(channel, slot, model, revision);
+                case "UHCU":
+                case "UHCU500A": return new Uhcu(channel, slot, model, revision);
                 default: return new ChannelUnit(channel, slot, model, revision);
             }
         }
