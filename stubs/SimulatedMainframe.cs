@@ -66,6 +66,7 @@ namespace Stubs
             RegisterExpander();
             RegisterSweep();
             RegisterCma();
+            RegisterFixture();
         }
 
         /// <summary>
