@@ -230,6 +230,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             return result;
         }
 
+        public override int Var2Count {
+            get { return sweep.Secondary.Sweep.Sequence.Count; }
+        }
+
         /// <summary>
         /// Programs the instrument and then runs the stepped sweep. The nested finally blocks stay
         /// in place on every exit path, including aborts and errors. The queue is always closed,

@@ -56,7 +56,7 @@ namespace Stubs
                     Loads[i + 1] = DefaultLoad;
                 }
             }
-            handlers["CNX"] = p => { foreach (string c in p) { connected[SmuChannel(new[] { c }, 0)] = true; } return null; };
+            handlers["CNX"] = p => { foreach (string c in p) { connected[UnitChannel(new[] { c }, 0)] = true; } return null; };
             // CL and DZ take the channel of any unit.
             handlers["CL"] = p => ForChannels(p.Length == 0 ? AllChannels() : p, channel => { connected[channel] = false; forces.Remove(channel); });
             handlers["IN"] = p => ForChannels(p, channel => forces.Remove(channel));

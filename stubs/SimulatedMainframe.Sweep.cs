@@ -77,9 +77,9 @@ namespace Stubs
 
         private string SetMeasurement(string[] parameters)
         {
-            int mode = ParseInt(parameters, 0, 1, 16);
+            int mode = ParseInt(parameters, 0, 1, CvSweepMode);
             List<int> channels = new List<int>();
-            for (int i = 1; i < parameters.Length; i++) { channels.Add(SmuChannel(parameters, i)); }
+            for (int i = 1; i < parameters.Length; i++) { channels.Add(mode == CvSweepMode ? CvSweepChannel(parameters, i) : SmuChannel(parameters, i)); }
             measurementMode = mode;
             measuring = channels;
             return null;
@@ -91,6 +91,7 @@ namespace Stubs
         /// </summary>
         private string Execute()
         {
+            if (measurementMode == CvSweepMode) { return SendSweep(ExecuteCvSweep()); }
             SweepSource source = sweepSource;
             if (source == null || measurementMode != StaircaseMode) { throw new ArgumentException("No staircase sweep is set up."); }
             if (format != 13) { throw new ArgumentException("Sweep data are sent in format 13 only."); }
@@ -112,6 +113,14 @@ namespace Stubs
                 AddDatum(data, StatusStepEnd, value, TypeSource, source.Channel);
             }
             AddDatum(data, StatusDataEnd, 0, 0, 0);
+            return SendSweep(data);
+        }
+
+        /// <summary>
+        /// Sends a sweep's data, after the sweep time when one is set.
+        /// </summary>
+        private string SendSweep(List<byte> data)
+        {
             if (SweepTime > TimeSpan.Zero)
             {
                 heldData = data.ToArray();

@@ -65,6 +65,7 @@ namespace Stubs
             RegisterSelfTest();
             RegisterExpander();
             RegisterSweep();
+            RegisterCvSweep();
         }
 
         /// <summary>

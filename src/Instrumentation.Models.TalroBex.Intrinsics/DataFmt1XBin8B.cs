@@ -13,6 +13,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         Voltage = 1,
         Time = 2,
         Source = 3,
+        /// <summary>
+        /// The primary and the secondary parameter a CMU measured in its impedance model.
+        /// </summary>
+        Primary = 4,
+        Secondary = 5,
     }
 
     /// <summary>
