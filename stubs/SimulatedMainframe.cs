@@ -67,6 +67,7 @@ namespace Stubs
             RegisterSweep();
             RegisterCma();
             RegisterFixture();
+            RegisterCvSweep();
         }
 
         /// <summary>
