@@ -100,14 +100,7 @@ namespace Stubs
             {
                 double value = source.Steps < 2 ? source.Start : source.Start + (source.Stop - source.Start) * i / (source.Steps - 1);
                 forces[source.Channel] = new Force { Current = source.Current, Source = value, Compliance = source.Compliance };
-                foreach (int channel in measuring)
-                {
-                    Force force;
-                    bool currentForced = forces.TryGetValue(channel, out force) && force.Current;
-                    bool atCompliance = force != null && Math.Abs(force.Source * (force.Current ? Loads[channel] : 1 / Loads[channel])) > force.Compliance;
-                    double reading = currentForced ? OutputVoltage(channel) : OutputCurrent(channel) + Leakages[channel];
-                    AddDatum(data, atCompliance ? StatusCompliance : 0, reading, currentForced ? TypeVoltage : TypeCurrent, channel);
-                }
+                foreach (int channel in measuring) { AddReading(data, channel); }
                 if (timeStamp) { AddDatum(data, 0, hold + i * delay, TypeTime, 0); }
                 AddDatum(data, StatusStepEnd, value, TypeSource, source.Channel);
             }
@@ -123,6 +116,19 @@ namespace Stubs
                 Monitor.PulseAll(sync);
             }
             return null;
+        }
+
+        /// <summary>
+        /// The channel's reading from the load model: the current, or the voltage when it forces
+        /// a current, marked when held at the compliance.
+        /// </summary>
+        private void AddReading(List<byte> data, int channel)
+        {
+            Force force;
+            bool currentForced = forces.TryGetValue(channel, out force) && force.Current;
+            bool atCompliance = force != null && Math.Abs(force.Source * (force.Current ? Loads[channel] : 1 / Loads[channel])) > force.Compliance;
+            double reading = currentForced ? OutputVoltage(channel) : OutputCurrent(channel) + Leakages[channel];
+            AddDatum(data, atCompliance ? StatusCompliance : 0, reading, currentForced ? TypeVoltage : TypeCurrent, channel);
         }
 
         private void ReleaseSweep()

@@ -7,8 +7,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
     {
         public enum Modes
         {
+            Spot = 1,
             Staircase = 2,
+            PulsedSpot = 3,
             PulsedSweep = 4,
+            MultiChannelSweep = 16,
         }
 
         public Mm() : base("MM")

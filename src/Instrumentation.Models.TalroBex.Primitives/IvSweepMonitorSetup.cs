@@ -57,8 +57,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             Context.Cuio.Write(new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off });
             Context.Cuio.Write(new Tsc { Mode = timeStamped ? Switch.On : Switch.Off });
-            Mm.Modes mode = Mode == Modes.Pulsed ? Mm.Modes.PulsedSweep : Mm.Modes.Staircase;
-            Context.Cuio.Write(new Mm { Mode = mode, Channels = channels.Length == 0 ? null : new ChannelCollection(channels) });
+            Context.Cuio.Write(new Mm { Mode = MeasurementMode, Channels = channels.Length == 0 ? null : new ChannelCollection(channels) });
         }
+
+        /// <summary>
+        /// The measurement mode the Mode stands for.
+        /// </summary>
+        protected virtual Mm.Modes MeasurementMode => Mode == Modes.Pulsed ? Mm.Modes.PulsedSweep : Mm.Modes.Staircase;
     }
 }

@@ -20,5 +20,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public void ApplyTo(SmuIvPulseSetup pulse)
         {
         }
+
+        /// <summary>
+        /// Gives the pulse the hold before its first pulse.
+        /// </summary>
+        public void ApplyTo(MultiChannelIvPulseSetup pulse) => pulse.Hold = Hold;
     }
 }

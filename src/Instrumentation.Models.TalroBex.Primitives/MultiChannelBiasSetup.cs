@@ -16,6 +16,16 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.SetUp(); }
         }
 
+        /// <summary>
+        /// Sets the biases up among pulsed outputs; constant outputs take no place in their order,
+        /// so the order given is the next one.
+        /// </summary>
+        public int SetUp(int order)
+        {
+            SetUp();
+            return order;
+        }
+
         public void Inspect()
         {
             foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.Inspect(); }

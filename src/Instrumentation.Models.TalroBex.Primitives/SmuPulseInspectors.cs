@@ -1,24 +1,71 @@
+using System;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// Checks the duty cycle of SMU pulses; no pulse is ever enabled, so none can be over it.
+    /// Checks the duty cycle of SMU pulses; a staircase sweep's pulse is never enabled, so none
+    /// can be over it.
     /// </summary>
     public static class SmuPulseDutyCycleInspector
     {
+        public const double MaxDutyCycle = 0.5;
+
         public static void Inspect(ISetupContext context, SmuIvPulseSetup pulse, IvSweepSourceSetup sweep, MultiChannelBiasSetup bias)
         {
+        }
+
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException when the pulses take more than MaxDutyCycle of a
+        /// period given; the shortest period the instrument takes keeps within it.
+        /// </summary>
+        public static void Inspect(ISetupContext context, MultiChannelIvPulseSetup pulse, MultiChannelIvSweepSourceSetup sweep, MultiChannelBiasSetup bias)
+        {
+            if (pulse.Width > MaxDutyCycle * pulse.PeriodValue)
+            {
+                throw new ArgumentOutOfRangeException(nameof(pulse), pulse.Width / pulse.PeriodValue, "The duty cycle is beyond " + MaxDutyCycle + ".");
+            }
         }
     }
 
     /// <summary>
-    /// Checks that the A/D converter's aperture fits an SMU pulse; no pulse is ever enabled.
+    /// Checks that the A/D converter's aperture fits an SMU pulse; a staircase sweep's pulse is
+    /// never enabled.
     /// </summary>
     public static class SmuPulseApertureTimingInspector
     {
         public static void Inspect(ISetupContext context, AitHsPlc adc, SmuIvPulseSetup pulse)
         {
+        }
+
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException when the aperture, the power line cycles of the
+        /// high-speed A/D converter, is longer than the pulse it measures at the end of.
+        /// </summary>
+        public static void Inspect(ISetupContext context, AitHsPlc adc, MultiChannelIvPulseSetup pulse)
+        {
+            double aperture = adc.Coeff / context.Cuio.LineFrequency;
+            if (aperture > pulse.Width)
+            {
+                throw new ArgumentOutOfRangeException(nameof(adc), aperture, "The aperture is longer than the pulse width " + pulse.Width + ".");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Checks that an SMU can hold the peak of its pulses, where they are measured.
+    /// </summary>
+    public static class SmuPulsePeakTimingInspector
+    {
+        /// <summary>
+        /// Throws ArgumentOutOfRangeException for a width out of MinWidth to MaxWidth.
+        /// </summary>
+        public static void Inspect(ISetupContext context, MultiChannelIvPulseSetup pulse)
+        {
+            if (!(pulse.Width >= MultiChannelIvPulseSetup.MinWidth && pulse.Width <= MultiChannelIvPulseSetup.MaxWidth))
+            {
+                throw new ArgumentOutOfRangeException(nameof(pulse), pulse.Width, "The pulse width is out of " + MultiChannelIvPulseSetup.MinWidth + " to " + MultiChannelIvPulseSetup.MaxWidth + ".");
+            }
         }
     }
 }

@@ -13,6 +13,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 
         public bool Enabled { get; set; }
         public bool Pulsed => false;
+        public bool MultiChannelPulsed => false;
 
         /// <summary>
         /// Forces the first step.
@@ -26,6 +27,16 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             this.step = step;
             Context.Cuio.Write(CreateBias(GetValue(step)).CreateCommand(Channel));
+        }
+
+        /// <summary>
+        /// Forces the step; a constant output takes no place in the order of pulsed outputs, so
+        /// the order given is the next one.
+        /// </summary>
+        public int Step(int step, int order)
+        {
+            Step(step);
+            return order;
         }
 
         /// <summary>

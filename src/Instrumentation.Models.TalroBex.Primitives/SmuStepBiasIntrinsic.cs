@@ -19,6 +19,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// A step bias is a constant output, never a pulse.
         /// </summary>
         public bool Pulsed => false;
+        public bool MultiChannelPulsed => false;
 
         [XmlIgnore]
         public IQualifiedDouble Source

@@ -16,7 +16,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// <summary>
         /// The output at the step, counted from 0.
         /// </summary>
-        public double GetValue(int step) => Count < 2 ? Start : Start + (Stop - Start) * step / (Count - 1);
+        public virtual double GetValue(int step) => Count < 2 ? Start : Start + (Stop - Start) * step / (Count - 1);
 
         /// <summary>
         /// Throws ArgumentOutOfRangeException for a count out of 1 to MaxCount, or an output or a
@@ -25,8 +25,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public void Inspect()
         {
             if (Count < 1 || Count > MaxCount) { throw new ArgumentOutOfRangeException(nameof(Count), Count, "The count of steps is out of 1 to " + MaxCount + "."); }
-            Inspect(Start);
-            Inspect(Stop);
+            for (int i = 0; i < Count; i++) { Inspect(GetValue(i)); }
         }
     }
 }
