@@ -68,6 +68,7 @@ namespace Stubs
             RegisterCma();
             RegisterFixture();
             RegisterCvSweep();
+            RegisterListSweep();
         }
 
         /// <summary>
