@@ -67,6 +67,7 @@ namespace Stubs
             RegisterSweep();
             RegisterCma();
             RegisterFixture();
+            RegisterVersatile();
         }
 
         /// <summary>
@@ -87,6 +88,7 @@ namespace Stubs
                 int space = message.IndexOf(' ');
                 string mnemonic = space < 0 ? message : message.Substring(0, space);
                 string[] parameters = space < 0 ? new string[0] : message.Substring(space + 1).Split(',');
+                if (Record(mnemonic, message)) { return; }
                 Handler handler;
                 if (!handlers.TryGetValue(mnemonic, out handler))
                 {
