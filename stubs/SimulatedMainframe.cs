@@ -69,6 +69,7 @@ namespace Stubs
             RegisterFixture();
             RegisterCvSweep();
             RegisterListSweep();
+            RegisterVersatile();
         }
 
         /// <summary>
@@ -89,6 +90,7 @@ namespace Stubs
                 int space = message.IndexOf(' ');
                 string mnemonic = space < 0 ? message : message.Substring(0, space);
                 string[] parameters = space < 0 ? new string[0] : message.Substring(space + 1).Split(',');
+                if (Record(mnemonic, message)) { return; }
                 Handler handler;
                 if (!handlers.TryGetValue(mnemonic, out handler))
                 {
