@@ -276,6 +276,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             this.port.Preset(this.Context);
             this.bias.Preset(this.Context);
             this.spgu.Preset(this.Context);
+            this.monitor.Preset(this.Context);
             this.selectorRelay.Preset(this.Context);
             this.spguTrigger.Preset(this.Context);
         }
@@ -326,7 +327,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                     }
                     last = !this.spguTrigger.Retaining;
                 }
-                return true;
+                return !this.Aborting;
             }
             finally
             {

@@ -65,6 +65,7 @@ namespace Stubs
             RegisterSelfTest();
             RegisterExpander();
             RegisterSweep();
+            RegisterSampling();
         }
 
         /// <summary>

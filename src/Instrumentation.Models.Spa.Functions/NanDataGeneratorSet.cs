@@ -25,5 +25,10 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
                 row[offset + i] = new QualifiedDouble(double.NaN, 0, 0, new InvalidValidityQualifier());
             }
         }
+
+        public void Read(IQualifiedDouble[][] rows, int offset)
+        {
+            foreach (IQualifiedDouble[] row in rows) { Read(row, offset); }
+        }
     }
 }

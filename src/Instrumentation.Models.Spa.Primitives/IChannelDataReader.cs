@@ -24,6 +24,18 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
         /// when nothing comes in time.
         /// </summary>
         int Read(int timeout, IQualifiedDouble[] row, int offset);
+        /// <summary>
+        /// Fills row[offset..] of each of the rows in turn, as the one-row Read does: the count of
+        /// rows, or less than 0 when the trigger's data end before the rows are full.
+        /// </summary>
+        int Read(int timeout, IQualifiedDouble[][] rows, int offset)
+        {
+            foreach (IQualifiedDouble[] row in rows)
+            {
+                if (Read(timeout, row, offset) < 0) { return -1; }
+            }
+            return rows.Length;
+        }
         void ClearDataEnded();
     }
 }

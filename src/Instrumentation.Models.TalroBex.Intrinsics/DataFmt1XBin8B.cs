@@ -13,6 +13,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         Voltage = 1,
         Time = 2,
         Source = 3,
+        /// <summary>
+        /// The number of a sample, from 1.
+        /// </summary>
+        Index = 4,
     }
 
     /// <summary>

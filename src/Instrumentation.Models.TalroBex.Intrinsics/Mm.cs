@@ -9,6 +9,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         {
             Staircase = 2,
             PulsedSweep = 4,
+            Sampling = 10,
         }
 
         public Mm() : base("MM")

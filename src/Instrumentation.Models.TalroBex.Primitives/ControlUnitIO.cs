@@ -47,6 +47,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public double LineFrequency { get; set; } = 50;
         public bool DualHcSmuSupported { get; set; } = true;
         public double InterlockVth { get; set; } = 42;
+        public bool WaitSrqOnSampling { get; set; }
 
         public IDisposable LockContext() => LockContext(Timeout.InfiniteTimeSpan);
 

@@ -49,9 +49,16 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 position = Math.Max(position, stream.TakenAtTrigger);
                 dataEnded = false;
             }
-            if (position == stream.Taken) { stream.TakeNext(timeout); }
-            position = stream.Taken;
-            DataRecord record = stream.Current;
+            DataRecord record;
+            if (stream.Spot)
+            {
+                record = stream.TakeSpot(dscrs, timeout);
+            }
+            else
+            {
+                if (position == stream.Taken) { stream.TakeNext(timeout); }
+                record = stream.RecordAt(++position);
+            }
             if (record == null)
             {
                 dataEnded = true;
@@ -65,6 +72,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             dataEnded = false;
             position = stream.Taken;
+            stream.Spot = false;
         }
     }
 }

@@ -29,6 +29,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// The output voltage above which an open interlock stops the outputs, in V.
         /// </summary>
         double InterlockVth { get; }
+        /// <summary>
+        /// True when the bus waits for the instrument's service request at the end of a sampling,
+        /// so a sampling's data always come in bulk.
+        /// </summary>
+        bool WaitSrqOnSampling { get; }
 
         /// <summary>
         /// Keeps other threads from the instrument until the token is disposed, on any thread.

@@ -1,8 +1,10 @@
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// Starts and stops the pulse generator outputs with a measurement. Its setup has no channel,
-    /// so it is never operative and each step does nothing.
+    /// Starts and stops the pulse generator outputs with a measurement. With no pulse set up it is
+    /// not operative and starts and stops nothing.
     /// </summary>
     public class SpguInternalTrigger : Setup
     {
@@ -17,13 +19,14 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public bool Operative { get; private set; }
         /// <summary>
-        /// True when the outputs run on after the measurement.
+        /// True when the outputs run on after the measurement to the end of their burst or
+        /// duration, to be waited for instead of set down.
         /// </summary>
-        public bool Retentive => false;
+        public bool Retentive => Operative && spgu.RunControl.Effective != Sprm.Modes.Free;
         /// <summary>
-        /// True while retained outputs still run.
+        /// True while the outputs still run, as the pulse generator reports.
         /// </summary>
-        public bool Retaining => false;
+        public bool Retaining => Operative && SpstQR.Parse(Context.Cuio.QueryAsString(new SpstQ())).Running;
 
         public void Associate(MultiChannelSpguSetup spgu)
         {
@@ -32,21 +35,27 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 
         public void Probe()
         {
-            Operative = false;
+            Operative = spgu.Pulses.Count > 0;
         }
 
         public override void SetUp() => Trigger();
 
+        /// <summary>
+        /// Starts the outputs, or queues the start while a queue is open.
+        /// </summary>
         public void Trigger()
         {
+            if (Operative) { Context.Cuio.Write(new Srp()); }
         }
 
+        /// <summary>
+        /// Stops the outputs; written behind the trigger, it acts when the measurement ends.
+        /// </summary>
         public void SetDown()
         {
+            if (Operative) { Context.Cuio.Write(new Spp()); }
         }
 
-        public void Stop()
-        {
-        }
+        public void Stop() => SetDown();
     }
 }

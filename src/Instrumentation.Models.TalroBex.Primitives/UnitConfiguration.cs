@@ -115,6 +115,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 case "HCSMU": return new HcSmu(channel, slot, model, revision);
                 case "HVSMU": return new HvSmu(channel, slot, model, revision);
                 case "MFCMU": return new MfCmu(channel, slot, model, revision);
+                case "SPGU": return new Spgu(channel, slot, model, revision);
                 default: return new ChannelUnit(channel, slot, model, revision);
             }
         }
