@@ -106,7 +106,7 @@ namespace Stubs
             };
             handlers["SRP"] = p =>
             {
-                if (pulses.Count == 0) { throw new ArgumentException("No pulse is set up."); }
+                if (pulses.Count == 0 || pulsePeriod == 0) { throw new ArgumentException("No pulse is set up."); }
                 pulseClock = Stopwatch.StartNew();
                 pulseStop = double.PositiveInfinity;
                 return null;

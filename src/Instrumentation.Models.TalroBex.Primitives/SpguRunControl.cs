@@ -1,4 +1,3 @@
-using System.Xml.Serialization;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
@@ -13,9 +12,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public int BurstCount { get; set; } = 1;
         public double DurationTime { get; set; } = 1;
 
-        [XmlIgnore]
         public Sprm.Modes Burst => Sprm.Modes.Count;
-        [XmlIgnore]
         public Sprm.Modes Duration => Sprm.Modes.Duration;
 
         /// <summary>
