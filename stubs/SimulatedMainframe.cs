@@ -69,6 +69,7 @@ namespace Stubs
             RegisterFixture();
             RegisterCvSweep();
             RegisterListSweep();
+            RegisterSampling();
             RegisterVersatile();
         }
 

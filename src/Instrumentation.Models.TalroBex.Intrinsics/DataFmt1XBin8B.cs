@@ -18,6 +18,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         /// </summary>
         Primary = 4,
         Secondary = 5,
+        /// <summary>
+        /// The number of a sample, from 1.
+        /// </summary>
+        Index = 6,
     }
 
     /// <summary>

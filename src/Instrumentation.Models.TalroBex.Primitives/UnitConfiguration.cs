@@ -135,6 +135,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 case "PFSMU": return new PfSmu(channel, slot, model, revision);
                 case "UHCU":
                 case "UHCU500A": return new Uhcu(channel, slot, model, revision);
+                case "SPGU": return new Spgu(channel, slot, model, revision);
                 default: return new ChannelUnit(channel, slot, model, revision);
             }
         }
