@@ -55,7 +55,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public override void SetUp()
         {
-            Context.Cuio.Write(new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off });
+            Context.Cuio.Write(DataRecordStream.Format);
             Context.Cuio.Write(new Mm { Mode = Mm.Modes.CvSweep, Channels = new ChannelCollection(new[] { Channel }) });
         }
     }

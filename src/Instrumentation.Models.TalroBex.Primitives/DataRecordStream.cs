@@ -17,6 +17,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     {
         private const int DatumSize = 8;
 
+        /// <summary>
+        /// The data format the stream decodes: 8-byte binary datums.
+        /// </summary>
+        public static readonly Fmt Format = new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off };
+
         private static ConditionalWeakTable<IControlUnitIO, DataRecordStream> streams = new ConditionalWeakTable<IControlUnitIO, DataRecordStream>();
 
         private IControlUnitIO cuio;
@@ -115,7 +120,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             DataFmt1XBin8B[] data = new DataFmt1XBin8B[measurements.Count];
             if (data.Length > 0)
             {
-                cuio.Write(new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off });
+                cuio.Write(Format);
                 cuio.Enqueue(measurements.ToArray());
                 cuio.FlushQueue();
             }

@@ -11,7 +11,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     /// selected, and the time stamp, named TimeStampName, when it is selected. A selection names
     /// its measured data by the descriptors the setups collect, which carry their channels.
     /// </summary>
-    public class IvSweepMonitorSetup : Setup, IIvSweepMonitorSetup
+    public class IvSweepMonitorSetup : TimeStampMonitorSetup, IIvSweepMonitorSetup
     {
         public enum Modes
         {
@@ -21,15 +21,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         private Channel[] channels = new Channel[0];
-        private bool timeStamped;
 
         public Modes Mode { get; set; }
-        public string TimeStampName { get; set; } = "Time";
-
-        private MeasuredDatumDescriptor TimeStamp => new MeasuredDatumDescriptor(TimeStampName, Channel.Null, DatumType.Time);
-
-        public void CollectTimeStampData(DatumDescriptorSet set) => set.Add(TimeStamp);
-
         /// <summary>
         /// Takes the time stamp if it is selected; every channel with a measured datum selected
         /// measures.
@@ -43,11 +36,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
                 if (datum != null && datum.Type != DatumType.Time && !measuring.Contains(datum.Channel)) { measuring.Add(datum.Channel); }
             }
             channels = measuring.ToArray();
-            DataRecordReader reader = new DataRecordReader(Context);
-            MeasuredDatumDescriptor timeStamp = TimeStamp;
-            timeStamped = selection.IndexOf(timeStamp) >= 0;
-            if (timeStamped) { reader.Add(timeStamp, timeStamp.Read); }
-            return reader;
+            return CreateReader(selection);
         }
 
         /// <summary>
@@ -55,9 +44,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public override void SetUp()
         {
-            Context.Cuio.Write(new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off });
-            Context.Cuio.Write(new Tsc { Mode = timeStamped ? Switch.On : Switch.Off });
-            Context.Cuio.Write(new Mm { Mode = MeasurementMode, Channels = channels.Length == 0 ? null : new ChannelCollection(channels) });
+            SetUp(new Mm { Mode = MeasurementMode, Channels = channels.Length == 0 ? null : new ChannelCollection(channels) });
         }
 
         /// <summary>

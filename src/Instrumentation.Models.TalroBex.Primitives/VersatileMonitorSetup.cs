@@ -51,7 +51,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public override void SetUp()
         {
             index = 0;
-            Context.Cuio.Write(new Fmt { Format = Fmt.Formats.Format13, Mode = Fmt.Modes.Off });
+            Context.Cuio.Write(DataRecordStream.Format);
         }
 
         private List<MeasuredDatumDescriptor> Monitors()
