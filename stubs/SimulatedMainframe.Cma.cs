@@ -58,7 +58,7 @@ namespace Stubs
             handlers["ERCMAGRD"] = p => { AssertCmaControl(); CmaGuard = ParseInt(p, 0, 0, 2); return null; };
             handlers["ERCMAGRD?"] = p => CmaGuard.ToString(CultureInfo.InvariantCulture);
             handlers["ERCMADIAG?"] = p => { AssertCmaControl(); return CmaFault ? CmaDiagnosisFailure() : "0"; };
-            handlers["DCV"] = p => { CmuOf(p, 0); ParseDouble(p, 1, -25, 25); return null; };
+            handlers["DCV"] = p => { CmuOf(p, 0); ParseBetween(p, 1, -25, 25); return null; };
         }
 
         /// <summary>

@@ -99,10 +99,10 @@ namespace Stubs
                 if (units[i] != null && units[i].EndsWith("CMU")) { Cmus[i + 1] = new CmuChannel(); }
             }
             handlers["CN"] = p => ForChannels(p, channel => connected[channel] = true);
-            handlers["ACV"] = p => { CmuOf(p, 0); ParseDouble(p, 1, 0, 0.25); return null; };
+            handlers["ACV"] = p => { CmuOf(p, 0); ParseBetween(p, 1, 0, 0.25); return null; };
             handlers["ACT"] = p => { CmuAveraging = new[] { ParseInt(p, 0, 0, 2), ParseInt(p, 1, 1, 1023) }; return null; };
             handlers["CLCORR"] = ClearCorrection;
-            handlers["CORRL"] = p => AddFrequency(CmuOf(p, 0), ParseDouble(p, 1, 1e3, 5e6));
+            handlers["CORRL"] = p => AddFrequency(CmuOf(p, 0), ParseBetween(p, 1, 1e3, 5e6));
             handlers["CORRL?"] = p => p.Length < 2 ? CmuOf(p, 0).Points.Count.ToString(CultureInfo.InvariantCulture) : Format(CmuOf(p, 0).Points[ParseInt(p, 1, 1, CmuOf(p, 0).Points.Count) - 1][0]);
             handlers["DCORR"] = SetStandard;
             handlers["CORRST"] = p => { CmuOf(p, 0).Corrections[ParseInt(p, 1, 1, 3) - 1] = ParseInt(p, 2, 0, 1) == 1; return null; };
@@ -113,7 +113,7 @@ namespace Stubs
             handlers["ADJ?"] = p => { CmuChannel cmu = CmuOf(p, 0); return HoldOr(() => MeasurePhase(cmu)); };
             handlers["XXADJ?"] = p => { ExtendedOnly(); CmuOf(p, 0); return CmuPath.ToString(CultureInfo.InvariantCulture); };
             handlers["XXADJDATA?6"] = p => string.Join(",", Array.ConvertAll(TableEntry(p, null), Format));
-            handlers["XXADJDATA6"] = p => { TableEntry(p, new[] { ParseDouble(p, 4, 0, 10), ParseDouble(p, 5, -Math.PI, Math.PI) }); return null; };
+            handlers["XXADJDATA6"] = p => { TableEntry(p, new[] { ParseBetween(p, 4, 0, 10), ParseBetween(p, 5, -Math.PI, Math.PI) }); return null; };
         }
 
         /// <summary>
@@ -172,8 +172,8 @@ namespace Stubs
         {
             ExtendedOnly();
             CmuChannel cmu = CmuOf(parameters, 0);
-            double frequency = ParseDouble(parameters, 2, 1e3, 5e6);
-            string key = Format(ParseDouble(parameters, 1, 0, 0.25)) + "," + Format(frequency) + "," + Format(ParseDouble(parameters, 3, 1, 1e6));
+            double frequency = ParseBetween(parameters, 2, 1e3, 5e6);
+            string key = Format(ParseBetween(parameters, 1, 0, 0.25)) + "," + Format(frequency) + "," + Format(ParseBetween(parameters, 3, 1, 1e6));
             if (value != null)
             {
                 cmu.PhaseCompensationMeasured = true;
@@ -227,16 +227,16 @@ namespace Stubs
             int type = ParseInt(parameters, 1, 1, 3);
             int model = ParseInt(parameters, 2, 100, 400);
             if (model != 100 && model != 400) { throw new ArgumentException("Parameter 3 out of range."); }
-            cmu.Standards[type - 1] = new[] { model, ParseDouble(parameters, 3, -1e20, 1e20), ParseDouble(parameters, 4, -1e20, 1e20) };
+            cmu.Standards[type - 1] = new[] { model, ParseBetween(parameters, 3, -1e20, 1e20), ParseBetween(parameters, 4, -1e20, 1e20) };
             return null;
         }
 
         private string SetCorrectionData(string[] parameters)
         {
             CmuChannel cmu = CmuOf(parameters, 0);
-            int index = cmu.Frequencies.IndexOf(ParseDouble(parameters, 1, 1e3, 5e6));
+            int index = cmu.Frequencies.IndexOf(ParseBetween(parameters, 1, 1e3, 5e6));
             if (index < 0) { throw new ArgumentException("Frequency not in the list."); }
-            for (int i = 1; i < 7; i++) { cmu.Points[index][i] = ParseDouble(parameters, i + 1, -1e20, 1e20); }
+            for (int i = 1; i < 7; i++) { cmu.Points[index][i] = ParseBetween(parameters, i + 1, -1e20, 1e20); }
             return null;
         }
 
@@ -250,16 +250,6 @@ namespace Stubs
         private void ExtendedOnly()
         {
             if (!extended) { throw new ArgumentException("Extended command mode only."); }
-        }
-
-        private static double ParseDouble(string[] parameters, int index, double min, double max)
-        {
-            double value;
-            if (index >= parameters.Length || !double.TryParse(parameters[index], NumberStyles.Float, CultureInfo.InvariantCulture, out value) || value < min || value > max)
-            {
-                throw new ArgumentException("Parameter " + (index + 1) + " out of range.");
-            }
-            return value;
         }
 
         private static string Format(double value) => value.ToString("R", CultureInfo.InvariantCulture);

@@ -27,7 +27,7 @@ namespace Stubs
         private void RegisterCvSweep()
         {
             handlers["WDCV"] = SetCvSweep;
-            handlers["FC"] = p => { cmuFrequencies[CvSweepChannel(p, 0)] = ParseDouble(p, 1, 1e3, 5e6); return null; };
+            handlers["FC"] = p => { cmuFrequencies[CvSweepChannel(p, 0)] = ParseBetween(p, 1, 1e3, 5e6); return null; };
             handlers["IMP"] = p =>
             {
                 int model = ParseInt(p, 0, 1, 400);
@@ -54,7 +54,7 @@ namespace Stubs
         {
             int channel = CvSweepChannel(parameters, 0);
             ParseInt(parameters, 1, 1, 1);
-            SweepSource source = new SweepSource { Channel = channel, Start = ParseDouble(parameters, 2, -25, 25), Stop = ParseDouble(parameters, 3, -25, 25) };
+            SweepSource source = new SweepSource { Channel = channel, Start = ParseBetween(parameters, 2, -25, 25), Stop = ParseBetween(parameters, 3, -25, 25) };
             source.Steps = ParseInt(parameters, 4, 1, 1001);
             if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
             cvSweep = source;
