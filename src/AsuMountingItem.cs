@@ -225,7 +225,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			{
 				Context.Cuio.ClearBuffer();
 				Context.Cuio.Write(new XxRdSerialQ(XxRdSerialQ.Targets.HrSmu, smu.Slot));
-				return Context.Cuio.ReadAsString().Trim();
+				return Context.Cuio.ReadAsString();
 			}
 			catch (Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException e)
 			{
@@ -251,7 +251,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			{
 				Context.Cuio.ClearBuffer();
 				Context.Cuio.Write(new XxRdSerialQ(XxRdSerialQ.Targets.LocalAsu, unit.Slot));
-				return Context.Cuio.ReadAsString().Trim();
+				return Context.Cuio.ReadAsString();
 			}
 			catch (Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException e)
 			{

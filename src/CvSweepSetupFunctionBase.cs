@@ -522,4 +522,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             return new QualifiedDoubleRange(new QualifiedDouble(0.0), max);
         }
     }
+
+    public class DataModule : Library.ServiceInterface.DataModule {
+    }
 }

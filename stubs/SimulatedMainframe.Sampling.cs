@@ -160,6 +160,7 @@ namespace Stubs
                 {
                     if (!bulkTransfer) { AddDatum(output, StatusDataEnd, 0, 0, 0); }
                     StopSampling();
+                    RunHeld();
                 }
                 Monitor.PulseAll(sync);
             }

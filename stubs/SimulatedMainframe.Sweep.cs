@@ -147,6 +147,7 @@ namespace Stubs
                 if (heldData == null) { return; }
                 output.AddRange(heldData);
                 heldData = null;
+                RunHeld();
                 Monitor.PulseAll(sync);
             }
         }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using System.Threading;
 using Agilent.B1500.Instrumentation.Bus.ServiceInterface;
 using TimeoutException = Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException;
@@ -35,6 +34,10 @@ namespace Stubs
         private object sync = new object();
         private Dictionary<string, Handler> handlers = new Dictionary<string, Handler>();
         private List<byte> output = new List<byte>();
+        // The replies to queries come apart from the measurement data, which the data buffer
+        // holds until they are read.
+        private List<string> replies = new List<string>();
+        private Queue<string> held = new Queue<string>();
         private Queue<KeyValuePair<int, string>> errors = new Queue<KeyValuePair<int, string>>();
         private string model;
         private string[] units;
@@ -56,7 +59,7 @@ namespace Stubs
             handlers["ERR?"] = QueryError;
             handlers["*OPC?"] = p => "1";
             handlers["AB"] = p => Abort();
-            handlers["BC"] = p => { output.Clear(); return null; };
+            handlers["BC"] = p => { output.Clear(); replies.Clear(); return null; };
             handlers["EXT"] = p => { extended = ParseInt(p, 0, 0, 1) == 1; return null; };
             RegisterDiagnosis();
             RegisterSmu();
@@ -83,44 +86,72 @@ namespace Stubs
         public bool InterlockOpen { get; set; }
         public bool ExtendedCommandMode => extended;
 
+        /// <summary>
+        /// True while a sampling sends its samples or a sweep's data wait for the sweep time.
+        /// </summary>
+        private bool Measuring => samples != null || heldData != null;
+
+        /// <summary>
+        /// Runs the message, or holds it while a measurement runs until that ends; an abort runs
+        /// at once.
+        /// </summary>
         public void Write(string message)
         {
             lock (sync)
             {
                 if (!Online) { throw new InvalidOperationException("Offline."); }
-                int space = message.IndexOf(' ');
-                string mnemonic = space < 0 ? message : message.Substring(0, space);
-                string[] parameters = space < 0 ? new string[0] : message.Substring(space + 1).Split(',');
-                if (Record(mnemonic, message)) { return; }
-                Handler handler;
-                if (!handlers.TryGetValue(mnemonic, out handler))
+                if (Measuring && message != "AB")
                 {
-                    PushError(UndefinedCommand, "Undefined command: " + mnemonic);
+                    held.Enqueue(message);
                     return;
                 }
-                string reply;
-                try
-                {
-                    reply = handler(parameters);
-                }
-                catch (ArgumentException e)
-                {
-                    PushError(ParameterOutOfRange, e.Message);
-                    return;
-                }
-                if (reply != null) { Reply(reply); }
+                Run(message);
+                RunHeld();
             }
+        }
+
+        /// <summary>
+        /// Runs the messages held behind a measurement that has ended, up to one that starts
+        /// another.
+        /// </summary>
+        private void RunHeld()
+        {
+            while (held.Count > 0 && !Measuring) { Run(held.Dequeue()); }
+        }
+
+        private void Run(string message)
+        {
+            int space = message.IndexOf(' ');
+            string mnemonic = space < 0 ? message : message.Substring(0, space);
+            string[] parameters = space < 0 ? new string[0] : message.Substring(space + 1).Split(',');
+            if (Record(mnemonic, message)) { return; }
+            Handler handler;
+            if (!handlers.TryGetValue(mnemonic, out handler))
+            {
+                PushError(UndefinedCommand, "Undefined command: " + mnemonic);
+                return;
+            }
+            string reply;
+            try
+            {
+                reply = handler(parameters);
+            }
+            catch (ArgumentException e)
+            {
+                PushError(ParameterOutOfRange, e.Message);
+                return;
+            }
+            if (reply != null) { Reply(reply); }
         }
 
         public string ReadLine(int timeout)
         {
             lock (sync)
             {
-                int end;
                 DateTime deadline = DateTime.UtcNow.AddMilliseconds(timeout);
-                while ((end = output.IndexOf((byte)'\n')) < 0) { WaitForOutput(deadline); }
-                string line = Encoding.ASCII.GetString(output.GetRange(0, end).ToArray());
-                output.RemoveRange(0, end + 1);
+                while (replies.Count == 0) { WaitForOutput(deadline); }
+                string line = replies[0];
+                replies.RemoveAt(0);
                 return line;
             }
         }
@@ -155,7 +186,7 @@ namespace Stubs
 
         private void Reply(string line)
         {
-            output.AddRange(Encoding.ASCII.GetBytes(line + "\n"));
+            replies.Add(line);
             Monitor.PulseAll(sync);
         }
 

@@ -75,6 +75,29 @@ public class IvtSamplingTests
     }
 
     [Fact]
+    public void WithoutASelectionASamplingGivesTheFirstBiasColumnsAndCountsItsPulses()
+    {
+        var function = new IvtSamplingSetupFunction(context);
+        function.Port.Units = new[] { "SMU1" };
+        function.Bias.Sequence.Add(new SmuIvBiasSetup { SmuName = "SMU1", Value = 2, Compliance = 0.1 });
+        function.Sampling.Interval = 0.02;
+        function.Sampling.SampleCount = 10;
+        function.Spgu.Period = 0.01;
+        function.Spgu.Pulses.Add(new SpguPulseSetup { SpguName = "SPGU9", Width = 0.005, Peak = 5 });
+        function.SetDataSinker(row => { rows.Add(row == null ? null : (IQualifiedDouble[])row.Clone()); return 1; });
+
+        Assert.True(function.Invoke());
+
+        Assert.Equal(new[] { "SMU1:V", "SMU1:I" }, Array.ConvertAll(ToArray(function.GetData()), d => d.Name));
+        Assert.Equal(11, rows.Count);
+        Assert.Null(rows[10]);
+        Assert.Equal(2e-6, rows[9][1].Value, 1e-12);
+        // The pulses ran until the stop written behind the trigger ended them with the sampling.
+        Assert.InRange(mainframe.Pulses, 18, 1000);
+        Assert.False(mainframe.Pulsing);
+    }
+
+    [Fact]
     public void BulkTransferGivesTheSameRows()
     {
         // Samples 1 ms apart come only in bulk; so do all samples when the bus waits for the

@@ -131,7 +131,11 @@ public class SelectorSwitchingTests
         Assert.Equal("SMU2", saved[2].Unit);
 
         SelectorPresetManager.Reset();
-        Assert.False(switching.Enabled);
+        SelectorPresetManager.Sync();
+        SelectorPresetManager.Sync();
+        saved = (SelectorPreset)FunctionModule.CreateDefaultModuleInstance(typeof(SelectorPreset));
+        Assert.True(saved.Enabled);
+        Assert.Equal("SMU2", saved[2].Unit);
         SelectorPresetManager.RestoreSelectorPreset();
         Assert.Equal(new[] { 2, 1 }, mainframe.SelectorPaths);
         mainframe.Online = false;

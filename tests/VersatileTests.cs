@@ -134,6 +134,23 @@ public class VersatileTests : IDisposable
     }
 
     [Fact]
+    public void CompletionWaitHoldsTheNextCommandUntilTheSweepEnds()
+    {
+        VersatileSetupFunction function = Procedure(Command("MM 2,1"), Command(Sweep), Command("XE"), new VersatileCompletionWait(),
+            Command("DV 2,0,5"), new VersatileDataBufferReader());
+        function.SelectData(function.CollectData());
+        mainframe.SweepTime = TimeSpan.FromMilliseconds(300);
+        var run = new Thread(() => function.Invoke());
+        run.Start();
+
+        Assert.True(SpinWait.SpinUntil(() => mainframe.Sweeping, 10000));
+        Assert.True(SpinWait.SpinUntil(() => !mainframe.Sweeping || mainframe.OutputVoltage(2) != 0, 10000));
+        Assert.False(mainframe.Sweeping);
+        Assert.True(run.Join(10000));
+        Assert.Equal(12, rows.Count);
+    }
+
+    [Fact]
     public void AbortWhileReadingEndsTheRunWithFalse()
     {
         VersatileSetupFunction function = Procedure(Command("MM 2,1"), Command(Sweep), Command("XE"), new VersatileDataBufferReader());

@@ -72,6 +72,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             dataEnded = false;
             position = stream.Taken;
+            stream.Drop();
             stream.Spot = false;
         }
     }

@@ -46,7 +46,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public int Triggers => triggers;
         /// <summary>
-        /// Taken as it was at the last trigger: what was taken before is no data of that trigger.
+        /// Taken as it was at the last trigger or drop: what was taken before is no data of that
+        /// trigger.
         /// </summary>
         public int TakenAtTrigger => takenAtTrigger;
         /// <summary>
@@ -67,9 +68,18 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public void Triggered()
         {
             triggers++;
+            Drop();
+            Spot = false;
+        }
+
+        /// <summary>
+        /// Drops the records taken so far, as a run's reading starts after them on every trigger
+        /// path, the execute commands a sweep queues among its steps too.
+        /// </summary>
+        public void Drop()
+        {
             takenAtTrigger = taken;
             records.Clear();
-            Spot = false;
         }
 
         /// <summary>

@@ -9,11 +9,20 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     /// </summary>
     public class MultiChannelBiasSetup : Setup, IMultiChannelBiasSetup
     {
-        public BiasSetupSequence Sequence { get; set; } = new BiasSetupSequence();
+        private BiasSetupSequence sequence = new BiasSetupSequence();
+
+        /// <summary>
+        /// The biases, each with this setup's context, as the host adds them after the preset.
+        /// </summary>
+        public BiasSetupSequence Sequence
+        {
+            get { return PresetSequence(); }
+            set { sequence = value; }
+        }
 
         public override void SetUp()
         {
-            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.SetUp(); }
+            foreach (SmuIvBiasSetup bias in Sequence) { bias.SetUp(); }
         }
 
         /// <summary>
@@ -28,18 +37,18 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 
         public void Inspect()
         {
-            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.Inspect(); }
+            foreach (SmuIvBiasSetup bias in Sequence) { bias.Inspect(); }
         }
 
         public void CollectData(DatumDescriptorSet set)
         {
-            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.CollectData(set); }
+            foreach (SmuIvBiasSetup bias in Sequence) { bias.CollectData(set); }
         }
 
         public IChannelDataReader SelectData(DatumDescriptorSet selection)
         {
             DataRecordReader reader = new DataRecordReader(Context);
-            foreach (SmuIvBiasSetup bias in PresetSequence()) { bias.SelectData(selection, reader); }
+            foreach (SmuIvBiasSetup bias in Sequence) { bias.SelectData(selection, reader); }
             return reader;
         }
 
@@ -58,13 +67,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             return copy;
         }
 
-        /// <summary>
-        /// Gives every bias this setup's context, as the host adds them after the preset.
-        /// </summary>
         private BiasSetupSequence PresetSequence()
         {
-            foreach (SmuIvBiasSetup bias in Sequence) { bias.Preset(Context); }
-            return Sequence;
+            foreach (SmuIvBiasSetup bias in sequence) { bias.Preset(Context); }
+            return sequence;
         }
     }
 }

@@ -17,7 +17,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public SelectorSwitching(SelectorController controller)
         {
             this.controller = controller;
-            Reset();
+            items = new SelectorSwitchingItem[ChannelCount];
+            for (int i = 0; i < items.Length; i++) { items[i] = new SelectorSwitchingItem(i + 1); }
         }
 
         public bool Enabled { get; set; }
@@ -51,13 +52,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         /// <summary>
-        /// Back to a disabled selector with every channel open and fixed at the SMU.
+        /// Nothing to drop either; the channels and Enabled stay as they are.
         /// </summary>
         public void Reset()
         {
-            Enabled = false;
-            items = new SelectorSwitchingItem[ChannelCount];
-            for (int i = 0; i < items.Length; i++) { items[i] = new SelectorSwitchingItem(i + 1); }
         }
     }
 
