@@ -108,6 +108,37 @@ public class SmuZeroCancelTests
     }
 
     [Fact]
+    public void AppliedOffsetsCorrectSweptCurrentsUntilCleared()
+    {
+        // 1 to 5 V into 1 TOhm: 1 to 5 pA plus SMU1's leakage, read on the 10 pA range.
+        mainframe.Loads[1] = 1e12;
+        var sweep = new IvSweepSetupFunction(context);
+        sweep.Port.Units = new[] { "SMU1" };
+        SmuPrimarySweepSetup primary = sweep.Sweep.Primary.Sweep;
+        primary.SmuName = "SMU1";
+        primary.Start = 1;
+        primary.Stop = 5;
+        primary.Count = 5;
+        primary.Compliance = 1e-6;
+        var currents = new List<double>();
+        sweep.SetDataSinker(row => { if (row != null) { currents.Add(row[1].Value); } return 1; });
+        sweep.SelectData(sweep.CollectData());
+        Action<double> expect = leakage =>
+        {
+            currents.Clear();
+            Assert.True(sweep.Invoke());
+            Assert.Equal(5, currents.Count);
+            for (int i = 0; i < 5; i++) { Assert.Equal((i + 1) / 1e12 + leakage, currents[i], 1e-16); }
+        };
+
+        expect(SimulatedMainframe.DefaultLeakage);
+        SmuZeroCancel zeroCancel = MeasureAll();
+        expect(0);
+        zeroCancel.Clear(zeroCancel[0].Target);
+        expect(SimulatedMainframe.DefaultLeakage);
+    }
+
+    [Fact]
     public void ErrorOnTheRunIsThrownOnceAfterwards()
     {
         var zeroCancel = new SmuZeroCancel(context);

@@ -20,13 +20,17 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// <summary>
         /// The channel's datum of the type, scaled by the range code it carries as a current
         /// datum is (in V for a voltage, in s for a time); NaN marked invalid when the step has
-        /// none.
+        /// none. The offset that the info given, if any, holds for the datum's range is taken off.
         /// </summary>
-        public IQualifiedDouble Decode(Channel channel, DatumType type)
+        public IQualifiedDouble Decode(Channel channel, DatumType type, SmuIOffsetInfo offsets = null)
         {
             foreach (DataFmt1XBin8B datum in data)
             {
-                if (datum.Channel == channel.Code && datum.Type == type) { return decoder.Decode(datum); }
+                if (datum.Channel != channel.Code || datum.Type != type) { continue; }
+                IQualifiedDouble value = decoder.Decode(datum);
+                DataFmt1XBin8B offset = offsets?.OffsetOn(datum.RangeCode) ?? DataFmt1XBin8B.Empty;
+                if (!offset.Equals(DataFmt1XBin8B.Empty)) { value.Value -= decoder.Decode(offset).Value; }
+                return value;
             }
             return new QualifiedDouble(double.NaN, 0, 0, new InvalidValidityQualifier());
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
+using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
@@ -13,6 +14,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     public class DataRecordReader : IChannelDataReader
     {
         private DataRecordStream stream;
+        private UnitConfiguration configuration;
         private DatumDescriptorSet dscrs = new DatumDescriptorSet();
         private List<Func<DataRecord, IQualifiedDouble>> columns = new List<Func<DataRecord, IQualifiedDouble>>();
         private int triggers;
@@ -22,6 +24,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public DataRecordReader(ISetupContext context)
         {
             stream = DataRecordStream.Of(context.Cuio);
+            configuration = context.Configuration;
             triggers = stream.Triggers;
             position = stream.Taken;
         }
@@ -30,12 +33,15 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public bool DataEnded => dataEnded;
 
         /// <summary>
-        /// Adds a column; its value for a step comes from the record.
+        /// Adds a column; its value for a step comes from the record. A current an SMU measured
+        /// reads less the zero-cancel offsets the SMU holds at the time of the reading.
         /// </summary>
         public void Add(DatumDescriptor descriptor, Func<DataRecord, IQualifiedDouble> column)
         {
             dscrs.Add(descriptor);
-            columns.Add(column);
+            MeasuredDatumDescriptor current = descriptor as MeasuredDatumDescriptor;
+            Smu smu = current?.Type == DatumType.Current ? Array.Find(configuration.GetChannelUnits(), unit => unit.Channel.Equals(current.Channel)) as Smu : null;
+            columns.Add(smu == null ? column : record => record.Decode(current.Channel, DatumType.Current, smu.IOffsetInfo));
         }
 
         public DatumDescriptorSet CloneDatumDscrs() => dscrs.Clone();

@@ -1,3 +1,4 @@
+using System;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
@@ -25,5 +26,17 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public DataFmt1XBin8B Im100pARange { get; set; }
         public DataFmt1XBin8B Im10pARange { get; set; }
         public DataFmt1XBin8B Im1pARange { get; set; }
+
+        /// <summary>
+        /// The offset measured on the range of the code given, fixed or auto; Empty when none is.
+        /// </summary>
+        public DataFmt1XBin8B OffsetOn(int rangeCode)
+        {
+            foreach (DataFmt1XBin8B offset in new[] { Im1nARange, Im100pARange, Im10pARange, Im1pARange })
+            {
+                if (!offset.Equals(DataFmt1XBin8B.Empty) && Math.Abs(offset.RangeCode) == Math.Abs(rangeCode)) { return offset; }
+            }
+            return DataFmt1XBin8B.Empty;
+        }
     }
 }
