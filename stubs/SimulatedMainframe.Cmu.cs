@@ -43,6 +43,10 @@ namespace Stubs
             public bool PhaseCompensationMeasured { get; set; }
             public bool PhaseCompensationApplied { get; set; }
             /// <summary>
+            /// The AC signal level set, in V.
+            /// </summary>
+            public double AcLevel { get; set; }
+            /// <summary>
             /// Gain and phase by "level,frequency,range".
             /// </summary>
             public Dictionary<string, double[]> Tables { get; } = new Dictionary<string, double[]>();
@@ -99,7 +103,7 @@ namespace Stubs
                 if (units[i] != null && units[i].EndsWith("CMU")) { Cmus[i + 1] = new CmuChannel(); }
             }
             handlers["CN"] = p => ForChannels(p, channel => connected[channel] = true);
-            handlers["ACV"] = p => { CmuOf(p, 0); ParseBetween(p, 1, 0, 0.25); return null; };
+            handlers["ACV"] = p => { CmuOf(p, 0).AcLevel = ParseBetween(p, 1, 0, 0.25); return null; };
             handlers["ACT"] = p => { CmuAveraging = new[] { ParseInt(p, 0, 0, 2), ParseInt(p, 1, 1, 1023) }; return null; };
             handlers["CLCORR"] = ClearCorrection;
             handlers["CORRL"] = p => AddFrequency(CmuOf(p, 0), ParseBetween(p, 1, 1e3, 5e6));

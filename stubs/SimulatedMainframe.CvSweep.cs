@@ -1,7 +1,8 @@
 // Stands in for the instrument: the C-V sweep. On the trigger the CMU steps its DC bias and, at
 // the frequency set, measures its load, a capacitance (which may change with the bias) with a
-// parallel conductance, in the impedance model set. Each step's record holds the two parameters
-// and the bias, then an end mark follows, all as 8-byte binary datums like the staircase sweep's.
+// parallel conductance, in the impedance model set. Each step's record holds the two parameters,
+// while the level monitor is on the DC bias and the AC level applied, and last the bias; an end
+// mark follows, all as 8-byte binary datums like the staircase sweep's.
 using System;
 using System.Collections.Generic;
 using System.Numerics;
@@ -13,11 +14,14 @@ namespace Stubs
         private const int CvSweepMode = 18;
         private const byte TypePrimary = 4;
         private const byte TypeSecondary = 5;
+        private const byte TypeDcBias = 7;
+        private const byte TypeAcLevel = 8;
         private static readonly int[] ImpedanceModels = { 1, 2, 100, 400 };
 
         private SweepSource cvSweep;
         private Dictionary<int, double> cmuFrequencies = new Dictionary<int, double>();
         private int impedanceModel = 100;
+        private bool levelMonitor;
 
         /// <summary>
         /// How much the capacitance on the CMU terminals grows a volt of DC bias, in F/V.
@@ -35,6 +39,7 @@ namespace Stubs
                 impedanceModel = model;
                 return null;
             };
+            handlers["LMN"] = p => { levelMonitor = ParseInt(p, 0, 0, 1) == 1; return null; };
             handlers["WTDCV"] = p => { ParseBetween(p, 0, 0, 655.35); ParseBetween(p, 1, 0, 65.535); return null; };
         }
 
@@ -90,6 +95,11 @@ namespace Stubs
                 }
                 AddDatum(data, 0, values[0], TypePrimary, source.Channel);
                 AddDatum(data, 0, values[1], TypeSecondary, source.Channel);
+                if (levelMonitor)
+                {
+                    AddDatum(data, 0, bias, TypeDcBias, source.Channel);
+                    AddDatum(data, 0, Cmus[source.Channel].AcLevel, TypeAcLevel, source.Channel);
+                }
                 AddDatum(data, StatusStepEnd, bias, TypeSource, source.Channel);
             }
             AddDatum(data, StatusDataEnd, 0, 0, 0);

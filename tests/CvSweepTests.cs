@@ -58,7 +58,7 @@ public class CvSweepTests
 
         Assert.True(function.Invoke());
 
-        Assert.Equal(new[] { "CMU8:V", "SMU1:V", "SMU1:I", "Cp", "G", "Frequency" }, Names(function.GetData()));
+        Assert.Equal(new[] { "CMU8:V", "SMU1:V", "SMU1:I", "Cp", "G", "Frequency", "CMU8:Vdc", "CMU8:Vac" }, Names(function.GetData()));
         Assert.Equal(2, function.Var2Count);
         Assert.Equal(11, rows.Count);
         Assert.Null(rows[10]);
@@ -82,10 +82,33 @@ public class CvSweepTests
         function.SelectData(function.CollectData());
         rows.Clear();
         Assert.True(function.Invoke());
-        Assert.Equal(new[] { "CMU8:V", "SMU1:V", "SMU1:I", "Ls", "Rs", "Frequency" }, Names(function.GetData()));
+        Assert.Equal(new[] { "CMU8:V", "SMU1:V", "SMU1:I", "Ls", "Rs", "Frequency", "CMU8:Vdc", "CMU8:Vac" }, Names(function.GetData()));
         double omega = 2 * Math.PI * 1e5, c = 9e-12, g = 1e-6, y2 = g * g + omega * omega * c * c;
         Assert.Equal(-c / y2, rows[1][3].Value, 1e-3 * c / y2);
         Assert.Equal(g / y2, rows[1][4].Value, 1e-3 * g / y2);
+    }
+
+    [Fact]
+    public void LevelMonitorGivesEachStepsDcBiasAndTheAcLevelSetWithTheirRanges()
+    {
+        CvSweepSetupFunction function = Sweep();
+        DatumDescriptorSet all = function.CollectData(), selection = new DatumDescriptorSet();
+        selection.Add(all[all.IndexOf(new DatumDescriptor("CMU8:Vdc"))]);
+        selection.Add(all[all.IndexOf(new DatumDescriptor("CMU8:Vac"))]);
+        function.SelectData(selection);
+
+        Assert.True(function.Invoke());
+
+        DatumDescriptorSet columns = function.GetData();
+        Assert.Equal(new[] { "CMU8:Vdc", "CMU8:Vac" }, Names(columns));
+        QualifiedDoubleRange dcBias = ((MeasuredDatumDescriptor)columns[0]).Range, acLevel = ((MeasuredDatumDescriptor)columns[1]).Range;
+        Assert.Equal(new[] { -2, 2, 0, 0.03 }, new[] { dcBias.Min.Value, dcBias.Max.Value, acLevel.Min.Value, acLevel.Max.Value });
+        Assert.Equal(11, rows.Count);
+        for (int i = 0; i < 10; i++)
+        {
+            Assert.Equal(i % 5 - 2, rows[i][0].Value, 1e-9);
+            Assert.Equal(0.03, rows[i][1].Value, 1e-9);
+        }
     }
 
     [Fact]

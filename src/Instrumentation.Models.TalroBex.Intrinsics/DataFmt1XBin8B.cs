@@ -22,6 +22,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         /// The number of a sample, from 1.
         /// </summary>
         Index = 6,
+        /// <summary>
+        /// The DC bias and the AC level a CMU's level monitor reads, in V.
+        /// </summary>
+        DcBias = 7,
+        AcLevel = 8,
     }
 
     /// <summary>

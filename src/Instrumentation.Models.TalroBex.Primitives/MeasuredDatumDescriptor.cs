@@ -20,6 +20,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 
         public Channel Channel => channel;
         public DatumType Type => type;
+        /// <summary>
+        /// The range the column's values run in; null when none is given.
+        /// </summary>
+        public QualifiedDoubleRange Range { get; set; }
 
         public IQualifiedDouble Read(DataRecord record) => record.Decode(channel, type);
     }
