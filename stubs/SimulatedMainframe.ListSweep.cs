@@ -1,10 +1,10 @@
 // Stands in for the instrument: the list sweep and the multi-channel sweep. A spot measurement
-// measures the outputs as they are forced, a pulsed spot one at the end of the pulse set up, and a
+// measures the outputs as they are forced, a pulsed spot one at the end of the pulses set up, and a
 // multi-channel sweep steps all its channels together, a channel given a base pulsing from it at
-// each step. Each trigger answers its block from the load model, as the staircase sweep does.
+// each step, as the outputs set to pulse do. Each trigger answers its block from the load model,
+// as the staircase sweep does.
 using System;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace Stubs
 {
@@ -14,7 +14,7 @@ namespace Stubs
         private const int PulsedSpotMode = 3;
         private const int MultiChannelSweepMode = 16;
 
-        private ChannelSweep pulse;
+        private Dictionary<int, ChannelSweep> smuPulses = new Dictionary<int, ChannelSweep>();
         private double pulseWidth;
         private SortedDictionary<int, ChannelSweep> channelSweeps = new SortedDictionary<int, ChannelSweep>();
         private double spotClock;
@@ -44,7 +44,7 @@ namespace Stubs
 
         /// <summary>
         /// PV or PI: channel, range, base, pulse and compliance. The channel stands at the base
-        /// and pulses at each pulsed spot measurement.
+        /// and pulses at each pulsed measurement.
         /// </summary>
         private string SetPulse(string[] parameters, bool current)
         {
@@ -54,10 +54,16 @@ namespace Stubs
             ChannelSweep source = new ChannelSweep { Channel = channel, Current = current, Start = peak, Stop = peak, Steps = 1, Base = ParseDouble(parameters, 2) };
             source.Compliance = ParsePositive(parameters, 4);
             if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
-            pulse = source;
-            forces[channel] = source.Force(source.Base.Value);
+            smuPulses[channel] = source;
+            forces[channel] = source.Standing = source.Force(source.Base.Value);
             return null;
         }
+
+        /// <summary>
+        /// The outputs set to pulse that still stand at their base: forcing, setting down or
+        /// clearing a channel ends its pulse.
+        /// </summary>
+        private List<ChannelSweep> PulsedOutputs() => new List<ChannelSweep>(smuPulses.Values).FindAll(source => forces.TryGetValue(source.Channel, out Force force) && force == source.Standing);
 
         /// <summary>
         /// WNX: N, channel, source (1 voltage, 2 current), mode (1, linear), range, start, stop,
@@ -88,10 +94,10 @@ namespace Stubs
         /// </summary>
         private string ExecuteSpot()
         {
-            bool pulsed = measurementMode == PulsedSpotMode;
-            if (pulsed && pulse == null) { throw new ArgumentException("No pulse is set up."); }
-            spotClock += hold + delay + (pulsed ? pulseWidth : 0);
-            return Answer(pulsed ? new List<ChannelSweep> { pulse } : new List<ChannelSweep>(), 1, step => spotClock);
+            List<ChannelSweep> pulsed = measurementMode == PulsedSpotMode ? PulsedOutputs() : new List<ChannelSweep>();
+            if (measurementMode == PulsedSpotMode && pulsed.Count == 0) { throw new ArgumentException("No pulse is set up."); }
+            spotClock += hold + delay + (pulsed.Count > 0 ? pulseWidth : 0);
+            return Answer(pulsed, 1, step => spotClock);
         }
 
         private string ExecuteMultiChannelSweep()
@@ -99,7 +105,9 @@ namespace Stubs
             List<ChannelSweep> sweeps = new List<ChannelSweep>(channelSweeps.Values);
             if (sweeps.Count == 0) { throw new ArgumentException("No multi-channel sweep is set up."); }
             if (sweeps.Exists(sweep => sweep.Steps != sweeps[0].Steps)) { throw new ArgumentException("The channels differ in their count of steps."); }
-            return Answer(sweeps, sweeps[0].Steps, step => hold + step * delay);
+            int steps = sweeps[0].Steps;
+            sweeps.AddRange(PulsedOutputs());
+            return Answer(sweeps, steps, step => hold + step * delay);
         }
 
         /// <summary>
@@ -121,21 +129,23 @@ namespace Stubs
                 if (timeStamp) { AddDatum(data, 0, time(i), TypeTime, 0); }
                 foreach (KeyValuePair<int, Force> force in forces) { AddDatum(data, 0, force.Value.Source, TypeSource, force.Key); }
                 if (data.Count > start) { data[data.Count - 8] |= StatusStepEnd; }
-                foreach (ChannelSweep source in sources.FindAll(source => source.Base != null)) { forces[source.Channel] = source.Force(source.Base.Value); }
+                foreach (ChannelSweep source in sources.FindAll(source => source.Base != null)) { forces[source.Channel] = source.Standing ?? source.Force(source.Base.Value); }
             }
             AddDatum(data, StatusDataEnd, 0, 0, 0);
-            output.AddRange(data);
-            Monitor.PulseAll(sync);
-            return null;
+            return SendSweep(data);
         }
 
         /// <summary>
-        /// A channel of a multi-channel sweep, or the pulse of a pulsed spot as a sweep of one
-        /// step; one with a base pulses from it.
+        /// A channel of a sweep, or an output set to pulse as a sweep of one step; one with a base
+        /// pulses from it.
         /// </summary>
         private class ChannelSweep : SweepSource
         {
             public double? Base;
+            /// <summary>
+            /// What an output set to pulse forces between its pulses.
+            /// </summary>
+            public Force Standing;
 
             public double At(int step) => Steps < 2 ? Start : Start + (Stop - Start) * step / (Steps - 1);
 

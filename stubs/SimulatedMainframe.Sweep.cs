@@ -1,6 +1,8 @@
-// Stands in for the instrument: the staircase sweep. On the trigger it steps the sweep source
-// into its load and sends one record per step, with each measuring channel's reading, the time
-// stamp and the forced value, then an end mark, all as 8-byte binary datums.
+// Stands in for the instrument: the staircase sweep. On the trigger it steps the sweep source, and
+// a synchronous source with it, into its load and sends one record per step, with each measuring
+// channel's reading, the time stamp and the forced values, then an end mark, all as 8-byte binary
+// datums. A pulsed sweep pulses its sources from their bases, and a sweep with pulsed biases
+// pulses the outputs set to pulse, at each step.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -17,8 +19,11 @@ namespace Stubs
         private const byte TypeTime = 2;
         private const byte TypeSource = 3;
         private const int StaircaseMode = 2;
+        private const int PulsedSweepMode = 4;
+        private const int PulsedBiasMode = 5;
 
-        private SweepSource sweepSource;
+        private ChannelSweep sweepSource;
+        private ChannelSweep synchronous;
         private int measurementMode;
         private List<int> measuring = new List<int>();
         private bool timeStamp;
@@ -42,8 +47,12 @@ namespace Stubs
 
         private void RegisterSweep()
         {
-            handlers["WV"] = p => SetSweep(p, false);
-            handlers["WI"] = p => SetSweep(p, true);
+            handlers["WV"] = p => SetSweep(p, false, false);
+            handlers["WI"] = p => SetSweep(p, true, false);
+            handlers["PWV"] = p => SetSweep(p, false, true);
+            handlers["PWI"] = p => SetSweep(p, true, true);
+            handlers["WSV"] = p => SetSynchronous(p, false);
+            handlers["WSI"] = p => SetSynchronous(p, true);
             handlers["WT"] = p => { hold = ParseBetween(p, 0, 0, 655.35); delay = ParseBetween(p, 1, 0, 65.535); return null; };
             handlers["WAT"] = p => { ParseInt(p, 0, 1, 2); ParseBetween(p, 1, 0, 10); return null; };
             handlers["MM"] = SetMeasurement;
@@ -59,19 +68,40 @@ namespace Stubs
         }
 
         /// <summary>
-        /// WV or WI: channel, mode (1, linear), range, start, stop, steps and compliance. The
-        /// channel must be connected.
+        /// WV or WI: channel, mode (1, linear), range, start, stop, steps and compliance; PWV and
+        /// PWI take the base after the range. The channel must be connected. It ends the
+        /// synchronous sweep of the sweep before.
         /// </summary>
-        private string SetSweep(string[] parameters, bool current)
+        private string SetSweep(string[] parameters, bool current, bool pulsed)
         {
             int channel = SmuChannel(parameters, 0);
             ParseInt(parameters, 1, 1, 1);
             ParseInt(parameters, 2, -2000, 2000);
-            SweepSource source = new SweepSource { Channel = channel, Current = current, Start = ParseDouble(parameters, 3), Stop = ParseDouble(parameters, 4) };
-            source.Steps = ParseInt(parameters, 5, 1, 10001);
-            source.Compliance = ParsePositive(parameters, 6);
+            int start = pulsed ? 4 : 3;
+            ChannelSweep source = new ChannelSweep { Channel = channel, Current = current, Start = ParseDouble(parameters, start), Stop = ParseDouble(parameters, start + 1) };
+            source.Base = pulsed ? ParseDouble(parameters, 3) : null;
+            source.Steps = ParseInt(parameters, start + 2, 1, 10001);
+            source.Compliance = ParsePositive(parameters, start + 3);
             if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
             sweepSource = source;
+            synchronous = null;
+            return null;
+        }
+
+        /// <summary>
+        /// WSV or WSI: channel, range, start, stop, compliance and the base when it pulses with
+        /// the primary sweep, which it steps with; the channel must be connected and another.
+        /// </summary>
+        private string SetSynchronous(string[] parameters, bool current)
+        {
+            int channel = SmuChannel(parameters, 0);
+            ParseInt(parameters, 1, -2000, 2000);
+            ChannelSweep source = new ChannelSweep { Channel = channel, Current = current, Start = ParseDouble(parameters, 2), Stop = ParseDouble(parameters, 3) };
+            source.Compliance = ParsePositive(parameters, 4);
+            source.Base = parameters.Length > 5 ? ParseDouble(parameters, 5) : null;
+            if (sweepSource == null || sweepSource.Channel == channel) { throw new ArgumentException("No primary sweep on another channel is set up."); }
+            if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
+            synchronous = source;
             return null;
         }
 
@@ -86,27 +116,32 @@ namespace Stubs
         }
 
         /// <summary>
-        /// Steps the sweep source; each step's readings come from the load model, a current held
-        /// at its compliance marked so.
+        /// Steps the sweep source with the synchronous one, a pulsed sweep pulsing them and a
+        /// sweep with pulsed biases the outputs set to pulse; each step's readings come from the
+        /// load model, a current held at its compliance marked so.
         /// </summary>
         private string Execute()
         {
             if (measurementMode == CvSweepMode) { return SendSweep(ExecuteCvSweep()); }
-            SweepSource source = sweepSource;
-            if (source == null || measurementMode != StaircaseMode) { throw new ArgumentException("No staircase sweep is set up."); }
-            if (format != 13) { throw new ArgumentException("Sweep data are sent in format 13 only."); }
-            if (!IsConnected(source.Channel)) { throw new ArgumentException("Channel " + source.Channel + " is not connected."); }
-            List<byte> data = new List<byte>();
-            for (int i = 0; i < source.Steps; i++)
+            ChannelSweep source = sweepSource;
+            bool pulsedSweep = measurementMode == PulsedSweepMode;
+            if (source == null || (measurementMode != StaircaseMode && measurementMode != PulsedBiasMode && !pulsedSweep) || (source.Base != null) != pulsedSweep)
             {
-                double value = source.Steps < 2 ? source.Start : source.Start + (source.Stop - source.Start) * i / (source.Steps - 1);
-                forces[source.Channel] = new Force { Current = source.Current, Source = value, Compliance = source.Compliance };
-                foreach (int channel in measuring) { AddReading(data, channel); }
-                if (timeStamp) { AddDatum(data, 0, hold + i * delay, TypeTime, 0); }
-                AddDatum(data, StatusStepEnd, value, TypeSource, source.Channel);
+                throw new ArgumentException("No staircase sweep of the measurement mode is set up.");
             }
-            AddDatum(data, StatusDataEnd, 0, 0, 0);
-            return SendSweep(data);
+            List<ChannelSweep> sources = new List<ChannelSweep> { source };
+            if (synchronous != null)
+            {
+                synchronous.Steps = source.Steps;
+                sources.Add(synchronous);
+            }
+            if (measurementMode == PulsedBiasMode)
+            {
+                List<ChannelSweep> pulsed = PulsedOutputs();
+                if (pulsed.Count == 0) { throw new ArgumentException("No output is set to pulse."); }
+                sources.AddRange(pulsed);
+            }
+            return Answer(sources, source.Steps, step => hold + step * delay);
         }
 
         /// <summary>

@@ -107,6 +107,72 @@ public class IvSweepTests
     }
 
     [Fact]
+    public void PulsedSweepWithASynchronousSmuFollowsTheLoadsAndStandsAtTheBases()
+    {
+        IvSweepSetupFunction function = Sweep(5, 2, 0.1);
+        mainframe.Loads[2] = 1e3;
+        SmuPrimarySweepSetup primary = function.Sweep.Primary.Sweep;
+        primary.PrimaryPulsed = true;
+        primary.Base = 0.5;
+        SmuPrimarySweepSetup.SynchronousSweep synchronous = primary.Synchronous;
+        synchronous.Enabled = true;
+        synchronous.SmuName = "SMU2";
+        synchronous.Start = 1;
+        synchronous.Stop = -1;
+        synchronous.Compliance = 0.1;
+        synchronous.Base = -0.2;
+        function.Sweep.Primary.BiasRetentive = true;
+        function.SelectData(function.CollectData());
+
+        // Without the pulse's timing the instrument refuses the pulsed sweep.
+        Assert.Throws<GenericSetupException>(() => function.Invoke());
+        rows.Clear();
+        function.Pulse.Pulse.Enabled = true;
+        Assert.True(function.Invoke());
+
+        Assert.Equal(new[] { "SMU1:V", "SMU1:I", "SMU2:V", "SMU2:I", "Time" }, Names(function.GetData()));
+        Assert.Equal(6, rows.Count);
+        for (int i = 0; i < 5; i++)
+        {
+            double v = 0.5 * i, v2 = 1 - 0.5 * i;
+            Assert.Equal(v, rows[i][0].Value, 1e-9);
+            Assert.Equal(v / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(v2, rows[i][2].Value, 1e-9);
+            Assert.Equal(v2 / 1e3, rows[i][3].Value, 1e-9);
+        }
+        Assert.Equal(0.5, mainframe.OutputVoltage(1));
+        Assert.Equal(-0.2, mainframe.OutputVoltage(2));
+
+        // A 50 ms pulse every 80 ms is over the duty cycle: refused before the trigger.
+        rows.Clear();
+        function.Pulse.Pulse.Period = 0.08;
+        Assert.Throws<ArgumentOutOfRangeException>(() => function.Invoke());
+        Assert.Equal(new IQualifiedDouble[][] { null }, rows);
+    }
+
+    [Fact]
+    public void PulsedBiasIsMeasuredAtItsPulseAndStandsAtItsBase()
+    {
+        IvSweepSetupFunction function = Sweep(3, 1, 0.1);
+        mainframe.Loads[2] = 1e3;
+        function.Bias.Sequence.Add(new SmuIvBiasSetup { SmuName = "SMU2", Value = 2, Compliance = 0.1, Pulsed = true, Base = 0.5 });
+        function.Sweep.Primary.BiasRetentive = true;
+        function.Pulse.Pulse.Enabled = true;
+        function.SelectData(function.CollectData());
+
+        Assert.True(function.Invoke());
+
+        Assert.Equal(4, rows.Count);
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Equal(0.5 * i / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(2e-3, rows[i][3].Value, 1e-9);
+        }
+        Assert.Equal(1, mainframe.OutputVoltage(1));
+        Assert.Equal(0.5, mainframe.OutputVoltage(2));
+    }
+
+    [Fact]
     public void AbortEndsARunWithFalse()
     {
         IvSweepSetupFunction function = Sweep(11, 1, 0.1);

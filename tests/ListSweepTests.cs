@@ -119,6 +119,27 @@ public class ListSweepTests
     }
 
     [Fact]
+    public void PulsedBiasPulsesAtEachPointWhileTheListIsForced()
+    {
+        IvListSweepSetupFunction function = List(1, 2);
+        function.Bias.Sequence.Add(new SmuIvBiasSetup { SmuName = "SMU2", Value = 2, Compliance = 0.1, Pulsed = true, Base = 0.5 });
+        function.Sweep.Primary.BiasRetentive = true;
+        function.SelectData(function.CollectData());
+
+        Assert.True(function.Invoke());
+
+        Assert.Equal(3, rows.Count);
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Equal((i + 1) / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(2e-3, rows[i][3].Value, 1e-9);
+        }
+        // The list holds its last point; the bias stands at its base.
+        Assert.Equal(2, mainframe.OutputVoltage(1));
+        Assert.Equal(0.5, mainframe.OutputVoltage(2));
+    }
+
+    [Fact]
     public void ListSweepRefusesWhatTheSmuOrThePulseCannotDo()
     {
         IvListSweepSetupFunction function = List(1, 250);
@@ -159,7 +180,7 @@ public class ListSweepTests
     }
 
     [Fact]
-    public void PulsedChannelWithASecondarySweepStandsAtItsBase()
+    public void PulsedChannelAndPulsedSecondarySweepStandAtTheirBases()
     {
         MultiChannelIvSweepSetupFunction function = MultiChannel();
         SmuMultiChannelSweepSetup pulsed = function.Sweep.Primary.Sequence[1].Sweep;
@@ -172,6 +193,8 @@ public class ListSweepTests
         secondary.Stop = 1;
         secondary.Count = 2;
         secondary.Compliance = 0.1;
+        secondary.Pulsed = true;
+        secondary.Base = 0.2;
         function.SelectData(function.CollectData());
 
         Assert.True(function.Invoke());
@@ -186,6 +209,7 @@ public class ListSweepTests
         }
         Assert.Equal(-0.1, mainframe.OutputVoltage(2));
         Assert.Equal(1, mainframe.OutputVoltage(1));
+        Assert.Equal(0.2, mainframe.OutputVoltage(3));
     }
 
     [Fact]

@@ -11,6 +11,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
             Staircase = 2,
             PulsedSpot = 3,
             PulsedSweep = 4,
+            StaircasePulsedBias = 5,
             Sampling = 10,
             MultiChannelSweep = 16,
             CvSweep = 18,

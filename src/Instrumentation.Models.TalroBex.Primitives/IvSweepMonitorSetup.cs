@@ -50,6 +50,6 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// <summary>
         /// The measurement mode the Mode stands for.
         /// </summary>
-        protected virtual Mm.Modes MeasurementMode => Mode == Modes.Pulsed ? Mm.Modes.PulsedSweep : Mm.Modes.Staircase;
+        protected virtual Mm.Modes MeasurementMode => Mode == Modes.Pulsed ? Mm.Modes.PulsedSweep : Mode == Modes.MultiStep ? Mm.Modes.StaircasePulsedBias : Mm.Modes.Staircase;
     }
 }

@@ -5,7 +5,8 @@ using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// The sources of a staircase sweep: the primary sweep and an optional secondary sweep.
+    /// The sources of a staircase sweep: the primary sweep with an optional synchronous sweep, and an
+    /// optional secondary sweep.
     /// </summary>
     public class IvSweepSourceSetup : Setup, IIvSweepSourceSetup
     {
@@ -37,19 +38,21 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         /// <summary>
-        /// Sets the primary sweep up; the secondary is forced step by step.
+        /// Sets the primary sweep up with its synchronous sweep; the secondary is forced step by step.
         /// </summary>
         public override void SetUp() => Primary.Sweep.SetUp();
 
         public void Inspect()
         {
             Primary.Sweep.Inspect();
+            if (Primary.Sweep.Synchronous.Enabled) { Primary.Sweep.Synchronous.Inspect(); }
             if (Secondary.Sweep.Enabled) { Secondary.Sweep.Inspect(); }
         }
 
         public void CollectData(DatumDescriptorSet set)
         {
             Primary.Sweep.CollectData(set);
+            if (Primary.Sweep.Synchronous.Enabled) { Primary.Sweep.Synchronous.CollectData(set); }
             if (Secondary.Sweep.Enabled) { Secondary.Sweep.CollectData(set); }
         }
 
@@ -57,6 +60,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         {
             DataRecordReader reader = new DataRecordReader(Context);
             Primary.Sweep.SelectData(selection, reader);
+            if (Primary.Sweep.Synchronous.Enabled) { Primary.Sweep.Synchronous.SelectData(selection, reader); }
             if (Secondary.Sweep.Enabled) { Secondary.Sweep.SelectData(selection, reader); }
             return reader;
         }

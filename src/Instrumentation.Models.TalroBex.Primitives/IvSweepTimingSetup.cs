@@ -15,11 +15,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public override void SetUp() => Context.Cuio.Write(new Wt { Hold = Hold, Delay = Delay });
 
         /// <summary>
-        /// Gives the pulse its timing; the pulse has none while no pulse is offered.
+        /// Gives the pulse the hold before its first pulse.
         /// </summary>
-        public void ApplyTo(SmuIvPulseSetup pulse)
-        {
-        }
+        public void ApplyTo(SmuIvPulseSetup pulse) => pulse.Hold = Hold;
 
         /// <summary>
         /// Gives the pulse the hold before its first pulse.

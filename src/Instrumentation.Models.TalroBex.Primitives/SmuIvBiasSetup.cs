@@ -6,14 +6,17 @@ using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// An SMU forcing a constant Value through the measurement.
+    /// An SMU forcing a constant Value through the measurement, or when Pulsed standing at Base and
+    /// pulsing to Value at each measurement.
     /// </summary>
     public class SmuIvBiasSetup : SmuSourceSetup
     {
         public double Value { get; set; }
+        public bool Pulsed { get; set; }
+        public double Base { get; set; }
 
         [XmlIgnore]
-        public SmuStepBiasIntrinsic Bias => CreateBias(Value);
+        public SmuStepBiasIntrinsic Bias => CreateBias(Value, Pulsed ? Base : null);
 
         public override void SetUp() => Context.Cuio.Write(Bias.CreateCommand(Channel));
 

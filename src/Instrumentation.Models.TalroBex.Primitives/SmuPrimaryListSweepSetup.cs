@@ -50,18 +50,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public ICommand[] Step(int step) => new[] { CreateBias(GetValue(step)).CreateCommand(Channel) };
 
         /// <summary>
-        /// Pulses the point from the base; the list source is the only pulsed output, so its
-        /// place in the order of pulsed outputs needs no command.
+        /// Among pulsed outputs, pulses the point from the base when Pulsed, else forces it; the
+        /// channel's own command sets its pulse, so its place in the order of pulsed outputs needs
+        /// none.
         /// </summary>
-        public ICommand[] Step(int step, int order)
-        {
-            SmuPulse pulse = CurrentForced ? new Pi() : new Pv();
-            pulse.Channel = Channel;
-            pulse.Base = Base;
-            pulse.Pulse = GetValue(step);
-            pulse.Compliance = Math.Abs(Compliance);
-            return new ICommand[] { pulse };
-        }
+        public ICommand[] Step(int step, int order) => new[] { CreateBias(GetValue(step), Pulsed ? Base : null).CreateCommand(Channel) };
 
         public void CollectFirstSweepData(DatumDescriptorSet set) => CollectData(set);
 

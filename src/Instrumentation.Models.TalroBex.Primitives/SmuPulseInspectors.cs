@@ -4,50 +4,54 @@ using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// Checks the duty cycle of SMU pulses; a staircase sweep's pulse is never enabled, so none
-    /// can be over it.
+    /// Checks the duty cycle of SMU pulses.
     /// </summary>
     public static class SmuPulseDutyCycleInspector
     {
         public const double MaxDutyCycle = 0.5;
 
-        public static void Inspect(ISetupContext context, SmuIvPulseSetup pulse, IvSweepSourceSetup sweep, MultiChannelBiasSetup bias)
-        {
-        }
-
         /// <summary>
         /// Throws ArgumentOutOfRangeException when the pulses take more than MaxDutyCycle of a
         /// period given; the shortest period the instrument takes keeps within it.
         /// </summary>
-        public static void Inspect(ISetupContext context, MultiChannelIvPulseSetup pulse, MultiChannelIvSweepSourceSetup sweep, MultiChannelBiasSetup bias)
+        public static void Inspect(ISetupContext context, SmuIvPulseSetup pulse, IvSweepSourceSetup sweep, MultiChannelBiasSetup bias) => Inspect(pulse.Pulse.Width, pulse.Pulse.Period);
+
+        /// <summary>
+        /// As for a staircase sweep's pulse.
+        /// </summary>
+        public static void Inspect(ISetupContext context, MultiChannelIvPulseSetup pulse, MultiChannelIvSweepSourceSetup sweep, MultiChannelBiasSetup bias) => Inspect(pulse.Width, pulse.PeriodValue);
+
+        private static void Inspect(double width, double period)
         {
-            if (pulse.Width > MaxDutyCycle * pulse.PeriodValue)
+            if (width > MaxDutyCycle * period)
             {
-                throw new ArgumentOutOfRangeException(nameof(pulse), pulse.Width / pulse.PeriodValue, "The duty cycle is beyond " + MaxDutyCycle + ".");
+                throw new ArgumentOutOfRangeException("pulse", width / period, "The duty cycle is beyond " + MaxDutyCycle + ".");
             }
         }
     }
 
     /// <summary>
-    /// Checks that the A/D converter's aperture fits an SMU pulse; a staircase sweep's pulse is
-    /// never enabled.
+    /// Checks that the A/D converter's aperture fits an SMU pulse.
     /// </summary>
     public static class SmuPulseApertureTimingInspector
     {
-        public static void Inspect(ISetupContext context, AitHsPlc adc, SmuIvPulseSetup pulse)
-        {
-        }
-
         /// <summary>
         /// Throws ArgumentOutOfRangeException when the aperture, the power line cycles of the
         /// high-speed A/D converter, is longer than the pulse it measures at the end of.
         /// </summary>
-        public static void Inspect(ISetupContext context, AitHsPlc adc, MultiChannelIvPulseSetup pulse)
+        public static void Inspect(ISetupContext context, AitHsPlc adc, SmuIvPulseSetup pulse) => Inspect(context, adc, pulse.Pulse.Width);
+
+        /// <summary>
+        /// As for a staircase sweep's pulse.
+        /// </summary>
+        public static void Inspect(ISetupContext context, AitHsPlc adc, MultiChannelIvPulseSetup pulse) => Inspect(context, adc, pulse.Width);
+
+        private static void Inspect(ISetupContext context, AitHsPlc adc, double width)
         {
             double aperture = adc.Coeff / context.Cuio.LineFrequency;
-            if (aperture > pulse.Width)
+            if (aperture > width)
             {
-                throw new ArgumentOutOfRangeException(nameof(adc), aperture, "The aperture is longer than the pulse width " + pulse.Width + ".");
+                throw new ArgumentOutOfRangeException(nameof(adc), aperture, "The aperture is longer than the pulse width " + width + ".");
             }
         }
     }

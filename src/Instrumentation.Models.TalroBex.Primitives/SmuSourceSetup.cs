@@ -57,13 +57,15 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         /// <summary>
-        /// The force command of the value with the compliance.
+        /// The force command of the value with the compliance, a pulse to it from the base when
+        /// one is given.
         /// </summary>
-        protected SmuStepBiasIntrinsic CreateBias(double value)
+        protected SmuStepBiasIntrinsic CreateBias(double value, double? pulseBase = null)
         {
             SmuStepBiasIntrinsic bias = CurrentForced ? new SmuIStepBiasIntrinsic() : new SmuVStepBiasIntrinsic();
             bias.SourceValue = value;
             bias.ComplianceValue = Compliance;
+            bias.PulseBase = pulseBase;
             return bias;
         }
 

@@ -6,8 +6,9 @@ using Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// A constant output of an SMU with its compliance. Source and Compliance keep copies of the
-    /// values given; XML stores them as SourceValue and ComplianceValue.
+    /// A constant output of an SMU with its compliance, or, as the bias of a measurement, a pulse to
+    /// it from a base. Source and Compliance keep copies of the values given; XML stores them as
+    /// SourceValue and ComplianceValue.
     /// </summary>
     public abstract class SmuStepBiasIntrinsic : SetupIntrinsic
     {
@@ -16,10 +17,16 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         public double SourceValue { get; set; }
         public double ComplianceValue { get; set; }
         /// <summary>
-        /// A step bias is a constant output, never a pulse.
+        /// The base the output pulses from, given by the setup of a measurement; null keeps the
+        /// output constant, as a standby output always is.
         /// </summary>
-        public bool Pulsed => false;
-        public bool MultiChannelPulsed => false;
+        [XmlIgnore]
+        public double? PulseBase { get; internal set; }
+        /// <summary>
+        /// The same pulse serves the staircase, list and multi-channel sweeps.
+        /// </summary>
+        public bool Pulsed => PulseBase != null;
+        public bool MultiChannelPulsed => Pulsed;
 
         [XmlIgnore]
         public IQualifiedDouble Source
@@ -72,7 +79,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     /// </summary>
     public class SmuVStepBiasIntrinsic : SmuStepBiasIntrinsic
     {
-        public override ICommand CreateCommand(Channel channel) => new Dv { Channel = channel, Output = SourceValue, Compliance = Math.Abs(ComplianceValue) };
+        public override ICommand CreateCommand(Channel channel) => Pulsed ? new Pv { Channel = channel, Base = PulseBase.Value, Pulse = SourceValue, Compliance = Math.Abs(ComplianceValue) } : new Dv { Channel = channel, Output = SourceValue, Compliance = Math.Abs(ComplianceValue) };
 
         protected override double GetMaxSource(SmuTraits traits) => traits.GetMaxVsFor(0);
         protected override double GetMaxCompliance(SmuTraits traits, double source) => traits.GetMaxIsFor(source);
@@ -83,7 +90,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
     /// </summary>
     public class SmuIStepBiasIntrinsic : SmuStepBiasIntrinsic
     {
-        public override ICommand CreateCommand(Channel channel) => new Di { Channel = channel, Output = SourceValue, Compliance = Math.Abs(ComplianceValue) };
+        public override ICommand CreateCommand(Channel channel) => Pulsed ? new Pi { Channel = channel, Base = PulseBase.Value, Pulse = SourceValue, Compliance = Math.Abs(ComplianceValue) } : new Di { Channel = channel, Output = SourceValue, Compliance = Math.Abs(ComplianceValue) };
 
         protected override double GetMaxSource(SmuTraits traits) => traits.GetMaxIsFor(0);
         protected override double GetMaxCompliance(SmuTraits traits, double source) => traits.GetMaxVsFor(source);
