@@ -245,9 +245,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 					{
 						if (calibration.IsAlive)
 						{
-							// Thread.Abort is a hard stop; Join waits so the handles closed below
-							// are not used by the worker afterwards.
-							calibration.Abort();
+							// Abort stops the worker between items and on the instrument; Join
+							// waits so the handles closed below are not used by the worker afterwards.
+							Abort();
 							calibration.Join();
 						}
 					}

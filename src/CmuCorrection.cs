@@ -188,10 +188,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 					{
 						if (correction.IsAlive)
 						{
-							// Thread.Abort ends the background measurement without waiting for a
-							// status; ThreadStateException is ignored if the thread has already
-							// stopped.
-							correction.Abort();
+							// The flag ends the background measurement at its next read timeout;
+							// ThreadStateException is ignored if the thread has already stopped.
+							aborting = true;
 							correction.Join();
 						}
 					}

@@ -125,8 +125,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
                 try {
                     try {
                         if(compensation.IsAlive) {
-                            compensation.Abort();
-                            // Join after Abort keeps the handles open until the worker has run its
+                            aborting = true;
+                            // Join after the flag keeps the handles open until the worker has run its
                             // finally block and signalled stateChanged.
                             compensation.Join();
                         }

@@ -241,10 +241,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                     {
                         if (this.measurement.IsAlive)
                         {
-                            // Thread.Abort is used here because the run may be inside an
-                            // instrument call that checks no flag. Join makes sure it has ended
-                            // before the handles are closed.
-                            this.measurement.Abort();
+                            // Abort stops the run as a user's abort does. Join makes sure it has
+                            // ended before the handles are closed.
+                            this.Abort();
                             this.measurement.Join();
                         }
                     }

@@ -96,7 +96,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         {
           if (diagnosis.IsAlive)
           {
-            diagnosis.Abort();
+            Abort();
             diagnosis.Join();
           }
         }

@@ -152,4 +152,20 @@ public class UnitDiagnosisTests
         for (int i = 0; i < diagnosis.Count; i++) { Assert.Equal("----", diagnosis[i].Result.Name); }
         diagnosis.ThrowRuntimeException();
     }
+
+    [Fact]
+    public void DisposeStopsTheRunningTestAndReturns()
+    {
+        mainframe.SelfTestDuration = TimeSpan.FromSeconds(20);
+        var diagnosis = new UnitDiagnosis(context);
+        Stopwatch watch = Stopwatch.StartNew();
+        Assert.True(diagnosis.Diagnose());
+        SelfTestRuns.WaitUntil(() => mainframe.SelfTestRunning);
+
+        diagnosis.Dispose();
+
+        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+        Assert.False(diagnosis.Diagnosing);
+        Assert.False(mainframe.SelfTestRunning);
+    }
 }
