@@ -26,8 +26,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         }
 
         /// <summary>
-        /// Sets the biases up among pulsed outputs; constant outputs take no place in their order,
-        /// so the order given is the next one.
+        /// Sets the biases up among pulsed outputs; a bias, constant or pulsed by its own command,
+        /// takes no place in their order, so the order given is the next one.
         /// </summary>
         public int SetUp(int order)
         {
