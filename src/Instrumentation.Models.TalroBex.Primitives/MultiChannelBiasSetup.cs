@@ -16,7 +16,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
         /// </summary>
         public BiasSetupSequence Sequence
         {
-            get { return PresetSequence(); }
+            get
+            {
+                foreach (SmuIvBiasSetup bias in sequence) { bias.Preset(Context); }
+                return sequence;
+            }
             set { sequence = value; }
         }
 
@@ -65,12 +69,6 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
             copy.Sequence = new BiasSetupSequence();
             foreach (SmuIvBiasSetup bias in Sequence) { copy.Sequence.Add((SmuIvBiasSetup)bias.Clone()); }
             return copy;
-        }
-
-        private BiasSetupSequence PresetSequence()
-        {
-            foreach (SmuIvBiasSetup bias in sequence) { bias.Preset(Context); }
-            return sequence;
         }
     }
 }
