@@ -193,7 +193,7 @@ namespace Stubs
         {
             bool atCompliance = forces.TryGetValue(channel, out Force force) && Math.Abs(force.Source * (force.Current ? Loads[channel] : 1 / Loads[channel])) > force.Compliance;
             double reading = voltage ? OutputVoltage(channel) : OutputCurrent(channel) + Leakages[channel];
-            AddDatum(data, atCompliance ? StatusCompliance : 0, reading, voltage ? TypeVoltage : TypeCurrent, channel);
+            AddDatum(data, atCompliance ? StatusCompliance : 0, reading, voltage ? TypeVoltage : TypeCurrent, channel, voltage ? 1 : LowestCurrentRange(channel));
         }
 
         /// <summary>

@@ -129,6 +129,12 @@ namespace Stubs
             return voltage == force.Current ? other : forced;
         }
 
+        /// <summary>
+        /// The code of the lowest range the SMU measures a current on: 1 pA on the ASU
+        /// high-resolution SMU, 10 pA on the high-resolution SMU, 1 nA on every other.
+        /// </summary>
+        private int LowestCurrentRange(int channel) => units[channel - 1] == "ASHRSMU" ? 8 : units[channel - 1] == "HRSMU" ? 9 : 11;
+
         private string Pair(string[] parameters)
         {
             if (parameters.Length == 0)

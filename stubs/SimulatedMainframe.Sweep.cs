@@ -172,7 +172,7 @@ namespace Stubs
             bool currentForced = forces.TryGetValue(channel, out force) && force.Current;
             bool atCompliance = force != null && Math.Abs(force.Source * (force.Current ? Loads[channel] : 1 / Loads[channel])) > force.Compliance;
             double reading = currentForced ? OutputVoltage(channel) : OutputCurrent(channel) + Leakages[channel];
-            AddDatum(data, atCompliance ? StatusCompliance : 0, reading, currentForced ? TypeVoltage : TypeCurrent, channel);
+            AddDatum(data, atCompliance ? StatusCompliance : 0, reading, currentForced ? TypeVoltage : TypeCurrent, channel, currentForced ? 1 : LowestCurrentRange(channel));
         }
 
         private void ReleaseSweep()
@@ -194,12 +194,12 @@ namespace Stubs
         }
 
         /// <summary>
-        /// One datum on the smallest range whose full scale, 10^(code - 20) of its unit, holds the
-        /// value.
+        /// One datum on the smallest range, from the lowest code given, whose full scale,
+        /// 10^(code - 20) of its unit, holds the value.
         /// </summary>
-        private static void AddDatum(List<byte> data, int status, double value, byte type, int channel)
+        private static void AddDatum(List<byte> data, int status, double value, byte type, int channel, int lowest = 1)
         {
-            int code = value == 0 ? 1 : Math.Clamp((int)Math.Ceiling(Math.Log10(Math.Abs(value))) + 20, 1, 40);
+            int code = value == 0 ? lowest : Math.Clamp((int)Math.Ceiling(Math.Log10(Math.Abs(value))) + 20, lowest, 40);
             int count = (int)Math.Round(value / Math.Pow(10, code - 20) * 1e6);
             data.AddRange(new byte[] { (byte)status, (byte)code, (byte)(count >> 24), (byte)(count >> 16), (byte)(count >> 8), (byte)count, type, (byte)channel });
         }

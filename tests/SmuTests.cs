@@ -110,32 +110,35 @@ public class SmuZeroCancelTests
     [Fact]
     public void AppliedOffsetsCorrectSweptCurrentsUntilCleared()
     {
-        // 1 to 5 V into 1 TOhm: 1 to 5 pA plus SMU1's leakage, read on the 10 pA range.
-        mainframe.Loads[1] = 1e12;
-        var sweep = new IvSweepSetupFunction(context);
-        sweep.Port.Units = new[] { "SMU1" };
-        SmuPrimarySweepSetup primary = sweep.Sweep.Primary.Sweep;
-        primary.SmuName = "SMU1";
-        primary.Start = 1;
-        primary.Stop = 5;
-        primary.Count = 5;
-        primary.Compliance = 1e-6;
-        var currents = new List<double>();
-        sweep.SetDataSinker(row => { if (row != null) { currents.Add(row[1].Value); } return 1; });
-        sweep.SelectData(sweep.CollectData());
-        Action<double> expect = leakage =>
+        // 1 to 5 V into 1 TOhm: 1 to 5 pA plus the leakage. SMU1 reads them on the 10 pA range,
+        // the medium-power SMU3 on its lowest, the 1 nA range.
+        Action<int, double> expect = (channel, leakage) =>
         {
-            currents.Clear();
+            string smu = "SMU" + channel;
+            mainframe.Loads[channel] = 1e12;
+            var sweep = new IvSweepSetupFunction(context);
+            sweep.Port.Units = new[] { smu };
+            SmuPrimarySweepSetup primary = sweep.Sweep.Primary.Sweep;
+            primary.SmuName = smu;
+            primary.Start = 1;
+            primary.Stop = 5;
+            primary.Count = 5;
+            primary.Compliance = 1e-6;
+            var currents = new List<double>();
+            sweep.SetDataSinker(row => { if (row != null) { currents.Add(row[1].Value); } return 1; });
+            sweep.SelectData(sweep.CollectData());
             Assert.True(sweep.Invoke());
             Assert.Equal(5, currents.Count);
             for (int i = 0; i < 5; i++) { Assert.Equal((i + 1) / 1e12 + leakage, currents[i], 1e-16); }
         };
 
-        expect(SimulatedMainframe.DefaultLeakage);
+        expect(1, SimulatedMainframe.DefaultLeakage);
+        expect(3, SimulatedMainframe.DefaultLeakage);
         SmuZeroCancel zeroCancel = MeasureAll();
-        expect(0);
+        expect(1, 0);
+        expect(3, 0);
         zeroCancel.Clear(zeroCancel[0].Target);
-        expect(SimulatedMainframe.DefaultLeakage);
+        expect(1, SimulatedMainframe.DefaultLeakage);
     }
 
     [Fact]

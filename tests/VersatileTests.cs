@@ -136,6 +136,8 @@ public class VersatileTests : IDisposable
     [Fact]
     public void CompletionWaitHoldsTheNextCommandUntilTheSweepEnds()
     {
+        var watch = new SweepWatch(mainframe);
+        context = new SetupContext(new ControlUnitIO(watch));
         VersatileSetupFunction function = Procedure(Command("MM 2,1"), Command(Sweep), Command("XE"), new VersatileCompletionWait(),
             Command("DV 2,0,5"), new VersatileDataBufferReader());
         function.SelectData(function.CollectData());
@@ -144,10 +146,9 @@ public class VersatileTests : IDisposable
         run.Start();
 
         Assert.True(SpinWait.SpinUntil(() => mainframe.Sweeping, 10000));
-        Assert.True(SpinWait.SpinUntil(() => !mainframe.Sweeping || mainframe.OutputVoltage(2) != 0, 10000));
-        Assert.False(mainframe.Sweeping);
         Assert.True(run.Join(10000));
         Assert.Equal(12, rows.Count);
+        Assert.False(watch.SweepingWhenDvWritten);
     }
 
     [Fact]
@@ -167,4 +168,34 @@ public class VersatileTests : IDisposable
         Assert.False(mainframe.Sweeping);
         Assert.Equal(new IQualifiedDouble[][] { null }, rows);
     }
+}
+
+/// <summary>
+/// Passes everything on to the stand-in and notes whether it was still sweeping when the DV was
+/// written; null until it is.
+/// </summary>
+public class SweepWatch : Agilent.B1500.Instrumentation.Bus.ServiceInterface.ICommunicator
+{
+    private SimulatedMainframe mainframe;
+
+    public SweepWatch(SimulatedMainframe mainframe)
+    {
+        this.mainframe = mainframe;
+    }
+
+    public bool? SweepingWhenDvWritten { get; private set; }
+
+    public bool Online => mainframe.Online;
+
+    public void Write(string message)
+    {
+        if (message.Contains("DV ")) { SweepingWhenDvWritten = mainframe.Sweeping; }
+        mainframe.Write(message);
+    }
+
+    public string ReadLine(int timeout) => mainframe.ReadLine(timeout);
+
+    public byte[] ReadBytes(int count, int timeout) => mainframe.ReadBytes(count, timeout);
+
+    public int ReadStatusByte() => mainframe.ReadStatusByte();
 }
