@@ -131,8 +131,7 @@ namespace Stubs
             foreach (int channel in measuring)
             {
                 if (!IsConnected(channel)) { throw new ArgumentException("Channel " + channel + " is not connected."); }
-                bool currentForced = forces.TryGetValue(channel, out Force force) && force.Current;
-                AddReading(readings, channel, currentForced);
+                AddReading(readings, channel);
             }
             samples = new List<byte[]>();
             for (int i = 0; i < samplingCount; i++)

@@ -166,14 +166,7 @@ namespace Stubs
         /// The channel's reading from the load model: the current, or the voltage when it forces
         /// a current, marked when held at the compliance.
         /// </summary>
-        private void AddReading(List<byte> data, int channel)
-        {
-            Force force;
-            bool currentForced = forces.TryGetValue(channel, out force) && force.Current;
-            bool atCompliance = force != null && Math.Abs(force.Source * (force.Current ? Loads[channel] : 1 / Loads[channel])) > force.Compliance;
-            double reading = currentForced ? OutputVoltage(channel) : OutputCurrent(channel) + Leakages[channel];
-            AddDatum(data, atCompliance ? StatusCompliance : 0, reading, currentForced ? TypeVoltage : TypeCurrent, channel, currentForced ? 1 : LowestCurrentRange(channel));
-        }
+        private void AddReading(List<byte> data, int channel) => AddReading(data, channel, forces.TryGetValue(channel, out Force force) && force.Current);
 
         private void ReleaseSweep()
         {
