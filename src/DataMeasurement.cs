@@ -73,11 +73,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         }
 
         /// <summary>
-        /// The phaseCompen argument is not passed to any command here.
+        /// The phaseCompen argument is the phase compensation mode the ADJ command sets.
         /// </summary>
         public void Setup(int phaseCompen = 0)
         {
-            var adj = new Adj { Channel = cond.Channel };
+            var adj = new Adj { Channel = cond.Channel, Mode = (Adj.Modes)phaseCompen };
             var actplc = new ActPlc { Coeff = cond.NPlc };
             var dcv = new Dcv
             {

@@ -116,12 +116,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// </summary>
 		public void Query()
 		{
-			lock( sync )
-			{
-				// sync is held for the whole query, so the limits cannot be set between the two
-				// reads.
-				ExecWithCuioLockContext( new ExecFunc( QueryLimits ) );
-			}
+			// The CUIO lock context is entered first, as in Apply, and QueryLimits then takes sync.
+			ExecWithCuioLockContext( new ExecFunc( QueryLimits ) );
 		}
 
 		/// <summary>
@@ -172,10 +168,14 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// </summary>
 		void QueryLimits()
 		{
-			// Each query ignores offline operation on its own. Offline, both limits keep their
-			// previous values.
-			QueryVoltageLimit( );
-			QueryCurrentLimit( );
+			lock( sync )
+			{
+				// sync is held for the whole query, so the limits cannot be set between the two
+				// reads. Each query ignores offline operation on its own. Offline, both limits
+				// keep their previous values.
+				QueryVoltageLimit( );
+				QueryCurrentLimit( );
+			}
 		}
 		#endregion
 

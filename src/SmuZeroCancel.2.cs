@@ -164,8 +164,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                 try
                 {
                     // A run still in progress is not restarted. The caller gets false and the
-                    // running thread keeps its state.
-                    if (this.measurement.IsAlive)
+                    // running thread keeps its state. A run that has signalled its end may still
+                    // be leaving its thread, so the measuring flag is asked, not the thread.
+                    if (this.measuring)
                     {
                         return false;
                     }
@@ -175,6 +176,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                     this.aborting = false;
                     this.exception = null;
                     this.measurement = new Thread(this.InvokeMeasurement);
+                    this.AssertMeasuring(true);
                     this.measurement.Start();
                     return true;
                 }
@@ -266,7 +268,6 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 
         private void InvokeMeasurement()
         {
-            this.AssertMeasuring(true);
             try
             {
                 try

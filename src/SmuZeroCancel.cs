@@ -228,6 +228,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			for (int i = 0; i < zeros.Length; ++i)
 			{
 				Measure(zeros[i]);
+				// An abort ends the whole set-up, not only the range it stopped.
+				if (aborting)
+				{
+					break;
+				}//if
 			} //for
 		} //SetUp
 
@@ -244,7 +249,6 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			}
 			finally
 			{
-				aborting = false;
 				measuring = false;
 			}
 		}//Measure

@@ -221,5 +221,11 @@ public class DeviceCapacitanceSelectorTests
         string file = Path.Combine(folder, "aborted.txt");
         calibration.SaveAndApply(file);
         Assert.Equal(new Complex(), CmaCalibrationTableIO.Import(file).Items[Route01][0][RefType.Open]);
+
+        // A failed path is measured again with adaptive phase compensation.
+        mainframe.CmuHold = false;
+        mainframe.CmuFault = true;
+        calibration.Calibration(DeviceCapacitanceSelectorCalibrationType.AtFixedOpen, 0);
+        Assert.Equal(2, mainframe.Cmus[8].PhaseCompensationMode);
     }
 }

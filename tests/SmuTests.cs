@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Functions;
@@ -48,6 +49,12 @@ public class SmuZeroCancelTests
     {
         mainframe.Leakages[2] = 5e-12;
         SmuZeroCancel zeroCancel = MeasureAll();
+        // Each next run may start as soon as the last has signalled its end.
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(zeroCancel.Measure());
+            Assert.True(zeroCancel.StateChanged.WaitOne(30000));
+        }
         zeroCancel.ThrowRuntimeException();
 
         Assert.Equal(7, zeroCancel.Count);
@@ -154,6 +161,50 @@ public class SmuZeroCancelTests
         Assert.Throws<OfflineOperationException>(() => zeroCancel.ThrowRuntimeException());
         zeroCancel.ThrowRuntimeException();
     }
+
+    [Fact]
+    public void AnAbortEndsAnItemsSetUpAtTheRangeItStopped()
+    {
+        var unanswered = new TiUnanswered(mainframe);
+        context = new SetupContext(new ControlUnitIO(unanswered));
+        var item = (SmuZeroCancelItem)new SmuZeroCancel(context)[0];
+        var run = new Thread(item.SetUp) { IsBackground = true };
+        run.Start();
+
+        Assert.True(SpinWait.SpinUntil(() => unanswered.Count == 1, 10000));
+        item.Abort();
+        Assert.True(run.Join(10000));
+        Assert.Equal(1, unanswered.Count);
+    }
+}
+
+/// <summary>
+/// Passes every message on to the stand-in but TI, which it counts and leaves unanswered.
+/// </summary>
+public class TiUnanswered : Agilent.B1500.Instrumentation.Bus.ServiceInterface.ICommunicator
+{
+    private SimulatedMainframe mainframe;
+
+    public TiUnanswered(SimulatedMainframe mainframe)
+    {
+        this.mainframe = mainframe;
+    }
+
+    public int Count { get; private set; }
+
+    public bool Online => mainframe.Online;
+
+    public void Write(string message)
+    {
+        if (message.StartsWith("TI ")) { Count++; }
+        else { mainframe.Write(message); }
+    }
+
+    public string ReadLine(int timeout) => mainframe.ReadLine(timeout);
+
+    public byte[] ReadBytes(int count, int timeout) => mainframe.ReadBytes(count, timeout);
+
+    public int ReadStatusByte() => mainframe.ReadStatusByte();
 }
 
 public class PortControlTests
@@ -196,6 +247,19 @@ public class SmuOutputSettingLimitsControlTests
         other.Query();
         Assert.Equal(control.VoltageSettingLimits[3].Value, other.VoltageSettingLimit.Value);
         Assert.Equal(control.CurrentSettingLimits[2].Value, other.CurrentSettingLimit.Value);
+
+        // A query waiting for the control unit holds nothing an apply under its lock needs.
+        var apply = new Thread(() =>
+        {
+            using (context.Cuio.LockContext())
+            {
+                new Thread(control.Query) { IsBackground = true }.Start();
+                Thread.Sleep(200);
+                control.Apply();
+            }
+        }) { IsBackground = true };
+        apply.Start();
+        Assert.True(apply.Join(10000));
     }
 
     [Fact]

@@ -3,7 +3,7 @@ using System.Globalization;
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
 {
     /// <summary>
-    /// Applies the phase compensation tables of a CMU channel, or cancels them.
+    /// Applies the phase compensation tables of a CMU channel, adaptively or not, or cancels them.
     /// </summary>
     public class Adj : Command
     {
@@ -11,6 +11,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
         {
             Cancel = 0,
             Apply = 1,
+            Adaptive = 2,
         }
 
         public Adj() : base("ADJ")
