@@ -292,6 +292,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		public void Reset()
 		{
 			operable = false;
+			stateChanged.Reset();
 		}
 		
 		
@@ -523,7 +524,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		{
 			Shutdown();
 			// Shutdown runs first so that activation always starts from the inactive state.
-			StartupAndSetUp();
+			try		{ StartupAndSetUp(); }
+			catch (SetupException) { Shutdown(); throw; } 
 			Idle();
 		}
 		

@@ -10,13 +10,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
     /// </summary>
     public class PortControl : Setup, IPortControl
     {
-        public static event EventHandler Idled;
+        // An empty handler, added once, means Idled can be raised without a null check, even when
+        // no listener is attached.
+        public static event EventHandler Idled = delegate { };
         public PortControl(ISetupContext context)
             : base(context)
         {
-            // An empty handler means Idled can be raised without a null check, even when no
-            // listener is attached.
-            Idled += delegate { };
         }
 
         public override void SetUp()

@@ -338,7 +338,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
         /// See TwoElementsModel.GetPrimaryUnit.
         /// </summary>
         protected override PhysicalUnit GetPrimaryUnit() {
-            return PhysicalUnit.Capacitance;
+            return PhysicalUnit.Impedance;
         }
 
         /// <summary>
@@ -352,7 +352,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
         /// See TwoElementsModel.GetSecondaryUnit.
         /// </summary>
         protected override PhysicalUnit GetSecondaryUnit() {
-            return PhysicalUnit.Admittance;
+            return PhysicalUnit.Impedance;
         }
     }
 
@@ -435,21 +435,21 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
         /// See TwoElementsModel.GetPrimaryName.
         /// </summary>
         protected override string GetPrimaryName() {
-            return @"Capacitance";
+            return @"Conductance";
         }
 
         /// <summary>
         /// See TwoElementsModel.GetPrimaryUnit.
         /// </summary>
         protected override PhysicalUnit GetPrimaryUnit() {
-            return PhysicalUnit.Capacitance;
+            return PhysicalUnit.Admittance;
         }
 
         /// <summary>
         /// See TwoElementsModel.GetSecondaryName.
         /// </summary>
         protected override string GetSecondaryName() {
-            return @"Admittance";
+            return @"Susceptance";
         }
 
         /// <summary>
