@@ -165,46 +165,23 @@ public class SmuZeroCancelTests
     [Fact]
     public void AnAbortEndsAnItemsSetUpAtTheRangeItStopped()
     {
-        var unanswered = new TiUnanswered(mainframe);
-        context = new SetupContext(new ControlUnitIO(unanswered));
+        // TI is counted and left unanswered.
+        int unanswered = 0;
+        context = new SetupContext(new ControlUnitIO(new CommunicatorTap(mainframe, message =>
+        {
+            if (!message.StartsWith("TI ")) { return true; }
+            unanswered++;
+            return false;
+        })));
         var item = (SmuZeroCancelItem)new SmuZeroCancel(context)[0];
         var run = new Thread(item.SetUp) { IsBackground = true };
         run.Start();
 
-        Assert.True(SpinWait.SpinUntil(() => unanswered.Count == 1, 10000));
+        Assert.True(SpinWait.SpinUntil(() => unanswered == 1, 10000));
         item.Abort();
         Assert.True(run.Join(10000));
-        Assert.Equal(1, unanswered.Count);
+        Assert.Equal(1, unanswered);
     }
-}
-
-/// <summary>
-/// Passes every message on to the stand-in but TI, which it counts and leaves unanswered.
-/// </summary>
-public class TiUnanswered : Agilent.B1500.Instrumentation.Bus.ServiceInterface.ICommunicator
-{
-    private SimulatedMainframe mainframe;
-
-    public TiUnanswered(SimulatedMainframe mainframe)
-    {
-        this.mainframe = mainframe;
-    }
-
-    public int Count { get; private set; }
-
-    public bool Online => mainframe.Online;
-
-    public void Write(string message)
-    {
-        if (message.StartsWith("TI ")) { Count++; }
-        else { mainframe.Write(message); }
-    }
-
-    public string ReadLine(int timeout) => mainframe.ReadLine(timeout);
-
-    public byte[] ReadBytes(int count, int timeout) => mainframe.ReadBytes(count, timeout);
-
-    public int ReadStatusByte() => mainframe.ReadStatusByte();
 }
 
 public class PortControlTests

@@ -136,8 +136,13 @@ public class VersatileTests : IDisposable
     [Fact]
     public void CompletionWaitHoldsTheNextCommandUntilTheSweepEnds()
     {
-        var watch = new SweepWatch(mainframe);
-        context = new SetupContext(new ControlUnitIO(watch));
+        // Notes whether the stand-in was still sweeping when the DV was written; null until it is.
+        bool? sweepingWhenDvWritten = null;
+        context = new SetupContext(new ControlUnitIO(new CommunicatorTap(mainframe, message =>
+        {
+            if (message.Contains("DV ")) { sweepingWhenDvWritten = mainframe.Sweeping; }
+            return true;
+        })));
         VersatileSetupFunction function = Procedure(Command("MM 2,1"), Command(Sweep), Command("XE"), new VersatileCompletionWait(),
             Command("DV 2,0,5"), new VersatileDataBufferReader());
         function.SelectData(function.CollectData());
@@ -148,7 +153,7 @@ public class VersatileTests : IDisposable
         Assert.True(SpinWait.SpinUntil(() => mainframe.Sweeping, 10000));
         Assert.True(run.Join(10000));
         Assert.Equal(12, rows.Count);
-        Assert.False(watch.SweepingWhenDvWritten);
+        Assert.False(sweepingWhenDvWritten);
     }
 
     [Fact]
@@ -171,26 +176,24 @@ public class VersatileTests : IDisposable
 }
 
 /// <summary>
-/// Passes everything on to the stand-in and notes whether it was still sweeping when the DV was
-/// written; null until it is.
+/// Hands each message written to a test's filter, and on to the stand-in when the filter passes it.
 /// </summary>
-public class SweepWatch : Agilent.B1500.Instrumentation.Bus.ServiceInterface.ICommunicator
+public class CommunicatorTap : Agilent.B1500.Instrumentation.Bus.ServiceInterface.ICommunicator
 {
     private SimulatedMainframe mainframe;
+    private Func<string, bool> pass;
 
-    public SweepWatch(SimulatedMainframe mainframe)
+    public CommunicatorTap(SimulatedMainframe mainframe, Func<string, bool> pass)
     {
         this.mainframe = mainframe;
+        this.pass = pass;
     }
-
-    public bool? SweepingWhenDvWritten { get; private set; }
 
     public bool Online => mainframe.Online;
 
     public void Write(string message)
     {
-        if (message.Contains("DV ")) { SweepingWhenDvWritten = mainframe.Sweeping; }
-        mainframe.Write(message);
+        if (pass(message)) { mainframe.Write(message); }
     }
 
     public string ReadLine(int timeout) => mainframe.ReadLine(timeout);
