@@ -41,7 +41,7 @@ namespace Stubs
             /// </summary>
             public bool[] Corrections { get; } = new bool[3];
             public bool PhaseCompensationMeasured { get; set; }
-            public bool PhaseCompensationApplied { get; set; }
+            public bool PhaseCompensationApplied => PhaseCompensationMode != 0;
             /// <summary>
             /// The ADJ mode set: 0 cancelled, 1 applied, 2 applied adaptively.
             /// </summary>
@@ -117,7 +117,7 @@ namespace Stubs
             handlers["CORR?"] = p => { CmuChannel cmu = CmuOf(p, 0); int type = ParseInt(p, 1, 1, 3); return HoldOr(() => MeasureCorrection(cmu, type)); };
             handlers["CORRDT?"] = p => { CmuChannel cmu = CmuOf(p, 0); return string.Join(",", Array.ConvertAll(cmu.Points[ParseInt(p, 1, 1, cmu.Points.Count) - 1], Format)); };
             handlers["CORRDT"] = SetCorrectionData;
-            handlers["ADJ"] = p => { CmuChannel cmu = CmuOf(p, 0); cmu.PhaseCompensationApplied = (cmu.PhaseCompensationMode = ParseInt(p, 1, 0, 2)) != 0; return null; };
+            handlers["ADJ"] = p => { CmuOf(p, 0).PhaseCompensationMode = ParseInt(p, 1, 0, 2); return null; };
             handlers["ADJ?"] = p => { CmuChannel cmu = CmuOf(p, 0); return HoldOr(() => MeasurePhase(cmu)); };
             handlers["XXADJ?"] = p => { ExtendedOnly(); CmuOf(p, 0); return CmuPath.ToString(CultureInfo.InvariantCulture); };
             handlers["XXADJDATA?6"] = p => string.Join(",", Array.ConvertAll(TableEntry(p, null), Format));
