@@ -1,6 +1,6 @@
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics
 {
-    // Named in the first commit's aliases only; nothing of them is used.
+    // Named in the library's using aliases only; nothing of them is used.
 
     /// <summary>
     /// A command the instrument answers.

@@ -1,4 +1,4 @@
-// The first commit's files import this namespace but use nothing in it.
+// The library's files import this namespace but use nothing in it.
 namespace Agilent.B1500.ObjectModels
 {
 }
