@@ -1,7 +1,7 @@
 namespace Agilent.B1500.Instrumentation.Models.TalroBex.Primitives
 {
     /// <summary>
-    /// What writes commands; the first commit names it in an alias and uses nothing of it.
+    /// What writes commands; the functions name it in an alias and use nothing of it.
     /// </summary>
     public interface ICommandWriter
     {
