@@ -540,8 +540,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		
 		private void Idle()
 		{
-			PortControl wrappers = new PortControl(Context);
-			wrappers.Idle();
+			PortControl portControl = new PortControl(Context);
+			portControl.Idle();
 		}
 
 		private void ClearAllChannel()

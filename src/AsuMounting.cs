@@ -3,7 +3,7 @@ using System.Collections;
 
 using Agilent.B1500.DataModels;
 
-using Anomaly = Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
+using Cmd = Agilent.B1500.Instrumentation.Models.TalroBex.Intrinsics;
 using Config = Agilent.B1500.Instrumentation.Models.TalroBex.Primitives;
 using SvcItfc = Agilent.B1500.Instrumentation.Models.TalroBex.Functions.ServiceInterface;
 using Dscrs = Agilent.B1500.Instrumentation.Models.Generic.Primitives;
@@ -21,7 +21,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		{
 			items = new ArrayList();
 
-			foreach (Anomaly.ModuleSlot slot in Anomaly.ModuleSlot.Enumerate())
+			foreach (Cmd.ModuleSlot slot in Cmd.ModuleSlot.Enumerate())
 			{
 				Dscrs.ServiceInterface.IResourceDescriptorSet dscrs = GetResourceDescriptorsFromSlot(context, slot);
 				if (dscrs.Count == 0)
@@ -130,7 +130,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		}//FindByAsuSerial
 
 	// private members
-		private static Dscrs.ServiceInterface.IResourceDescriptorSet GetResourceDescriptorsFromSlot(Config.ISetupContext context, Anomaly.ModuleSlot slot)
+		private static Dscrs.ServiceInterface.IResourceDescriptorSet GetResourceDescriptorsFromSlot(Config.ISetupContext context, Cmd.ModuleSlot slot)
 		{
 			Dscrs.ServiceInterface.ResourceDescriptorSet result = new Dscrs.ServiceInterface.ResourceDescriptorSet();
 

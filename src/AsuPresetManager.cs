@@ -140,8 +140,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			{
 				return;
 			}
-			AsuPresetItem[] array = asuPreset.ToArray();
-			foreach (AsuPresetItem item in array)
+			AsuPresetItem[] items = asuPreset.ToArray();
+			foreach (AsuPresetItem item in items)
 			{
 				// Iterates over a copy because removing from the Hashtable while enumerating it
 				// would throw.

@@ -273,10 +273,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		}
 		private void QueryLastResults()
 		{
-			CalQ tstq = new CalQ();
-			tstq.Slot = Slot.All;
-			tstq.Execution = Switch.Off;
-			Context.Cuio.Write(tstq);
+			CalQ calQ = new CalQ();
+			calQ.Slot = Slot.All;
+			calQ.Execution = Switch.Off;
+			Context.Cuio.Write(calQ);
 			ReflectResults(CalQR.Parse(Context.Cuio.ReadAsString()));
 		}
 		private bool TestExtendedSmuCalibration()

@@ -288,8 +288,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         /// </param>
         void ICmuCalibrationItem.SetCorrectionOption(ICmuCorrectionOption option)
         {
-            CmuCorrectionOption option1 = (option as CmuCorrectionOption);
-            this.correctionOption = (option1 == null) ? new CmuCorrectionOption() : option1;
+            CmuCorrectionOption cmuOption = (option as CmuCorrectionOption);
+            this.correctionOption = (cmuOption == null) ? new CmuCorrectionOption() : cmuOption;
             // erase old data.
             this.correctionData.Clear();
             this.UploadCorrectionParameters();
@@ -340,12 +340,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             else
             {
                 this.Context.Cuio.Write(new ClCorr(this.target.Channel, ClCorr.Modes.SpecificFrequencyPoint));
-                IQualifiedDouble[] array = this.correctionOption.FrequencySet.ToArray();
-                CorrL item = new CorrL(this.target.Channel);
-                for (int i = 0; i < array.Length; i++)
+                IQualifiedDouble[] frequencies = this.correctionOption.FrequencySet.ToArray();
+                CorrL corrL = new CorrL(this.target.Channel);
+                for (int i = 0; i < frequencies.Length; i++)
                 {
-                    item.Frequency = array[i].Value;
-                    this.Context.Cuio.Write(item);
+                    corrL.Frequency = frequencies[i].Value;
+                    this.Context.Cuio.Write(corrL);
                 }
             }
             // Checked once after all frequency writes, so a rejected frequency is reported only

@@ -110,9 +110,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			get
 			{
 				TwoElementsModel[] standards = GetStandards();
-				ITwoElementsModel[] array = new ITwoElementsModel[standards.Length];
-				standards.CopyTo(array, 0);
-				return array;
+				ITwoElementsModel[] models = new ITwoElementsModel[standards.Length];
+				standards.CopyTo(models, 0);
+				return models;
 			}
 		}
 
@@ -531,8 +531,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			{
 				try
 				{
-					CorrQR qR = CorrQR.Parse(base.Context.Cuio.ReadAsString(timeout));
-					status = qR.Code;
+					CorrQR result = CorrQR.Parse(base.Context.Cuio.ReadAsString(timeout));
+					status = result.Code;
 					switch (status)
 					{
 					case CorrQR.Codes.Completed:
@@ -572,13 +572,13 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		private void GetCorrectionData()
 		{
 			base.Context.Cuio.ClearBuffer();
-			CorrLQ command = new CorrLQ(target.Channel, 0);
-			base.Context.Cuio.Write(command);
-			int num = base.Context.Cuio.ReadAsInt();
-			CorrDtQ command2 = new CorrDtQ(target.Channel, 1);
+			CorrLQ countQuery = new CorrLQ(target.Channel, 0);
+			base.Context.Cuio.Write(countQuery);
+			int count = base.Context.Cuio.ReadAsInt();
+			CorrDtQ dataQuery = new CorrDtQ(target.Channel, 1);
 			// A negative count gives an empty array, and the loop below then does no iterations.
-			CorrDtQR[] array = new CorrDtQR[(num >= 0) ? num : 0];
-			for (int i = 0; i < num; i++)
+			CorrDtQR[] responses = new CorrDtQR[(count >= 0) ? count : 0];
+			for (int i = 0; i < count; i++)
 			{
 				// An abort during readout restores the instrument's previous correction data and
 				// leaves time and applied unchanged.
@@ -588,11 +588,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 					return;
 				}
 				// Data indices on the instrument are 1-based.
-				command2.Index = i + 1;
-				base.Context.Cuio.Write(command2);
-				array[i] = CorrDtQR.Parse(base.Context.Cuio.ReadCsvAsStringArray());
+				dataQuery.Index = i + 1;
+				base.Context.Cuio.Write(dataQuery);
+				responses[i] = CorrDtQR.Parse(base.Context.Cuio.ReadCsvAsStringArray());
 			}
-			time = data.Set(target.Channel, array);
+			time = data.Set(target.Channel, responses);
 			applied = true;
 		}
 
