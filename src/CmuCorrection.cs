@@ -158,7 +158,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			acv = new Acv();
 			acv.Channel = target.Channel;
 			// Same value as oscLevel, the AC level used during the correction measurement.
-			acv.ACLevel = 0.125d;
+			acv.ACLevel = oscLevel;
 			// MaxValue marks "no correction measured yet", which keeps Applicable false.
 			time = DateTime.MaxValue;
 			this.data = data;
