@@ -207,9 +207,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             ClearCorrectionPointsAndData();
             ApplyReferenceData();
 
-            foreach(var item in cond.Frequencies)
+            foreach(var freq in cond.Frequencies)
             {
-                var freq = (double) item;
                 AppendCorrectionPoint(freq);
             }
             
@@ -248,9 +247,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             var index = 0;
             var count = cond.Frequencies.Count;
 
-            foreach(var item in cond.Frequencies)
+            foreach(var freq in cond.Frequencies)
             {
-                var freq = (double) item;
                 // Each frequency gets its own single-point correction run, so only point 1 is
                 // read.
                 ClearCorrectionPointsAndData();

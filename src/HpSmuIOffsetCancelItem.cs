@@ -33,8 +33,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		public HpSmuIOffsetCancelItem(ISetupContext context, ISmuDescriptor target) : base(context, target)
 		{
 			offset1nA = DataFmt1XBin8B.Empty;
-			HpSmuImDataDecoder newDecoder = decoder = new HpSmuImDataDecoder();
-			newDecoder.SetAdcType(AdcType.HrAdc);
+			decoder = new HpSmuImDataDecoder();
+			decoder.SetAdcType(AdcType.HrAdc);
 		}
 
 		/// <summary>Gets the offset in the current ranging of 1nA or protective compliance.</summary>

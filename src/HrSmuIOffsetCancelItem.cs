@@ -45,8 +45,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			offset1nA = DataFmt1XBin8B.Empty;
 			offset100pA = DataFmt1XBin8B.Empty;
 			offset10pA = DataFmt1XBin8B.Empty;
-			HrSmuImDataDecoder newDecoder = decoder = new HrSmuImDataDecoder();
-			newDecoder.SetAdcType(AdcType.HrAdc);
+			decoder = new HrSmuImDataDecoder();
+			decoder.SetAdcType(AdcType.HrAdc);
 		}
 
 		/// <summary>Gets the offset in 1nA range.</summary>

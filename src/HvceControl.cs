@@ -398,16 +398,14 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// <returns>The state that was set.</returns>
 		private State Update(State state)
 		{
-			State old;
 			try
 			{
-				old = this.state = state;
+				return this.state = state;
 			}
 			finally
 			{
 				activeChanged(this, EventArgs.Empty);
 			}
-			return old;
 		}
 
 		/// <summary>
