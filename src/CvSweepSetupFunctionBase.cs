@@ -443,10 +443,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             // The monitor needs the frequency getter and the impedance mode before it can select.
             SetupMonitor();
             monitorDataReader = monitor.SelectData(selection);
-            DatumDescriptorSet v = selection.Clone();
-            v.Remove(monitorDataReader.DatumDscrs);
-            this.sweepDataReader = sweep.SelectData(v);
-            this.biasDataReader = bias.SelectData(v);
+            DatumDescriptorSet remaining = selection.Clone();
+            remaining.Remove(monitorDataReader.DatumDscrs);
+            this.sweepDataReader = sweep.SelectData(remaining);
+            this.biasDataReader = bias.SelectData(remaining);
             var nanDscrs = new DatumDescriptorSet();
             for (int i = 0; i < selection.Count; i++) {
                 var dscr = selection[i];

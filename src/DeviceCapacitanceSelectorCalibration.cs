@@ -153,14 +153,14 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 
             // pathId is a zero-based index into the sorted distinct routes; an out-of-range value
             // throws.
-            var measCond = cond.Routes.ToArray()[pathId];
+            var route = cond.Routes.ToArray()[pathId];
 
             // Both selections must be made before Merge, which writes into the selected reference
             // and item.
             dataSet.SelectReference(currentCond.Reference.Type);
-            dataSet.SelectItem(measCond);
+            dataSet.SelectItem(route);
             driver = new DataMeasurement(Context, currentCond);
-            driver.Route(measCond);
+            driver.Route(route);
             // Lets the relays settle after switching the path before the first measurement.
             System.Threading.Thread.Sleep(TimeSpan.FromMilliseconds(100));
             var result = driver.Measure();

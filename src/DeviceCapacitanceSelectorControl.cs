@@ -490,8 +490,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 
         private void Idle()
         {
-            PortControl cntor = new PortControl(Context);
-            cntor.Idle();
+            PortControl control = new PortControl(Context);
+            control.Idle();
         }
 
         /// <summary>

@@ -257,12 +257,12 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// <returns>True if it is automatic.</returns>
 		public bool TestAutoDetection()
 		{
-			int oldState = QueryDigitalIOControlMode();
-			if (DigitalPortMode.DigitalIO.Test(oldState))
+			int mode = QueryDigitalIOControlMode();
+			if (DigitalPortMode.DigitalIO.Test(mode))
 			{
 				return this.autoDetectionEnabled;
 			}
-			if (DigitalPortMode.HvceControl.Test(oldState))
+			if (DigitalPortMode.HvceControl.Test(mode))
 			{
 				return true;
 			}
