@@ -241,7 +241,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         public DataMeasurementResult MeasureWithAdaptivePhaseCompen()
         {
             // One setup is shared by every frequency in the loop.
-            Setup(2);	//  ADJ TWO
+            Setup((int)Adj.Modes.Adaptive);	//  ADJ TWO
             var failedFrequencyIndexes = new List<int>();
             var resultData = new List<Complex>();
             var index = 0;
