@@ -553,10 +553,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             sweep.ConfineSourceRange();
             bias.ConfineSourceRange();
             monitorDataReader = monitor.SelectData(selection);
-            DatumDescriptorSet selection2 = selection.Clone();
-            selection2.Remove(monitorDataReader.DatumDscrs);
-            sweepDataReader = sweep.SelectData(selection2);
-            biasDataReader = bias.SelectData(selection2);
+            DatumDescriptorSet remainder = selection.Clone();
+            remainder.Remove(monitorDataReader.DatumDscrs);
+            sweepDataReader = sweep.SelectData(remainder);
+            biasDataReader = bias.SelectData(remainder);
             // Every selected descriptor that none of the three readers claimed goes to the NaN
             // generator, so each requested column gets a value per step even when no channel
             // measures it.

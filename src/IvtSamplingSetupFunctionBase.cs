@@ -591,13 +591,13 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// <returns>true on success, false on failure</returns>
 		private bool Feed()
 		{
-			int samplingEndIdx = 0;
+			int samplingOffset = 0;
 			// Each row holds the sampling columns first, then bias, monitor and NaN columns; these
 			// are the start offsets of each block. With 2 sampling, 1 bias and 3 monitor columns,
 			// the offsets are 0, 2, 3 and 6.
-			int biasEndIdx = samplingEndIdx + samplingDataReader.DatumDscrs.Count;
-			int monitorEndIdx = biasEndIdx + biasDataReader.DatumDscrs.Count;
-			int nanDataEndIdx = monitorEndIdx + monitorDataReader.DatumDscrs.Count;
+			int biasOffset = samplingOffset + samplingDataReader.DatumDscrs.Count;
+			int monitorOffset = biasOffset + biasDataReader.DatumDscrs.Count;
+			int nanDataOffset = monitorOffset + monitorDataReader.DatumDscrs.Count;
 
 			IQualifiedDouble[] dataArray = new IQualifiedDouble
 			[
@@ -628,22 +628,22 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 				{
 					// The readers fill one row in a fixed order: monitor, sampling, bias, then
 					// NaN. A negative result from any of them ends the loop.
-					if (monitorDataReader.Read(feedTimeout, dataArray, monitorEndIdx) < 0)
+					if (monitorDataReader.Read(feedTimeout, dataArray, monitorOffset) < 0)
 					{
 						break;
 					}
 
-					if (samplingDataReader.Read(feedTimeout, dataArray, samplingEndIdx) < 0)
+					if (samplingDataReader.Read(feedTimeout, dataArray, samplingOffset) < 0)
 					{
 						break;
 					}
 
-					if (biasDataReader.Read(feedTimeout, dataArray, biasEndIdx) < 0)
+					if (biasDataReader.Read(feedTimeout, dataArray, biasOffset) < 0)
 					{
 						break;
 					}
 
-					nanDataReader.Read(dataArray, nanDataEndIdx);
+					nanDataReader.Read(dataArray, nanDataOffset);
 
 					// A negative result from the sink aborts the trigger and ends feeding at once.
 					if (SinkData(dataArray) < 0)
@@ -698,10 +698,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// <returns>true if successful</returns>
 		private bool FeedInBulk()
 		{
-			int samplingEndIdx = 0;
-			int biasEndIdx = samplingEndIdx + samplingDataReader.DatumDscrs.Count;
-			int monitorEndIdx = biasEndIdx + biasDataReader.DatumDscrs.Count;
-			int nanDataEndIdx = monitorEndIdx + monitorDataReader.DatumDscrs.Count;
+			int samplingOffset = 0;
+			int biasOffset = samplingOffset + samplingDataReader.DatumDscrs.Count;
+			int monitorOffset = biasOffset + biasDataReader.DatumDscrs.Count;
+			int nanDataOffset = monitorOffset + monitorDataReader.DatumDscrs.Count;
 
 			trigger.Trigger();
 
@@ -734,44 +734,44 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 					];
 			}
 
-			int usedSamples = sampling.SampleCount;
+			int remainingSamples = sampling.SampleCount;
 
-			while (usedSamples > 0)
+			while (remainingSamples > 0)
 			{
 				try
 				{
 					// The last chunk is cut to the samples left, so the readers never read past
 					// SampleCount. Array.Copy copies the row references, so the rows already
 					// allocated are kept.
-					if (usedSamples < dataArray.Length)
+					if (remainingSamples < dataArray.Length)
 					{
 
-						IQualifiedDouble[][] ary = new IQualifiedDouble[usedSamples][];
+						IQualifiedDouble[][] lastChunk = new IQualifiedDouble[remainingSamples][];
 
-						System.Array.Copy(dataArray, 0, ary, 0, ary.Length);
+						System.Array.Copy(dataArray, 0, lastChunk, 0, lastChunk.Length);
 
-						dataArray = ary;
+						dataArray = lastChunk;
 					}
 
-					if (monitorDataReader.Read(feedTimeout, dataArray, monitorEndIdx) < 0)
-					{
-						break;
-					}
-
-					if (samplingDataReader.Read(feedTimeout, dataArray, samplingEndIdx) < 0)
+					if (monitorDataReader.Read(feedTimeout, dataArray, monitorOffset) < 0)
 					{
 						break;
 					}
 
-					if (biasDataReader.Read(feedTimeout, dataArray, biasEndIdx) < 0)
+					if (samplingDataReader.Read(feedTimeout, dataArray, samplingOffset) < 0)
 					{
 						break;
 					}
 
-					nanDataReader.Read(dataArray, nanDataEndIdx);
+					if (biasDataReader.Read(feedTimeout, dataArray, biasOffset) < 0)
+					{
+						break;
+					}
+
+					nanDataReader.Read(dataArray, nanDataOffset);
 
 					// The count goes down by the rows just read, before they are sunk.
-					usedSamples -= dataArray.Length;
+					remainingSamples -= dataArray.Length;
 
 					if (SinkBulkyData(dataArray, false) < 0)
 					{
@@ -877,13 +877,13 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 
 			// A clone is used so the caller's selection stays whole; the loop below still needs
 			// every column in it.
-			DatumDescriptorSet tmp = selection.Clone();
-			tmp.Remove(monitorDataReader.DatumDscrs);
+			DatumDescriptorSet remainder = selection.Clone();
+			remainder.Remove(monitorDataReader.DatumDscrs);
 
 			// The monitor claims its columns first, so the sampling and bias readers never receive
 			// a column the monitor took.
-			samplingDataReader = sampling.SelectData(tmp);
-			biasDataReader = bias.SelectData(tmp);
+			samplingDataReader = sampling.SelectData(remainder);
+			biasDataReader = bias.SelectData(remainder);
 
 			DatumDescriptorSet nanSelection = new DatumDescriptorSet();
 			// Any selected column that no reader claimed is filled with NaN, so every row keeps
@@ -920,17 +920,17 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		{
 			// An ArgumentException from Add is turned into a DuplicateDataNameException that
 			// carries the column name. Columns added before the duplicate remain in the buffer.
-			DatumDescriptorSet tmp = reader.CloneDatumDscrs();
+			DatumDescriptorSet descriptors = reader.CloneDatumDscrs();
 
-			for (int i = 0; i < tmp.Count; i++)
+			for (int i = 0; i < descriptors.Count; i++)
 			{
 				try
 				{
-					buffer.Add(tmp[i]);
+					buffer.Add(descriptors[i]);
 				}
 				catch (ArgumentException)
 				{
-					throw new DuplicateDataNameException(tmp[i].Name);
+					throw new DuplicateDataNameException(descriptors[i].Name);
 				}
 			}
 		}
@@ -945,17 +945,17 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// </exception>
 		private static void Collect(DatumDescriptorSet buffer, NanDataGeneratorSet reader)
 		{
-			DatumDescriptorSet tmp = reader.CloneDatumDscrs();
+			DatumDescriptorSet descriptors = reader.CloneDatumDscrs();
 
-			for (int i = 0; i < tmp.Count; i++)
+			for (int i = 0; i < descriptors.Count; i++)
 			{
 				try
 				{
-					buffer.Add(tmp[i]);
+					buffer.Add(descriptors[i]);
 				}
 				catch (ArgumentException)
 				{
-					throw new DuplicateDataNameException(tmp[i].Name);
+					throw new DuplicateDataNameException(descriptors[i].Name);
 				}
 			}
 		}

@@ -23,7 +23,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         /// </summary>
         private volatile bool blinking;
  
-        private IDisposable disposable;
+        private IDisposable lockContext;
 
         public MainFrameDiagnosisHighVoltageLed(IControlUnitIO cuio)
         {
@@ -93,7 +93,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         {
             // Kept open past this method so that the control unit stays locked for the whole
             // blink.
-            disposable = cuio.LockContext();
+            lockContext = cuio.LockContext();
             cuio.Write(diagQ);
         }
 
@@ -103,9 +103,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             // The reply is read only to consume it from the control unit; its content is ignored.
             DiagQR.Parse(cuio.ReadAsString());
             // The lock context is released only after the abort reply is read.
-            if (disposable != null)
+            if (lockContext != null)
             {
-                disposable.Dispose();
+                lockContext.Dispose();
             }
         }
 

@@ -727,10 +727,10 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
       // reduced copy.
       monitorDataReader = monitor.SelectData(selection);
 
-      DatumDescriptorSet selection_ = selection.Clone();
-      selection_.Remove(monitorDataReader.DatumDscrs);
-      sweepDataReader = sweep.SelectData(selection_);
-      biasDataReader = bias.SelectData(selection_);
+      DatumDescriptorSet remainder = selection.Clone();
+      remainder.Remove(monitorDataReader.DatumDscrs);
+      sweepDataReader = sweep.SelectData(remainder);
+      biasDataReader = bias.SelectData(remainder);
 
       DatumDescriptorSet nanDDSet = new DatumDescriptorSet();
       // Any selected column that no reader supplies is padded by the NaN generator, keeping the

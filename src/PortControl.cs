@@ -79,11 +79,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                 int topIndex = this.Context.Retention.Count;
                 while (topIndex > 0)
                 {
-                    ChannelUnitPort incomingSlot = this.Context.Retention[--topIndex];
-                    if (incomingSlot != null)
+                    ChannelUnitPort retainedPort = this.Context.Retention[--topIndex];
+                    if (retainedPort != null)
                     {
                         SelectorPortWrapperCollector
-                            .Wrap(incomingSlot).Damp(this.Context.Cuio);
+                            .Wrap(retainedPort).Damp(this.Context.Cuio);
                     }
                 }
 
