@@ -48,8 +48,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             // otherwise.
             foreach (var item in items)
             {
-                MainFrameDiagnosisItem i;
-                (i = (MainFrameDiagnosisItem)item).Updated += AssertResultUpdate;
+                ((MainFrameDiagnosisItem)item).Updated += AssertResultUpdate;
             }
             // Created after handlers are attached, so an item update during construction would
             // find this field still null.
@@ -81,8 +80,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         {
             foreach (var item in items)
             {
-                MainFrameDiagnosisItem i;
-                (i = (MainFrameDiagnosisItem)item).Updated -= AssertResultUpdate;
+                ((MainFrameDiagnosisItem)item).Updated -= AssertResultUpdate;
             }
             // Only the three items that own a mutex or a held lock context are disposed.
             resultUpdated.Close();
@@ -101,19 +99,16 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             //while invoking clear methods on all children
             foreach (var item in items)
             {
-                MainFrameDiagnosisItem i;
-                (i = (MainFrameDiagnosisItem)item).Updated -= AssertResultUpdate;
+                ((MainFrameDiagnosisItem)item).Updated -= AssertResultUpdate;
             }
             foreach (var item in items)
             {
-                MainFrameDiagnosisItem i;
-                (i = (MainFrameDiagnosisItem)item).Clear();
+                ((MainFrameDiagnosisItem)item).Clear();
             }
             //After that we are fixing our own event state
             foreach (var item in items)
             {
-                MainFrameDiagnosisItem i;
-                (i = (MainFrameDiagnosisItem)item).Updated += AssertResultUpdate;
+                ((MainFrameDiagnosisItem)item).Updated += AssertResultUpdate;
             }
             //And dispatch one and only event
             resultUpdated.Set();

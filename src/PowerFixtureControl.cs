@@ -288,7 +288,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                         SetDigitalIOControlMode(
                             DigitalPortMode.PowerFixtureControl, Switch.On);
                         ThrowOnOnlineError();
-                        ((Setup) configurator).SetUp();
+                        configurator.SetUp();
                         Update(State.Connected);
                     }
                     else
