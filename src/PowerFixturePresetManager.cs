@@ -7,7 +7,7 @@ using Agilent.B1500.Library;
 using Agilent.B1500.Library.ServiceInterface;
 using Agilent.B1500.ObjectModels;
 
-using SerializabilityAttribute = System.SerializableAttribute;
+using SerializableAttribute = System.SerializableAttribute;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.TalroBex.Primitives.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
