@@ -32,8 +32,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 				// throws KeyNotFoundException.
 				foreach (var entry in value.Items)
 				{
-					var target = items[entry.Type];
-					target.Data = entry.Data;
+					items[entry.Type].Data = entry.Data;
 				}
 			}
 		}
@@ -46,8 +45,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			// never miss.
 			foreach (CmaCalibrationReferenceType type in Enum.GetValues(typeof(CmaCalibrationReferenceType)))
 			{
-				var entry = new ReferenceSetupItem(type);
-				items[type] = entry;
+				items[type] = new ReferenceSetupItem(type);
 			}
 
 			// Open and Short start checked and Load starts unchecked, so CreateReferences yields
