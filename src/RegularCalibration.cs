@@ -189,11 +189,11 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// <summary>
 		/// Releases unmanaged and - optionally - managed resources.
 		/// </summary>
-		/// <param name="disposable">true to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
-		protected virtual void Dispose( bool disposable )
+		/// <param name="disposing">true to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
+		protected virtual void Dispose( bool disposing )
 		{
 			// Called with false from the finalizer, where the calibrator is left alone.
-			if ( !disposable ) return;
+			if ( !disposing ) return;
 
 			calibrator.Dispose();
 		}
