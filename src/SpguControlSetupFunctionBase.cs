@@ -37,17 +37,17 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             : base(context)
         {
             Throw.ForNullArgs(port, bias, spgu, monitor, selectorRelay);
-            ((Setup)(this.port = port)).Preset(context);
-            ((Setup)(this.bias = bias)).Preset(context);
-            ((Setup)(this.spgu = spgu)).Preset(context);
+            (this.port = port).Preset(context);
+            (this.bias = bias).Preset(context);
+            (this.spgu = spgu).Preset(context);
             // Continuous run mode is disabled because the acquisition loop only ends when the
             // pulse output stops. AssertNonContinuosRunMode enforces the same rule at run time.
             this.spgu.RunControl.DisableContinuous();
-            ((Setup)(this.monitor = monitor)).Preset(context);
+            (this.monitor = monitor).Preset(context);
             // The monitor reads from the pulse channels, so it must stay tied to this instance's
             // spgu. The copy constructor re-associates it with the cloned spgu.
             this.monitor.Associate(this.spgu);
-            ((Setup)(this.selectorRelay = selectorRelay)).Preset(context);
+            (this.selectorRelay = selectorRelay).Preset(context);
             this.spguTrigger = new SpguInternalTrigger(context);
             this.spguTrigger.Associate(this.spgu);
             this.biasDataReader = null;

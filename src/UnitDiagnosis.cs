@@ -376,7 +376,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
       // Reads the maskless map so that slots already masked after a failure still get an item.
       ResourceDescriptorSet descriptors = context.Configuration.MasklessMap.GetResourceDescriptors();
       for (int i = 0; i < descriptors.Count; i++)
-        if (context.Configuration.MasklessMap[(IResourceDescriptor)descriptors[i]].Slot.Equals(slot))
+        if (context.Configuration.MasklessMap[descriptors[i]].Slot.Equals(slot))
           set.Add(descriptors[i]);
       return set;
     }

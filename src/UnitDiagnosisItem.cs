@@ -38,7 +38,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
     public UnitDiagnosisItem(ISetupContext context, IResourceDescriptor resDscr)
         : this(Verify.NotNull(context)
             , (Intrinsics.Slot)Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Slot
-            , (IDescriptor)Verify.NotNull(resDscr)
+            , Verify.NotNull(resDscr)
             , Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Model
             , Verify.NotNull(context).Configuration.MasklessMap[Verify.NotNull(resDscr)].Revision)
     {
@@ -152,7 +152,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
     public void Reflect(TstQR tstQR)
     {
       // A slot counts as passed when it is absent from the failed slot list.
-      UpdateResult(Array.IndexOf(tstQR.FailedSlots, (Intrinsics.Slot)tstQ.Slot) < 0 ? Pass : Fail);
+      UpdateResult(Array.IndexOf(tstQR.FailedSlots, tstQ.Slot) < 0 ? Pass : Fail);
     }
 
     public void Clear() { UpdateResult(None); }
@@ -182,7 +182,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
         {
           TstQR tstQR = TstQR.Parse(Context.Cuio.ReadAsString(timeout));
           notes = QueryErrorNotes();
-          UpdateResult(Array.IndexOf(tstQR.FailedSlots, (Intrinsics.Slot)tstQ.Slot) < 0 ? Pass : Fail);
+          UpdateResult(Array.IndexOf(tstQR.FailedSlots, tstQ.Slot) < 0 ? Pass : Fail);
           break;
         }
         catch (Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException)
@@ -204,7 +204,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
       {
         TstQR tstQR = TstQR.Parse(Context.Cuio.ReadAsString(timeout));
         notes = QueryErrorNotes();
-        UpdateResult(Array.IndexOf(tstQR.FailedSlots, (Intrinsics.Slot)tstQ.Slot) < 0 ? Pass : Fail);
+        UpdateResult(Array.IndexOf(tstQR.FailedSlots, tstQ.Slot) < 0 ? Pass : Fail);
       }
       catch (Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException)
       {
