@@ -396,8 +396,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 		/// </summary>
 		private void NotifyStateChanged()
 		{
-			Delegate[] ds = standbyStateChanged.GetInvocationList();
-			foreach (Delegate d in ds)
+			foreach (Delegate d in standbyStateChanged.GetInvocationList())
 			{
 				EventHandler handler = (EventHandler)d;
 				try

@@ -237,7 +237,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
         #endregion
 
         private void Idle() {
-            var c = new PortControl(Context); c.Idle();
+            new PortControl(Context).Idle();
         }
         enum State { NotDetected, Connected, Disconnected }
     }
