@@ -283,12 +283,13 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 
         private Boolean Force()
         {
-            // k, l and m are offsets into a single datum row, laid out as bias values, then
-            // monitor values, then NaN fillers. For example, with 2 bias, 3 monitor and 1 NaN
-            // datum, the offsets are k=0, l=2 and m=5 for a row of 6.
-            Int32 k = 0;
-            Int32 l = k + this.biasDataReader.DatumDscrs.Count;
-            Int32 m = l + this.monitorDataReader.DatumDscrs.Count;
+            // biasIndex, monitorIndex and nanIndex are offsets into a single datum row, laid out as
+            // bias values, then monitor values, then NaN fillers. For example, with 2 bias, 3
+            // monitor and 1 NaN datum, the offsets are biasIndex=0, monitorIndex=2 and nanIndex=5
+            // for a row of 6.
+            Int32 biasIndex = 0;
+            Int32 monitorIndex = biasIndex + this.biasDataReader.DatumDscrs.Count;
+            Int32 nanIndex = monitorIndex + this.monitorDataReader.DatumDscrs.Count;
             IQualifiedDouble[] datum = new IQualifiedDouble[(this.biasDataReader.DatumDscrs.Count + this.monitorDataReader.DatumDscrs.Count) + this.nanDataReader.DatumDscrs.Count];
             this.spguTrigger.Trigger();
             this.Context.Cuio.FlushQueue();
@@ -308,15 +309,15 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
                     }
                     if (this.timingGenerator.WaitOne(TimeSpan.Zero, false))
                     {
-                        if (this.biasDataReader.Read(1, datum, k) < 0)
+                        if (this.biasDataReader.Read(1, datum, biasIndex) < 0)
                         {
                             break;
                         }
-                        if (this.monitorDataReader.Read(1, datum, l) < 0)
+                        if (this.monitorDataReader.Read(1, datum, monitorIndex) < 0)
                         {
                             break;
                         }
-                        this.nanDataReader.Read(datum, m);
+                        this.nanDataReader.Read(datum, nanIndex);
                         this.SinkData(datum);
                     }
                     // One more pass is made after the trigger stops retaining, so the final sample
@@ -346,8 +347,8 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             // The interval is one hundredth of the pulse duration expressed in milliseconds. For
             // example, a duration of 0.5 gives 0.005 s, which is 5 ms. Results truncated to 0 are
             // raised to 1 ms.
-            Int32 ticks = (Int32)(duration / 100.0 / 0.001);
-            return TimeSpan.FromMilliseconds(ticks == 0 ? 1 : ticks);
+            Int32 milliseconds = (Int32)(duration / 100.0 / 0.001);
+            return TimeSpan.FromMilliseconds(milliseconds == 0 ? 1 : milliseconds);
         }
 
         private void SecureDataReaders()

@@ -78,9 +78,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			}
 
 			int target = this.CirculateIndex(index + step);
-			object tmp = this.assignments[index];
+			object moved = this.assignments[index];
 			this.assignments.RemoveAt(index);
-			this.assignments.Insert(target, tmp);
+			this.assignments.Insert(target, moved);
 			return target;
 		}
 		public void Verify()

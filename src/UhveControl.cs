@@ -228,9 +228,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             commandIssuing(this, EventArgs.Empty); 
             try { Context.Cuio.ClearError();
                 // This query is given a 20000 ms timeout.
-                var r = Context.Cuio.QueryAsString(eruhvdiagQ, (int)TimeSpan.FromSeconds(20).TotalMilliseconds);
+                var reply = Context.Cuio.QueryAsString(eruhvdiagQ, (int)TimeSpan.FromSeconds(20).TotalMilliseconds);
                 // The reply is parsed only to validate it, and the parse result is discarded.
-                EruhvdiagQR.Parse(r); 
+                EruhvdiagQR.Parse(reply); 
                 ThrowOnOnlineError();
             } finally { commandIssued(this, EventArgs.Empty); }  
         }

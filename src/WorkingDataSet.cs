@@ -92,9 +92,9 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
             // A measurement on one route also fills every route that RouteMapping.Link points at
             // this route's id, so linked routes are never measured on their own.
             var linked = RouteMapping.Link.Where(kvp => kvp.Value == id).Select(kvp => kvp.Key);
-            foreach (var k in linked)
+            foreach (var linkedId in linked)
             {
-                var item = QueryItem(k);
+                var item = QueryItem(linkedId);
                 item.Merge(result);
             }
         }
