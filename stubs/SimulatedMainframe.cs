@@ -22,7 +22,7 @@ namespace Stubs
         public const int StatusInterlockOpen = 0x80;
 
         /// <summary>
-        /// One unit kind a slot, as the later jobs need them; null is an empty slot.
+        /// One unit kind a slot; null is an empty slot.
         /// </summary>
         public static readonly string[] DefaultUnits =
         {
