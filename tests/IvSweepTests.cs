@@ -64,7 +64,7 @@ public class IvSweepTests
         for (int i = 0; i < 11; i++)
         {
             Assert.Equal(0.1 * i, rows[i][0].Value, 1e-9);
-            Assert.Equal(0.1 * i / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(0.1 * i / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(2, rows[i][2].Value);
             Assert.Equal(2e-3, rows[i][3].Value, 1e-9);
             Assert.Equal(0.01 + 0.001 * i, rows[i][4].Value, 1e-9);
@@ -99,10 +99,10 @@ public class IvSweepTests
         {
             double v = i % 11, v2 = 0.5 * (i / 11);
             // Past 5 V the 1 MOhm load would draw more than the 5 uA compliance.
-            Assert.Equal(Math.Min(v, 5) / 1e6, rows[i][1].Value, 1e-11);
+            Assert.Equal(Math.Min(v, 5) / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-11);
             Assert.Equal(v > 5 ? "Compliance" : "", rows[i][1].Validity.Description);
             Assert.Equal(v2, rows[i][2].Value);
-            Assert.Equal(v2 / 1e6, rows[i][3].Value, 1e-12);
+            Assert.Equal(v2 / SimulatedMainframe.DefaultLoad, rows[i][3].Value, 1e-12);
         }
     }
 
@@ -136,7 +136,7 @@ public class IvSweepTests
         {
             double v = 0.5 * i, v2 = 1 - 0.5 * i;
             Assert.Equal(v, rows[i][0].Value, 1e-9);
-            Assert.Equal(v / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(v / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(v2, rows[i][2].Value, 1e-9);
             Assert.Equal(v2 / 1e3, rows[i][3].Value, 1e-9);
         }
@@ -165,7 +165,7 @@ public class IvSweepTests
         Assert.Equal(4, rows.Count);
         for (int i = 0; i < 3; i++)
         {
-            Assert.Equal(0.5 * i / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(0.5 * i / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(2e-3, rows[i][3].Value, 1e-9);
         }
         Assert.Equal(1, mainframe.OutputVoltage(1));

@@ -76,7 +76,7 @@ public class ListSweepTests
         for (int i = 0; i < 5; i++)
         {
             Assert.Equal(values[i], rows[i][0].Value, 1e-9);
-            Assert.Equal(values[i] / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(values[i] / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(2, rows[i][2].Value);
             Assert.Equal(2e-3, rows[i][3].Value, 1e-9);
             Assert.Equal(0.01 + 0.001 * (i + 1), rows[i][4].Value, 1e-9);
@@ -108,7 +108,7 @@ public class ListSweepTests
         {
             double v = i % 3 + 1, v2 = i < 3 ? 1 : -1;
             Assert.Equal(v, rows[i][0].Value, 1e-9);
-            Assert.Equal(v / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(v / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(v2, rows[i][2].Value);
             Assert.Equal(v2 / 1e3, rows[i][3].Value, 1e-9);
         }
@@ -131,7 +131,7 @@ public class ListSweepTests
         Assert.Equal(3, rows.Count);
         for (int i = 0; i < 2; i++)
         {
-            Assert.Equal((i + 1) / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal((i + 1) / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(2e-3, rows[i][3].Value, 1e-9);
         }
         // The list holds its last point; the bias stands at its base.
@@ -171,7 +171,7 @@ public class ListSweepTests
         for (int i = 0; i < 5; i++)
         {
             Assert.Equal(0.25 * i, rows[i][0].Value, 1e-9);
-            Assert.Equal(0.25 * i / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(0.25 * i / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(-0.5 * i, rows[i][2].Value, 1e-9);
             Assert.Equal(-0.5 * i / 1e3, rows[i][3].Value, 1e-9);
             Assert.Equal(0.01 + 0.001 * i, rows[i][4].Value, 1e-9);
@@ -205,7 +205,7 @@ public class ListSweepTests
         {
             Assert.Equal(-0.5 * (i % 5) / 1e3, rows[i][3].Value, 1e-9);
             Assert.Equal(i / 5, rows[i][4].Value);
-            Assert.Equal(i / 5 / 1e6, rows[i][5].Value, 1e-12);
+            Assert.Equal(i / 5 / SimulatedMainframe.DefaultLoad, rows[i][5].Value, 1e-12);
         }
         Assert.Equal(-0.1, mainframe.OutputVoltage(2));
         Assert.Equal(1, mainframe.OutputVoltage(1));

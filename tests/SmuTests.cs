@@ -59,12 +59,12 @@ public class SmuZeroCancelTests
 
         Assert.Equal(7, zeroCancel.Count);
         var asHr = (IAsHrSmuIOffsetCancelItem)Item(zeroCancel, "SMU1");
-        Assert.Equal(5e-14, asHr.Offset1pARange.Value, 1e-16);
-        Assert.Equal(5e-14, asHr.Offset1nARange.Value, 1e-16);
+        Assert.Equal(SimulatedMainframe.DefaultLeakage, asHr.Offset1pARange.Value, 1e-16);
+        Assert.Equal(SimulatedMainframe.DefaultLeakage, asHr.Offset1nARange.Value, 1e-16);
         Assert.True(asHr.Applied);
-        Assert.Equal(5e-14, ((IMpSmuIOffsetCancelItem)Item(zeroCancel, "SMU3")).Offset1nARange.Value, 1e-16);
-        Assert.Equal(5e-14, ((IHpSmuIOffsetCancelItem)Item(zeroCancel, "SMU4")).Offset1nARange.Value, 1e-16);
-        Assert.Equal(5e-14, ((IHvSmuIOffsetCancelItem)Item(zeroCancel, "SMU7")).Offset1nARange.Value, 1e-16);
+        Assert.Equal(SimulatedMainframe.DefaultLeakage, ((IMpSmuIOffsetCancelItem)Item(zeroCancel, "SMU3")).Offset1nARange.Value, 1e-16);
+        Assert.Equal(SimulatedMainframe.DefaultLeakage, ((IHpSmuIOffsetCancelItem)Item(zeroCancel, "SMU4")).Offset1nARange.Value, 1e-16);
+        Assert.Equal(SimulatedMainframe.DefaultLeakage, ((IHvSmuIOffsetCancelItem)Item(zeroCancel, "SMU7")).Offset1nARange.Value, 1e-16);
         Assert.False(Item(zeroCancel, "SMU5").Applied);
 
         // The leaky HRSMU is within the 1 nA range limit but out of the 100 pA one, which cuts

@@ -163,7 +163,7 @@ public class StandbyTests
 
         GenericSetupException e = Assert.Throws<GenericSetupException>(() => control.StandbyOn());
         Assert.True(control.MandatoryStandbyOffRequired(e));
-        Assert.False(control.MandatoryStandbyOffRequired(new GenericSetupException(120, "")));
+        Assert.False(control.MandatoryStandbyOffRequired(new GenericSetupException(SimulatedMainframe.ParameterOutOfRange, "")));
         Assert.Equal(StandbyStates.FullyOff, control.State);
         Assert.Equal(1, issued);
         Assert.False(mainframe.IsConnected(2));

@@ -70,7 +70,7 @@ public class VersatileTests : IDisposable
         {
             // SMU1 forces the sweep and measures its current, SMU2 its voltage: 1 mA into 1 kOhm.
             Assert.False(rows[i][0].Validity.Valid);
-            Assert.Equal(0.1 * i / 1e6, rows[i][1].Value, 1e-12);
+            Assert.Equal(0.1 * i / SimulatedMainframe.DefaultLoad, rows[i][1].Value, 1e-12);
             Assert.Equal(1, rows[i][2].Value, 1e-9);
             Assert.False(rows[i][3].Validity.Valid);
             Assert.Equal(i, rows[i][4].Value);
