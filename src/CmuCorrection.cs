@@ -157,7 +157,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions
 			this.target = target;
 			acv = new Acv();
 			acv.Channel = target.Channel;
-			// Same value as oscLevel, the AC level used during the correction measurement.
+			// The AC level used during the correction measurement.
 			acv.ACLevel = oscLevel;
 			// MaxValue marks "no correction measured yet", which keeps Applicable false.
 			time = DateTime.MaxValue;

@@ -202,7 +202,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
             impedanceMode.CollectData(buffer);
             bias.CollectData(buffer);
             // The range callbacks must be set before the monitor collects its data.
-            monitor.SetGettingMonitorLevel(GetVBiasRage, GetAcLevelRange);
+            monitor.SetGettingMonitorLevel(GetVBiasRange, GetAcLevelRange);
             monitor.CollectData(buffer);
             return buffer;
         }
@@ -500,7 +500,7 @@ namespace Agilent.B1500.Instrumentation.Models.TalroBex.Functions {
         /// CMU is the primary sweeper, and -3 to 3 otherwise. Example: a sweep from -5 to 5 gives
         /// the range [-5, 5].
         /// </summary>
-        private QualifiedDoubleRange GetVBiasRage(CmuDescriptor cmuDscr) {
+        private QualifiedDoubleRange GetVBiasRange(CmuDescriptor cmuDscr) {
             var min = new QualifiedDouble(-3.0);
             var max = new QualifiedDouble(3.0);
             if (sweep.Primary.CmuSweep.CmuDscr.Equals(cmuDscr)) {
